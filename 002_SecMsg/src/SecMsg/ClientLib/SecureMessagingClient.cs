@@ -96,19 +96,17 @@ namespace SecMsg.ClientLib
         public static int CompareVersion(string build, System.Version baseVersion)
         {
             // new Version(build) throws on a string it cannot parse. A two-part build such as
-            // "2.5" leaves Build and Revision at -1, which compares lower than a base value of 0.
+            // "2.5" leaves Build and Revision at -1, which counts as 0.
             Version portalVersion = new Version(build);
 
 
             int[] baseVersionSubNumbers =
             {
-                baseVersion.Major, baseVersion.MajorRevision, baseVersion.Minor, baseVersion.MinorRevision, baseVersion.Build,
-                baseVersion.Revision
+                baseVersion.Major, baseVersion.Minor, Math.Max(baseVersion.Build, 0), Math.Max(baseVersion.Revision, 0)
             };
             int[] portalVersionsSubNumbers =
             {
-                portalVersion.Major, portalVersion.MajorRevision, portalVersion.Minor, portalVersion.MinorRevision, portalVersion.Build,
-                portalVersion.Revision
+                portalVersion.Major, portalVersion.Minor, Math.Max(portalVersion.Build, 0), Math.Max(portalVersion.Revision, 0)
             };
 
             // The first differing field decides the result. All fields equal returns 0.
@@ -303,7 +301,7 @@ namespace SecMsg.ClientLib
 
             // A login response replaces the session token before the settings requests below, so
             // those requests are sent with the new session header.
-            if (reqType == typeof(Login))
+            if (reqType == typeof(LoginResponse))
             {
                 var data = response.GetData<LoginResponse>();
 
@@ -399,7 +397,7 @@ namespace SecMsg.ClientLib
         public Task<SecureMessagingClientResult<T>> ExecuteTaskAsync<T>(
             IReturn<T> requestDto, 
             Method method, 
-            CancellationToken token, 
+            CancellationToken token = default, 
             IEnumerable<Tuple<string, string>> headers = null)
             where T : class, new()
         {
@@ -490,7 +488,9 @@ namespace SecMsg.ClientLib
 
                 try
                 {
-                    await (AfterExecuteStatic?.Invoke(this, new AfterExecuteEventArgs(requestDto, data)));
+                    var afterExecuteTask = AfterExecuteStatic?.Invoke(this, new AfterExecuteEventArgs(requestDto, data));
+                    if (afterExecuteTask != null)
+                        await afterExecuteTask;
                 }
                 catch (Exception e)
                 {
@@ -572,7 +572,7 @@ namespace SecMsg.ClientLib
             logger.Trace("Inspector window was closed by user and secure message was deleted.");
             
             Task<object> preCreateMsgTask;
-            if (activeTasks.TryGetValue(preCreateMessageHash, out preCreateMsgTask))
+            if (preCreateMessageHash != null && activeTasks.TryGetValue(preCreateMessageHash, out preCreateMsgTask))
             {
                 logger.Trace("Removing PreCreate task because inspector window was closed and there is existing running PreCreate task");
                 activeTasks.TryRemove(preCreateMessageHash, out preCreateMsgTask);
@@ -680,7 +680,7 @@ namespace SecMsg.ClientLib
 
                 if (resp.ResponseStatus != RestSharp.ResponseStatus.Completed)
                 {
-                    throw new SecureMessagingClientException(resp.ResponseStatus, resp.StatusCode, this);
+                    throw new SecureMessagingClientException(resp.ResponseStatus, resp.StatusCode, this, resp.ErrorMessage);
                 }
 
                 data = resp.GetData<T>();
@@ -840,12 +840,12 @@ namespace SecMsg.ClientLib
         }
 
 
-        public async Task<byte[]> ExecuteTaskAsyncRaw<T>(IReturn<T> requestDto, Method method, CancellationToken token)
+        public async Task<byte[]> ExecuteTaskAsyncRaw<T>(IReturn<T> requestDto, Method method, CancellationToken token = default)
         {
-            IRestRequest request = ToRequest(requestDto, method);
             IRestResponse response = null;
             for (var retries = 2; retries > 0; retries--)
             {
+                IRestRequest request = ToRequest(requestDto, method);
                 response = await ExecuteTaskAsync(request, token).ConfigureAwait(false);
 
                 if (await HandleResponse<T>(response, retries > 1, token))
@@ -861,7 +861,7 @@ namespace SecMsg.ClientLib
         /// The body is copied straight into outputStream in 8192-byte chunks and is not kept in the
         /// response.
         /// </summary>
-        public async Task ExecuteTaskStream<T>(IReturn<T> request, Stream outputStream, CancellationToken token)
+        public async Task ExecuteTaskStream<T>(IReturn<T> request, Stream outputStream, CancellationToken token = default)
         {
             var method = GetMethod(request);
 

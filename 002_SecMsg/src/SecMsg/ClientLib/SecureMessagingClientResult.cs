@@ -30,7 +30,7 @@ namespace SecMsg.ClientLib
         /// <summary>
         /// Headers are optional. Without them, every GetHeader call returns null.
         /// </summary>
-        public SecureMessagingClientResult(T response, bool fromCache, IList<Parameter> headers = null)
+        public SecureMessagingClientResult(T response, bool fromCache = false, IList<Parameter> headers = null)
         {
             Response = response;
             FromCache = fromCache;

@@ -42,7 +42,7 @@ namespace SecMsg.ClientLib
                 );
         }
 
-        public bool TestApiVersion(int major, int minor, int patch)
+        public bool TestApiVersion(int major, int minor, int patch = 0)
         {
             logger.Trace($"Testing api version. Requested {major}.{minor}.{patch}. Current: {this.MessageApiVersion}.");
             var current = this.MessageApiVersion;

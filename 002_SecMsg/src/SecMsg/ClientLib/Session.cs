@@ -131,7 +131,7 @@ namespace SecMsg.ClientLib
             return _getContacts;
         }
 
-        public async Task<Guid> GetNewSessionGuid(CancellationToken token)
+        public async Task<Guid> GetNewSessionGuid(CancellationToken token = default)
         {
             var sessionToken = await Authenticate(token);
             // Guid.Parse throws if the session token is null or not a GUID.

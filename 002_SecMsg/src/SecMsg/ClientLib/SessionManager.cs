@@ -164,7 +164,7 @@ namespace SecMsg.ClientLib
                 {
                     var response = await DirectoryClient.Instance.GetPortalInformation(binding.PortalGuid, CancellationToken.None, true);
 
-                    if (response?.Item2.Urls.ContainsKey(ServiceUrlType.WebMailService) == true)
+                    if (response?.Item2?.Urls?.ContainsKey(ServiceUrlType.WebMailService) == true)
                         binding.BaseUrl = response.Item2.Urls[ServiceUrlType.WebMailService];
                     else
                         binding.BaseUrl = null;

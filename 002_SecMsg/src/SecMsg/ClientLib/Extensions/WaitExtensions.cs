@@ -4,16 +4,16 @@ using System.Threading;
 
 namespace SecMsg.ClientLib.Extensions
 {
-    internal static class WaitExtensions
+    public static class WaitExtensions
     {
-        internal static Task AsTask(this WaitHandle handle)
+        public static Task AsTask(this WaitHandle handle)
         {
             // Without an explicit timeout the wait gives up after 24 hours, and the task is then
             // cancelled.
             return AsTask(handle, TimeSpan.FromHours(24));
         }
 
-        internal static Task AsTask(this WaitHandle handle, TimeSpan timeout)
+        public static Task AsTask(this WaitHandle handle, TimeSpan timeout)
         {
             var tcs = new TaskCompletionSource<object>();
             // A timeout cancels the task rather than completing it, so awaiting callers see

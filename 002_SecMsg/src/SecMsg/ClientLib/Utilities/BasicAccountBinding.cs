@@ -43,6 +43,8 @@ namespace SecMsg.ClientLib.Utilities
 
         public bool IsDefault { get; set; }
 
+        public DateTime? LastUpdatePrompt { get; set; }
+
         public bool IsRegistered {get;set;}
 
         public bool IsActivated {get;set;}
