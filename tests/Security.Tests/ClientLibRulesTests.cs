@@ -1,15 +1,194 @@
 using System;
-using Xunit;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using RestResponse = RestSharp.RestResponse;
 using SecMsg.ClientLib;
+using SecMsg.ClientLib.Extensions;
+using SecMsg.ClientLib.Utilities;
+using SecureMessaging.Messaging.API.ServiceModel.Services;
+using ServiceStack;
+using Xunit;
 
 namespace Security.Tests
 {
     public class ClientLibRulesTests
     {
+        static SecureMessagingClient NewClient(LoopbackService service, string sessionToken = "s1", ClientCache cache = null)
+        {
+            var binding = new BasicAccountBinding(sessionToken) { BaseUrl = service.Url, PortalUser = "user@example.com" };
+            return new SecureMessagingClient(new Uri(service.Url), binding, "Tests", "1.0", cache);
+        }
+
+        static string TempFolder() => Path.Combine(Path.GetTempPath(), "secmsg-tests-" + Guid.NewGuid().ToString("N"));
+
         [Fact]
-        public void CompareVersion_OrdersFieldsMajorMinorBuildRevision()
+        public void CompareVersion_ComparesMajorMinorBuildRevisionAndReadsMissingPartsAsZero()
         {
             Assert.Equal(1, SecureMessagingClient.CompareVersion("6.0.2.0", new Version(6, 0, 1, 5)));
+            Assert.Equal(1, SecureMessagingClient.CompareVersion("6.1", new Version(6, 0, 0, 0)));
+            Assert.Equal(0, SecureMessagingClient.CompareVersion("6.0", new Version(6, 0, 0, 0)));
+        }
+
+        [Fact]
+        public async Task IsVersionSupported_PingsOnceAndComparesTheServerBuild()
+        {
+            using (var service = new LoopbackService(c => LoopbackService.Json("{\"Build\":\"6.5.0.0\"}")))
+            {
+                var client = NewClient(service);
+                Assert.True(await client.IsVersionSupported(6, 0, 0, 0));
+                Assert.False(await client.IsVersionSupported(6, 6, 0, 0));
+                Assert.Single(service.Calls);
+                Assert.Equal("GET", service.Calls[0].Method);
+                Assert.Equal("/public/ping", service.Calls[0].PathAndQuery);
+            }
+        }
+
+        [Fact]
+        public async Task RequestBuilding_TakesTheVerbFromTheRouteAndFillsItsPlaceholders()
+        {
+            using (var service = new LoopbackService(c => LoopbackService.Json("{}")))
+            {
+                var client = NewClient(service);
+                var attachment = Guid.NewGuid();
+                var zip = Guid.NewGuid();
+                await client.ExecuteTaskAsync(new FinishMicroserviceUpload { AttachmentGuid = attachment });
+                await client.ExecuteTaskAsync(new DownloadAllZipProgress { DownloadAllGuid = zip });
+                await client.ExecuteTaskAsync(new GetUserContacts { Page = 2 });
+                await client.ExecuteTaskAsync(new GetUserContacts());
+
+                var calls = service.Calls.Select(c => c.Method + " " + c.PathAndQuery).ToList();
+                Assert.Equal("POST /attachments/" + attachment.ToString("D") + "/finishUpload", calls[0]);
+                Assert.Equal("GET /v1/downloadAll/zipProgress/" + zip.ToString("D"), calls[1]);
+                Assert.Equal("GET /v1/user/contacts?Page=2", calls[2]);
+                Assert.Equal("GET /v1/user/contacts", calls[3]);
+                Assert.Equal("s1", service.Calls[0].SessionToken);
+            }
+        }
+
+        [Fact]
+        public void RouteBuilder_RefusesARouteWhosePlaceholderHasNoValue()
+        {
+            Assert.Throws<InvalidOperationException>(() => new DownloadFolder().ToGetUrl());
+        }
+
+        [Fact]
+        public void ThrowIfErrors_ThrowsForAnErrorCodeOrFieldErrorsOnly()
+        {
+            SecureMessagingRestClient.ThrowIfErrors(null);
+            SecureMessagingRestClient.ThrowIfErrors(new ResponseStatus());
+            var coded = Assert.Throws<SecureMessagingServicesException>(() => SecureMessagingRestClient.ThrowIfErrors(new ResponseStatus("59", "'a.exe' is restricted")));
+            Assert.Equal("Error code 59 returned from service. 'a.exe' is restricted.", coded.Message);
+            var fields = Assert.Throws<SecureMessagingServicesException>(() => SecureMessagingRestClient.ThrowIfErrors(new ResponseStatus
+            {
+                Errors = new List<ResponseError> { new ResponseError { ErrorCode = "30", FieldName = "To", Message = "a@example.com" } }
+            }));
+            Assert.Equal("Error code 30. Field: To, message: a@example.com.", fields.Message);
+
+            Assert.Equal(-1, SecureMessagingRestClient.GetErrorCode(null));
+            Assert.Equal(0, SecureMessagingRestClient.GetErrorCode(new ResponseStatus("ERR_INVALID_GUID")));
+            Assert.Equal(811, SecureMessagingRestClient.GetErrorCode(new ResponseStatus("811")));
+        }
+
+        [Fact]
+        public void ClientCache_KeepsMarkedRequestsOnDiskByTypeAndValues()
+        {
+            var folder = TempFolder();
+            new ClientCache(folder).Insert(new GetUserSettings(), new GetUserSettingsResponse { EmailAddress = "user@example.com" });
+            new ClientCache(folder).Insert(new Login { Username = "u", Password = "p" }, new LoginResponse { SessionToken = "s" });
+            new ClientCache(folder).Insert("key", "value");
+
+            var reopened = new ClientCache(folder);
+            Assert.True(reopened.TryGet(new GetUserSettings(), out var settings));
+            Assert.Equal("user@example.com", settings.EmailAddress);
+            Assert.False(reopened.TryGet(new Login { Username = "u", Password = "p" }, out _));
+            Assert.True(reopened.TryGet("key", out var text));
+            Assert.Equal("value", text);
+
+            reopened.Remove(new GetUserSettings());
+            Assert.False(reopened.Contains(new GetUserSettings()));
+
+            var none = new ClientCache((string)null);
+            none.Insert("key", "value");
+            Assert.False(none.TryGet("key", out _));
+        }
+
+        [Fact]
+        public async Task CachedError_IsRethrownFromTheCacheOnlyWhenItsCodeIsCacheable()
+        {
+            using (var service = new LoopbackService(c => LoopbackService.Error("915")))
+            {
+                var client = NewClient(service, cache: new ClientCache(TempFolder()));
+                client.CacheableErrors.Add("915");
+
+                var first = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new GetUserSettings()));
+                var second = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new GetUserSettings()));
+                Assert.Equal("915", first.Response.ErrorCode);
+                Assert.Equal("915", second.Response.ErrorCode);
+                Assert.Single(service.Calls);
+
+                // A cached error that is not cacheable is passed over, and the service asked again.
+                client.StoreInCache(new GetUserSettings(), new GetUserSettingsResponse { ResponseStatus = new ResponseStatus("12") });
+                client.CacheableErrors.Clear();
+                await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new GetUserSettings()));
+                Assert.Equal(2, service.Calls.Count);
+            }
+        }
+
+        [Fact]
+        public async Task ExpiredSession_IsRenewedWithTheAuthTokenAndTheRequestSentAgainWithIt()
+        {
+            using (var service = new LoopbackService(c =>
+                c.PathAndQuery == "/authenticate" ? LoopbackService.Json("{\"SessionToken\":\"s2\"}")
+                : c.SessionToken == "s2" ? LoopbackService.Json("{\"Results\":[{\"EmailAddress\":\"alias@example.com\"}]}")
+                : LoopbackService.Error("811")))
+            {
+                var client = NewClient(service);
+                client.Account.AuthToken = "a1";
+
+                var aliases = await client.ExecuteTaskAsync(new GetUserAliases());
+
+                Assert.Equal("alias@example.com", aliases.Response.Results.Single().EmailAddress);
+                Assert.Equal("s2", client.SessionToken);
+                Assert.Contains("\"AuthenticationToken\":\"a1\"", service.Calls[1].Body);
+                Assert.Equal("s2", service.Calls[2].SessionToken);
+            }
+        }
+
+        [Fact]
+        public async Task Login_FetchesChangedSettingsWithTheNewSessionAndReportsThem()
+        {
+            var versions = new Dictionary<string, string> { ["x-sm-service-settings-version"] = "2", ["x-sm-user-settings-version"] = "1" };
+            using (var service = new LoopbackService(c =>
+            {
+                var answer = c.PathAndQuery == "/login" ? LoopbackService.Json("{\"SessionToken\":\"s2\"}")
+                    : c.SessionToken != "s2" ? LoopbackService.Error("811")
+                    : c.PathAndQuery == "/service/settings" ? LoopbackService.Json("{\"ServiceName\":\"Portal\"}")
+                    : LoopbackService.Json("{\"EmailAddress\":\"user@example.com\"}");
+                answer.Headers = versions;
+                return answer;
+            }))
+            {
+                var client = NewClient(service, sessionToken: null);
+                SessionSettingsChangedEventArgs changed = null;
+                client.SettingsChanged += (s, e) => changed = e;
+
+                Assert.True(await client.Login("user@example.com", "secret", CancellationToken.None));
+
+                Assert.Equal("Portal", changed?.NewServiceSettings.ServiceName);
+                Assert.Equal("user@example.com", changed.NewUserSettings.EmailAddress);
+                Assert.Equal(2, client.Status.SettingsVersion);
+            }
+        }
+
+        [Fact]
+        public void GetData_ReadsNamesIgnoringCaseAndGivesDefaultForARawBody()
+        {
+            Assert.Equal("x", new RestResponse { Content = "{\"sessiontoken\":\"x\"}" }.GetData<LoginResponse>().SessionToken);
+            Assert.Null(new RestResponse { Content = "%PDF-1.4 raw bytes" }.GetData<LoginResponse>());
+            Assert.Null(new RestResponse().GetData<LoginResponse>());
         }
     }
 }
