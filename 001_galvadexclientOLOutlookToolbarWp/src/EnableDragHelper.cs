@@ -91,9 +91,9 @@ namespace galvadex.client.OL.OutlookToolbar.Wpf
         }
 
         /// <summary>
-        /// Walks up from the hit element, at most 100 levels: the nearest explicit false excludes,
-        /// the nearest explicit true ends the walk, and the control-type tests below still apply
-        /// either way.
+        /// Walks up from the hit element, at most 100 levels, to the nearest element with a local
+        /// value (the registered default false does not count): false excludes, true ends the
+        /// walk, and the control-type tests below still apply either way.
         /// </summary>
         private static bool IsExcluded(object element)
         {
@@ -101,7 +101,7 @@ namespace galvadex.client.OL.OutlookToolbar.Wpf
             int i = 0;
             while (fe != null && ((i++) < 100))
             {
-                var exclude = EnableDragHelper.GetEnableDrag(fe);
+                var exclude = fe.ReadLocalValue(EnableDragProperty) == DependencyProperty.UnsetValue ? null : EnableDragHelper.GetEnableDrag(fe);
                 if (exclude == false)
                 {
                     return true;

@@ -95,8 +95,8 @@ namespace galvadex.client.OL.OutlookToolbar.Wpf
         }
 
         /// <summary>
-        /// Looks for the nearest ancestor with an explicit value within 100 levels; false means
-        /// excluded, true stops the search.
+        /// Looks for the nearest ancestor with a local value within 100 levels (the registered
+        /// default false does not count); false means excluded, true stops the search.
         /// </summary>
         private static bool IsExcluded(object element)
         {
@@ -104,7 +104,7 @@ namespace galvadex.client.OL.OutlookToolbar.Wpf
             int i = 0;
             while (fe != null && ((i++) < 100))
             {
-                var exclude = EnableMaxHelper.GetEnable(fe);
+                var exclude = fe.ReadLocalValue(EnableProperty) == DependencyProperty.UnsetValue ? null : EnableMaxHelper.GetEnable(fe);
                 if (exclude == false)
                 {
                     return true;

@@ -2,9 +2,7 @@ using System;
 using System.Linq.Expressions;
 using System.Resources;
 using System.Windows;
-using torvelia.Client.ToolbarUi.Helpers;
 using torvelia.Client.ToolbarUi.Resources;
-using torvelia.Client.ToolbarUi.Services;
 using torvelia.Client.ToolbarUi.ViewModels;
 using Newtonsoft.Json;
 

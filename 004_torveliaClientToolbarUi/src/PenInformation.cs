@@ -2,7 +2,6 @@ using torvelia.Client.ToolbarUi.Utilities;
 using Newtonsoft.Json;
 using NLog;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
-using Infralution.Localization.Wpf;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using SecMsg.ClientLib.Utilities;
 using torvelia.Client.ToolbarUi.Resources;

@@ -5,7 +5,6 @@ using System;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Win32;
-using Infralution.Localization.Wpf;
 
 namespace torvelia.Client.ToolbarUi
 {

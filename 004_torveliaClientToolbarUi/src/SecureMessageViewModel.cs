@@ -9,7 +9,7 @@ using torvelia.Client.ToolbarUi.Extensions;
 using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.Utilities;
 using torvelia.Client.ToolbarUi.ViewModels;
-using torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
+using static torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -264,11 +264,11 @@ namespace torvelia.Client.ToolbarUi
                 CanUserModifyOptions = PenInfo != null && (PenInfo.IsBasic || (PenInfo.UserLevel != null && PenInfo.UserLevel.ToLower().Contains("guest") == false));
                 // With no Binding, both comparisons are null rather than false. Documents are then
                 // not greyed and folders are not hidden.
-                this.EsigDocumentsGreyed = this.PenInfo.Binding?.ServiceSettings.ESignatureCompose.Enabled == false;
-                this.FoldersHidden = this.PenInfo.Binding?.ServiceSettings.SecureLargeFiles.Enabled == false || this.PenInfo.Binding?.ServiceSettings.EnableAttachFolder.Enabled == false;
+                this.EsigDocumentsGreyed = this.PenInfo.Binding?.ServiceSettings?.ESignatureCompose.Enabled == false;
+                this.FoldersHidden = this.PenInfo.Binding?.ServiceSettings?.SecureLargeFiles.Enabled == false || this.PenInfo.Binding?.ServiceSettings?.EnableAttachFolder.Enabled == false;
                 // The expansion flags survive only when the feature is positively enabled. A null
                 // Binding or null settings collapses them.
-                this.IsEsignatureDocsExpanded = this.IsEsignatureDocsExpanded && this.PenInfo.Binding?.ServiceSettings.ESignatureCompose.Enabled == true;
+                this.IsEsignatureDocsExpanded = this.IsEsignatureDocsExpanded && this.PenInfo.Binding?.ServiceSettings?.ESignatureCompose.Enabled == true;
                 this.IsFoldersExpanded = this.IsFoldersExpanded && this.PenInfo.Binding?.ServiceSettings?.SecureLargeFiles.Enabled == true && this.PenInfo.Binding?.ServiceSettings?.EnableAttachFolder.Enabled == true;
 
                 SetMessageTrackingValues(
@@ -1226,7 +1226,7 @@ namespace torvelia.Client.ToolbarUi
 
         private static string GetProductName()
         {
-            var temp = SecureAccountBindings?.Where(x => x.IsDefault).FirstOrDefault()?.ServiceSettings.ProductType;
+            var temp = SecureAccountBindings?.Where(x => x.IsDefault).FirstOrDefault()?.ServiceSettings?.ProductType;
 
             if (temp != null)
             {

@@ -1,5 +1,4 @@
 using System;
-using Messaging.Shared;
 
 namespace torvelia.Client.ToolbarUi
 {

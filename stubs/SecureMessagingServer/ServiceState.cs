@@ -82,7 +82,14 @@ namespace SecureMessagingServer
         public ServiceState(Guid portalGuid)
         {
             PortalGuid = portalGuid;
-            ServiceSettings = new GetServiceSettingsResponse { ServiceName = "Secure Messaging" };
+            ServiceSettings = new GetServiceSettingsResponse
+            {
+                ServiceName = "Secure Messaging",
+                DefaultSecureSettings = new DefaultSecureSettings { DefaultSecure = "Disabled" }
+            };
+            // Every feature is listed, switched off until a setting switches it on.
+            foreach (var feature in typeof(GetServiceSettingsResponse).GetProperties().Where(p => typeof(BoolFeature).IsAssignableFrom(p.PropertyType)))
+                feature.SetValue(ServiceSettings, Activator.CreateInstance(feature.PropertyType), null);
         }
 
         public Guid PortalGuid { get; private set; }

@@ -31,7 +31,7 @@ namespace torvelia.Client.ToolbarUi.Utilities
 		{
 			if (!initialized)
 			{
-				EO.WebBrowser.Runtime.AddLicense(Resources.EOLicense);
+				EO.WebBrowser.Runtime.AddLicense(Properties.Resources.EOLicense);
 			}
 
 			Init?.Invoke(initialized);

@@ -1,9 +1,7 @@
 using torvelia.Client.ToolbarUi.Extensions;
 using torvelia.Client.ToolbarUi.Resources;
-using torvelia.Client.ToolbarUi.Util;
 using Newtonsoft.Json;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
-using smclient.obj;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -363,9 +361,9 @@ namespace torvelia.Client.ToolbarUi.ViewModels
         }
         public bool IsDesignable
         {
-            // DisplayName has its extension removed by its setter, so the extension here is
-            // usually empty and the result usually true.
-            get { return Get<bool>(() => { string ext = Path.GetExtension(DisplayName)?.ToUpper(); return !(new string[] { ".XLS", ".XLSX", ".PPT", ".PPTX", ".GIF", ".PNG", ".JPG" }).Contains(ext); }, () => DisplayName); }
+            // DisplayName has its extension removed by its setter, so the extension is read from
+            // FullName.
+            get { return Get<bool>(() => { string ext = Path.GetExtension(FullName)?.ToUpper(); return !(new string[] { ".XLS", ".XLSX", ".PPT", ".PPTX", ".GIF", ".PNG", ".JPG" }).Contains(ext); }, () => FullName); }
         }
     }
 }

@@ -1,6 +1,5 @@
-using torvelia.Client.Domain;
 using torvelia.Client.ToolbarUi.Commands;
-using ZendaVo.Messaging.API.ServiceModel.Services;
+using SecureMessaging.Messaging.API.ServiceModel.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -7,7 +7,6 @@ using NLog;
 using System;
 using System.Windows;
 using System.Windows.Media;
-using static torvelia.Client.ToolbarUi.Utilities.DebugUtil;
 
 
 namespace torvelia.Client.ToolbarUi.Dialogs.WPF

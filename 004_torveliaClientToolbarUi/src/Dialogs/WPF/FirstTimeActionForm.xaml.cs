@@ -1,4 +1,3 @@
-using EO.Wpf;
 using System;
 using System.Threading;
 using System.Windows;

@@ -1,9 +1,7 @@
 using torvelia.Client.ToolbarUi.Utilities;
-using EO.Base;
 using EO.WebBrowser;
 using NLog;
 using System.Windows;
-using static torvelia.Client.ToolbarUi.Utilities.DebugUtil;
 
 namespace torvelia.Client.ToolbarUi.Dialogs.WPF
 {

@@ -1,7 +1,5 @@
 using torvelia.Client.ToolbarUi.ViewModels;
 using galvadex.client.OL.OutlookToolbar.Wpf;
-using HtmlRenderer.Core;
-using HtmlRenderer.WPF;
 using NLog;
 using System.Windows;
 using System.Windows.Controls;

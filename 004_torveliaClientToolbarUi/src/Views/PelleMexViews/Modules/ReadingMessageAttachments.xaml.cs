@@ -40,8 +40,8 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules {
         /// Returns null when no DataContext is set; a DataContext of another type throws
         /// InvalidCastException.
         /// </summary>
-        private ViewModels.SecureMessageViewModel GetSlip() {
-            return (ViewModels.SecureMessageViewModel) DataContext;
+        private SecureMessageViewModel GetSlip() {
+            return (SecureMessageViewModel) DataContext;
         }
 
         /// <summary>

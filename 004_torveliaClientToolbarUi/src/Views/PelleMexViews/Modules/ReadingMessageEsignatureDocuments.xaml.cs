@@ -1,5 +1,3 @@
-using torvelia.Client.ToolbarUi.ProxyClasses.Response;
-using torvelia.Client.ToolbarUi.Providers;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using NLog;
 using System.Linq;
@@ -66,8 +64,8 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules
         /// <summary>
         /// Null when no DataContext is set; any other DataContext type throws InvalidCastException.
         /// </summary>
-        private ViewModels.SecureMessageViewModel GetSlip() {
-            return (ViewModels.SecureMessageViewModel) DataContext;
+        private SecureMessageViewModel GetSlip() {
+            return (SecureMessageViewModel) DataContext;
         }
 
     }

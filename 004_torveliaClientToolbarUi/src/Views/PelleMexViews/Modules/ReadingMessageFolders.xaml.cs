@@ -1,5 +1,4 @@
 using galvadex.client.OL.OutlookToolbar.Wpf;
-using galvadex.client.Toolbar.Ui.Wpf.ViewModels;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

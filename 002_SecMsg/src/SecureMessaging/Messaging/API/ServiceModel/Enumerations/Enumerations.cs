@@ -58,3 +58,33 @@ namespace SecureMessaging.Messaging.API.ServiceModel.Enumerations
         Sent
     }
 }
+
+namespace SecureMessaging.Messaging.API.ServiceModel.Enumerations
+{
+    public enum MessageStatusEnum
+    {
+        None,
+        Unknown,
+        Draft,
+        Active,
+        Sent,
+        Expired,
+        Recalled,
+        Shredded
+    }
+
+    public enum MessageBodyFormatEnum
+    {
+        Html,
+        Text,
+        PlainText
+    }
+
+    public enum UserGroupEnum
+    {
+        Professional,
+        Academic,
+        EdocUser,
+        Guest
+    }
+}
