@@ -9,17 +9,14 @@ namespace SecMsg.QueueMonitor.Commands
     public class ShowPopupCommand : galvadex.client.OL.OutlookToolbar.Wpf.BasicCommand
     {
         /// <summary>
-        /// The flag tracks only this command's own toggles. If the balloon is closed some other
-        /// way, the next click hides it instead of showing it.
+        /// The popup is showing when it is the icon's balloon now; a completion balloon that
+        /// replaced it leaves the next click to show it again.
         /// </summary>
-        bool showing = false;
         public override void OnExecute(object parameter) {
             AttachmentsPopup customPopup = App.CurrentApp.Popup;
-            // The balloon fades in with a 500 ms timeout argument.
-            if(!showing) App.CurrentApp.NotifyIcon.ShowCustomBalloon(customPopup, System.Windows.Controls.Primitives.PopupAnimation.Fade, 500);
-            else App.CurrentApp.NotifyIcon.HideBalloonTip();
-
-            showing = !showing;
+            // The balloon fades in and stays until the next click closes it.
+            if(App.CurrentApp.NotifyIcon.CustomBalloon != customPopup) App.CurrentApp.NotifyIcon.ShowCustomBalloon(customPopup, System.Windows.Controls.Primitives.PopupAnimation.Fade, null);
+            else App.CurrentApp.NotifyIcon.CloseBalloon();
         }
     }
 }

@@ -162,11 +162,11 @@ namespace SecMsg.QueueMonitor.Queue {
                             logger.Info("Upload completed: {0}. Sent {1} bytes.", uploadProgress.Attachment.FileSize, uploadProgress.Attachment.FileSize);
                         }
 
-                        // Resume point: after a chunk above the saved StartChunk finishes,
+                        // Resume point: after a chunk from the saved StartChunk on finishes,
                         // StartChunk becomes the next chunk, so finishing chunk 4 with StartChunk
-                        // 2 stores 5. Re-serializing into Item.Data persists this so a restarted
+                        // 4 stores 5. Re-serializing into Item.Data persists this so a restarted
                         // upload skips chunks already sent.
-                        if(uploadProgress.ChunkNumber > state.Attachment.StartChunk) {
+                        if(uploadProgress.ChunkNumber >= state.Attachment.StartChunk) {
                             state.Attachment.StartChunk = uploadProgress.ChunkNumber + 1;
                             state.Item.Data = Serializer.Serialize(state.Attachment);
                         }

@@ -153,8 +153,8 @@ namespace SecMsg.QueueMonitor.Queue
                                     {
                                         var e = t?.Exception.GetInner<SecureMessagingServicesException>();
                                         // On cancellation the message is acked and the row removed
-                                        // only if the row is still marked Sent. That status is set
-                                        // by CancelFile.
+                                        // only if the row is still marked UploadCanceled. That
+                                        // status is set by CancelFile.
                                         if (t.Status == TaskStatus.Canceled)
                                         {
                                             tokenSources.TryRemove(sma.AttachmentGuid, out tokSrc);
@@ -164,7 +164,7 @@ namespace SecMsg.QueueMonitor.Queue
                                                 lock (App.CurrentApp.ViewModel.Files)
                                                 {
                                                     var item = App.CurrentApp.ViewModel.Files.FirstOrDefault(ma => ma.AttachmentGuid == sma.AttachmentGuid);
-                                                    if (item != null && item.AttachmentStatus == SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.Sent)
+                                                    if (item != null && item.AttachmentStatus == SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled)
                                                     {
                                                         var fileData = Serializer.Deserialize<SecMsgAttachment>(uf.UploadFile.Data);
 
@@ -183,8 +183,8 @@ namespace SecMsg.QueueMonitor.Queue
                                             // Error code 811 means the session expired. The
                                             // message is requeued with a fresh session from the
                                             // toolbar, and the failure count is not raised. The
-                                            // token source is kept, so the requeued copy is
-                                            // treated as already processing.
+                                            // token source is dropped, so the requeued copy is
+                                            // uploaded again.
                                             if (e != null && e.Response.ErrorCode == "811")
                                             {
                                                 //SessionKey is no longer valid
@@ -194,6 +194,7 @@ namespace SecMsg.QueueMonitor.Queue
 
                                                 uf.UploadFile.ServiceUri = resp.ServiceUrl;
                                                 uf.UploadFile.SessionToken = resp.SessionToken;
+                                                tokenSources.TryRemove(sma.AttachmentGuid, out tokSrc);
                                                 q.Queue.ReEnqueue(message);
                                             }
                                             else
@@ -234,17 +235,18 @@ namespace SecMsg.QueueMonitor.Queue
                                     });
                             });
                         }
-                        else if (uf.UploadFile != null)
+                        else
                         {
                             //Is a command
                             if (uf.Command == AttachmentQueueCommand.Cancel)
                             {
                                 // A cancel that arrives before its upload is still recorded, so
-                                // the later upload request is rejected.
-                                sma = SecureMessaging.Common.Serialization.Serializer.Deserialize<SecMsgAttachment>(s);
-                                cancelledItems.Add(sma.AttachmentGuid);
-                                RemoveInProgAttachment(sma.AttachmentGuid);
-                                if (tokenSources.TryGetValue(sma.AttachmentGuid, out tokSrc))
+                                // the later upload request is rejected. The add-in's cancel names
+                                // the attachment by its GUID alone.
+                                var cancelGuid = uf.UploadFile != null ? SecureMessaging.Common.Serialization.Serializer.Deserialize<SecMsgAttachment>(s).AttachmentGuid : uf.AttachmentGuid;
+                                cancelledItems.Add(cancelGuid);
+                                RemoveInProgAttachment(cancelGuid);
+                                if (tokenSources.TryGetValue(cancelGuid, out tokSrc))
                                 {
                                     tokSrc.Cancel();
                                 }
@@ -291,7 +293,7 @@ namespace SecMsg.QueueMonitor.Queue
         #endregion
 
         /// <summary>
-        /// Does nothing when the GUID has no token source. The row is set to Sent before
+        /// Does nothing when the GUID has no token source. The row is set to UploadCanceled before
         /// cancelling, so the cancel continuation will find it and remove it. This assumes the row
         /// exists in Files.
         /// </summary>
@@ -303,7 +305,7 @@ namespace SecMsg.QueueMonitor.Queue
                 lock (App.CurrentApp.ViewModel.Files)
                 {
                     var file = App.CurrentApp.ViewModel.Files.FirstOrDefault(ma => ma.AttachmentGuid == fileGuid);
-                    file.AttachmentStatus = SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.Sent;
+                    file.AttachmentStatus = SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled;
 
                     cancelSrc.Cancel();
                 }
