@@ -1,0 +1,236 @@
+// Part of the Add-in Express stand-in (not served): the glue between a connected module and the
+// in-memory Outlook of stubs/Microsoft.Office.Interop.Outlook. It listens to Outlook's events
+// (Application ItemSend and Quit, Inspectors NewInspector, each explorer's FolderSwitch and
+// SelectionChange, each inspector's Activate and Close) and passes them on, on the module's UI
+// thread, to the module's ADXOutlookAppEvents components and forms managers, in that order. The
+// in-memory Outlook raises no event when an explorer opens or closes; the host reports that through
+// ADXHost.ExplorersChanged.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AddinExpress.OL;
+using Microsoft.Office.Interop.Outlook;
+
+namespace AddinExpress.MSO
+{
+    internal sealed class OutlookConnection : IDisposable
+    {
+        private readonly ADXAddinModule module;
+        private readonly Application application;
+        private readonly Dictionary<Explorer, Action> explorers = new Dictionary<Explorer, Action>();
+        private readonly Dictionary<Inspector, Action> inspectors = new Dictionary<Inspector, Action>();
+        private readonly HashSet<string> loadedRibbons = new HashSet<string>();
+        private readonly Dictionary<string, string> ribbonXml = new Dictionary<string, string>();
+
+        internal OutlookConnection(ADXAddinModule module, Application application)
+        {
+            this.module = module;
+            this.application = application;
+            application.ItemSend += OnItemSend;
+            ((ApplicationEvents_11_Event)application).Quit += OnQuit;
+            ((InspectorsEvents_Event)application.Inspectors).NewInspector += OnNewInspector;
+        }
+
+        internal Application Application => application;
+
+        internal IEnumerable<ADXOutlookAppEvents> AppEvents => module.GetContainer().Components.OfType<ADXOutlookAppEvents>().ToList();
+
+        internal IEnumerable<ADXOlFormsManager> FormsManagers => module.GetContainer().Components.OfType<ADXOlFormsManager>().Where(m => m.Owner == module).ToList();
+
+        /// <summary>The ribbon XML the module ended up with for that ribbon, or null if it was not loaded.</summary>
+        internal string GetRibbonXml(string ribbonId)
+        {
+            ribbonXml.TryGetValue(ribbonId, out var xml);
+            return xml;
+        }
+
+        /// <summary>Loads a ribbon the first time a window that shows it is there (OnRibbonBeforeLoad, OnRibbonLoaded).</summary>
+        internal void LoadRibbon(string ribbonId)
+        {
+            if (!loadedRibbons.Add(ribbonId))
+            {
+                return;
+            }
+            var xml = RibbonXml.Build(module, ribbonId);
+            ribbonXml[ribbonId] = module.RaiseRibbonBeforeLoad(ribbonId, xml);
+            module.RaiseRibbonLoaded(new RibbonUI(ribbonId));
+        }
+
+        /// <summary>Starts watching the explorers Outlook has now, and stops watching those it no longer has.</summary>
+        internal void SyncExplorers()
+        {
+            var open = application.Explorers.Cast<Explorer>().ToList();
+            foreach (var gone in explorers.Keys.Where(e => !open.Contains(e)).ToList())
+            {
+                explorers[gone]();
+                explorers.Remove(gone);
+                foreach (var manager in FormsManagers)
+                {
+                    manager.ExplorerClosed(gone);
+                }
+            }
+            foreach (var explorer in open.Where(e => !explorers.ContainsKey(e)))
+            {
+                LoadRibbon(RibbonXml.ExplorerRibbon);
+                ExplorerEvents_10_FolderSwitchEventHandler folderSwitch = () => module.OnUiThread(() => OnFolderSwitch(explorer));
+                ExplorerEvents_10_SelectionChangeEventHandler selectionChange = () => module.OnUiThread(() => OnSelectionChange(explorer));
+                var events = (ExplorerEvents_10_Event)explorer;
+                events.FolderSwitch += folderSwitch;
+                events.SelectionChange += selectionChange;
+                explorers[explorer] = () =>
+                {
+                    events.FolderSwitch -= folderSwitch;
+                    events.SelectionChange -= selectionChange;
+                };
+                foreach (var manager in FormsManagers)
+                {
+                    manager.ExplorerOpened(explorer);
+                }
+            }
+        }
+
+        /// <summary>Watches the inspectors that were open before the module connected.</summary>
+        internal void AttachOpenInspectors()
+        {
+            foreach (var inspector in application.Inspectors.Cast<Inspector>().ToList())
+            {
+                OpenInspector(inspector);
+            }
+        }
+
+        private void OnItemSend(object item, ref bool cancel)
+        {
+            var cancelled = cancel;
+            module.OnUiThread(() =>
+            {
+                foreach (var events in AppEvents)
+                {
+                    module.Run(() => cancelled = events.RaiseItemSend(item, cancelled));
+                }
+            });
+            cancel = cancelled;
+        }
+
+        private void OnQuit()
+        {
+            module.OnUiThread(() =>
+            {
+                foreach (var events in AppEvents)
+                {
+                    module.Run(events.RaiseQuit);
+                }
+            });
+        }
+
+        private void OnNewInspector(Inspector inspector)
+        {
+            module.OnUiThread(() => OpenInspector(inspector));
+        }
+
+        private void OpenInspector(Inspector inspector)
+        {
+            if (inspectors.ContainsKey(inspector))
+            {
+                return;
+            }
+            if (inspector.CurrentItem is _MailItem)
+            {
+                LoadRibbon(RibbonXml.MailComposeRibbon);
+            }
+            InspectorEvents_10_ActivateEventHandler activate = () => module.OnUiThread(() => OnInspectorActivate(inspector));
+            InspectorEvents_10_CloseEventHandler close = () => module.OnUiThread(() => OnInspectorClose(inspector));
+            var events = (InspectorEvents_10_Event)inspector;
+            events.Activate += activate;
+            events.Close += close;
+            inspectors[inspector] = () =>
+            {
+                events.Activate -= activate;
+                events.Close -= close;
+            };
+            foreach (var manager in FormsManagers)
+            {
+                manager.InspectorOpened(inspector);
+            }
+        }
+
+        private void OnInspectorActivate(Inspector inspector)
+        {
+            foreach (var manager in FormsManagers)
+            {
+                manager.InspectorActivated(inspector);
+            }
+        }
+
+        private void OnInspectorClose(Inspector inspector)
+        {
+            var folderName = ((inspector.CurrentItem as _MailItem)?.Parent as MAPIFolder)?.Name ?? string.Empty;
+            foreach (var events in AppEvents)
+            {
+                module.Run(() => events.RaiseInspectorClose(inspector, folderName));
+            }
+            foreach (var manager in FormsManagers)
+            {
+                manager.InspectorClosed(inspector);
+            }
+            if (inspectors.TryGetValue(inspector, out var detach))
+            {
+                detach();
+                inspectors.Remove(inspector);
+            }
+        }
+
+        private void OnFolderSwitch(Explorer explorer)
+        {
+            foreach (var events in AppEvents)
+            {
+                module.Run(() => events.RaiseExplorerFolderSwitch(explorer));
+            }
+            foreach (var manager in FormsManagers)
+            {
+                manager.ExplorerFolderSwitched(explorer);
+            }
+        }
+
+        private void OnSelectionChange(Explorer explorer)
+        {
+            foreach (var manager in FormsManagers)
+            {
+                manager.ExplorerSelectionChanged(explorer);
+            }
+        }
+
+        public void Dispose()
+        {
+            application.ItemSend -= OnItemSend;
+            ((ApplicationEvents_11_Event)application).Quit -= OnQuit;
+            ((InspectorsEvents_Event)application.Inspectors).NewInspector -= OnNewInspector;
+            foreach (var detach in explorers.Values.Concat(inspectors.Values))
+            {
+                detach();
+            }
+            explorers.Clear();
+            inspectors.Clear();
+        }
+
+        private sealed class RibbonUI : IRibbonUI
+        {
+            internal RibbonUI(string ribbonId)
+            {
+                RibbonId = ribbonId;
+            }
+
+            internal string RibbonId { get; }
+        }
+    }
+
+    /// <summary>The control handed to ribbon callbacks and OnClick handlers.</summary>
+    internal sealed class RibbonControl : IRibbonControl
+    {
+        internal RibbonControl(object context)
+        {
+            Context = context;
+        }
+
+        public object Context { get; }
+    }
+}
