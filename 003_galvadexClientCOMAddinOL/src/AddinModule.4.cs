@@ -237,7 +237,7 @@ namespace galvadex.Client.COMAddin.OL
         
         void _syncObject_SyncStart()
         {
-            QueueHandlerLauncher.Start(doNotWaitForNext: true);
+            QueueHandlerLauncher.Start();
         }
 
         void AddinModule_AddinBeginShutdown(object sender, EventArgs e)

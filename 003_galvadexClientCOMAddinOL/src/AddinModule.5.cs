@@ -3,20 +3,14 @@ using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Dialogs.Extensions;
 using torvelia.Client.ToolbarUi.Models;
 using torvelia.Client.ToolbarUi.Views.ContentViews.Pages;
-using galvadex.Client.COMAddin.OL.Data;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using galvadex.Client.COMAddin.OL.Investigation;
 using galvadex.Client.COMAddin.OL.Legacy;
-using galvadex.Client.COMAddin.OL.Legacy.Attachments;
-using galvadex.Client.COMAddin.OL.Legacy.svcData;
-using galvadex.Client.COMAddin.OL.Legacy.UI;
 using galvadex.Client.COMAddin.OL.Panes;
 using NLog;
 using Newtonsoft.Json;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecMsg.ClientLib.Utilities;
-using smclient;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,14 +24,11 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using SecureMessaging.Messaging.API.ServiceModel;
 using RestSharp.Contrib;
-using galvadex.Properties;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Exception = System.Exception;
 using SecMsg.ClientLib.Models;
 using Fasterflect;
-using galvadex.Client.COMAddin.OL.Diagnostics;
 using torvelia.Client.ToolbarUi.Dialogs.WPF;
-using galvadex.Client.COMAddin.OL.Config;
 
 namespace galvadex.Client.COMAddin.OL
 {

@@ -21,7 +21,6 @@ namespace galvadex.Client.COMAddin.OL
 	using torvelia.Client.ToolbarUi.Dialogs.WPF;
 	using torvelia.Client.ToolbarUi.Resources;
 	using torvelia.Client.ToolbarUi.Resources.William;
-	using Ciphers;
 	using galvadex.Client.COMAddin.OL.Dialogs;
 	using galvadex.Client.COMAddin.OL.Dialogs.WPF;
 	using galvadex.Client.COMAddin.OL.Implementation;
@@ -29,23 +28,16 @@ namespace galvadex.Client.COMAddin.OL
 	using galvadex.Client.COMAddin.OL.Implementation.Activations;
 	using galvadex.Client.COMAddin.OL.Implementation.Async;
 	using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-	using galvadex.Client.COMAddin.OL.Implementation.Forms;
-	using galvadex.Client.COMAddin.OL.Implementation.FYEO;
 	using galvadex.Client.COMAddin.OL.Implementation.Messages;
-	using galvadex.Client.COMAddin.OL.Implementation.Notifications;
-	using galvadex.Client.COMAddin.OL.Implementation.OlMail;
 	using galvadex.Client.COMAddin.OL.Implementation.SyncSentItems;
 	using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 	using galvadex.Client.COMAddin.OL.Implementation.Workflow;
-	using galvadex.Client.COMAddin.OL.Properties;
 	using galvadex.client.OL.OutlookToolbar;
 	using galvadex.client.OL.OutlookToolbar.Wpf;
 	using galvadex.client.OL.OutlookToolbar.Wpf.Mail;
-	using galvadex.domain.Utilities;
 	using Infralution.Localization.Wpf;
 	using Microsoft.Win32;
 	using NLog;
-	using OutlookToolbar.Wpf;
 	using SecMsg.ClientLib;
 	using SecMsg.ClientLib.Models;
 	using SecMsg.ClientLib.Structures;
@@ -56,11 +48,8 @@ namespace galvadex.Client.COMAddin.OL
 	using SecureMessaging.Messaging.API.ServiceModel.Business;
 	using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 	using DispatcherPriority = System.Windows.Threading.DispatcherPriority;
-	using ErrorCode = SecMsg.Common.ErrorCodes.ErrorCode;
 	using Exception = System.Exception;
 	using Keys = System.Windows.Input.Key;
-	using SecMsgMessage = SecureMessaging.Messaging.API.ServiceModel.HttpV3.SecMsgMessage;
-	using WinApi = OutlookToolbar.WinApi;
 	using Clipboard = System.Windows.Forms.Clipboard;
 	using _MailItem = Microsoft.Office.Interop.Outlook._MailItem;
 

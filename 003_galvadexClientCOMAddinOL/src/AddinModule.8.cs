@@ -11,11 +11,8 @@ using NLog.Targets;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System.Linq;
-using BasicMq;
 using torvelia.Client.Mfa;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using galvadex.Client.COMAddin.OL.Implementation.Mfa;
-using galvadex.Client.COMAddin.OL.Implementation.WpfForms;
 using System.Windows;
 using torvelia.Client.ToolbarUi.Dialogs.WPF;
 using galvadex.Client.COMAddin.OL.Implementation;
@@ -33,7 +30,6 @@ using System.Diagnostics;
 using System.Collections;
 using torvelia.Client.SimpleIntegratedApp.Windows;
 using galvadex.Client.COMAddin.OL.Implementation.Activations;
-using galvadex.Client.COMAddin.OL.Implementation.Logging;
 //~~]
 namespace galvadex.Client.COMAddin.OL
 {

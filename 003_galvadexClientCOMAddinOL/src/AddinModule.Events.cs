@@ -3,7 +3,6 @@ using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.EventHandling;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
-using galvadex.Client.COMAddin.OL.Legacy.svcData;
 using galvadex.Client.COMAddin.OL.Legacy.Utils;
 using System;
 using System.Collections.Generic;

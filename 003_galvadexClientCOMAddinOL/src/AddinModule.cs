@@ -235,7 +235,7 @@ namespace galvadex.Client.COMAddin.OL
         /// <summary>
         /// A static field, so every instance of the module shares this one logger.
         /// </summary>
-        private static readonly Logger logger;
+        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
         private bool welcomeShown;
         /// <summary>
         /// Windows keeps message numbers below WM_USER (1024) for its own messages. Private window
@@ -256,11 +256,11 @@ namespace galvadex.Client.COMAddin.OL
         /// A Lazy value computes the path on first read and then returns the same string on every
         /// later read.
         /// </summary>
-        private static Lazy<string> _appDataPath;
+        private static Lazy<string> _appDataPath = new Lazy<string>(() => Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
         /// <summary>
         /// Computed once on first access, like _appDataPath.
         /// </summary>
-        private static Lazy<string> _localAppDataPath;
+        private static Lazy<string> _localAppDataPath = new Lazy<string>(() => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
         private const string TOOLBAR_VISIBLE = "1pS0S_98";
         private SubclassHwnd wndProcOverride;
         private SyncObject _syncObject;

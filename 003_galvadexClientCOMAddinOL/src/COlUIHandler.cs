@@ -18,41 +18,31 @@ using torvelia.ClientUI;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
-using galvadex.Client.COMAddin.OL.Implementation.Actions;
 using galvadex.Client.COMAddin.OL.Implementation.Async;
-using galvadex.Client.COMAddin.OL.Implementation.Download;
 using galvadex.Client.COMAddin.OL.Implementation.ESignature;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Features;
-using galvadex.Client.COMAddin.OL.Implementation.Features.ECampaign;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities.FeaturesPerformanceDataObjects;
 using galvadex.Client.COMAddin.OL.Legacy;
-using galvadex.Client.COMAddin.OL.Legacy.ClientApi;
-using galvadex.Client.COMAddin.OL.Legacy.dnData;
-using galvadex.Client.COMAddin.OL.Legacy.HTML;
 using galvadex.Client.COMAddin.OL.Legacy.SecureMessaging.API.DTO;
-using galvadex.Client.COMAddin.OL.Legacy.svcData;
-using galvadex.Client.COMAddin.OL.Legacy.UI.MsgBoxRelated;
 using galvadex.Client.COMAddin.OL.Legacy.Utils;
 using galvadex.Client.COMAddin.OL.Panes;
 using Microsoft.WindowsAPICodePack.Shell;
 using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 using NLog;
-using OL = Microsoft.Office.Interop.Outlook;
 using Office = Microsoft.Office.Core;
 using torvelia.Client.ToolbarUi.Resources;
-using galvadex.Client.COMAddin.OL.Implementation.Utilities.Logging;
-using smclient;
-using galvadex.Client.COMAddin.OL.Legacy.Utils.FormattedBodyUtils;
 using Redemption;
 using SecMsg.ClientLib.Models;
 using SecMsg.ClientLib.Utilities;
 
 namespace galvadex.Client.COMAddin.OL
 {
+	using OL = Microsoft.Office.Interop.Outlook;
+
 	public class COlUIHandler
 	{
 		private static readonly NLog.Logger logger = LogManager.GetCurrentClassLogger();
@@ -337,7 +327,7 @@ namespace galvadex.Client.COMAddin.OL
 								Recipients = vm.NewMessageDetails.To.Union<string>(vm.NewMessageDetails.Cc).Union<string>(vm.NewMessageDetails.Bcc)
 							}
 						};
-						PerformanceLogger.Instance.LogPerformanceEventDetails<FeatureMessageSendingPerformanceDataObject>(featureMessageSendingPerformanceDataObject);
+						PerformanceLogger.Instance.LogPerformanceEventDetails(featureMessageSendingPerformanceDataObject);
 						return;
 					}
 					catch (Exception exception)

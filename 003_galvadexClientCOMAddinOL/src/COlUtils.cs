@@ -1641,7 +1641,7 @@ namespace galvadex.Client.COMAddin.OL
                             
                             // check 1: non active directory recipients
                             // Look at https://stackoverflow.com/questions/10056451/how-to-get-the-smtp-address-from-microsoft-outlook-email to get info about accessing AddressEntry propeorty
-                            Redemption.AddressEntry rcpRedempAddressEntry = rcp.AddressEntry;
+                            var rcpRedempAddressEntry = rcp.AddressEntry;
                             COMReferences.Add(rcpRedempAddressEntry);
                             if (rcpRedempAddressEntry == null)
                             {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Xml;
+using System.Xml.Linq;
 
 namespace galvadex.Client.COMAddin.OL
 {

@@ -12,17 +12,14 @@ using torvelia.Client.ToolbarUi;
 using System.Threading;
 using System.Threading.Tasks;
 using AddinExpress.OL;
-using galvadex.Client.COMAddin.OL.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.Client.COMAddin.OL.Implementation.Drafts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using galvadex.Client.COMAddin.OL.Implementation.RibbonManagement;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Panes;
 using galvadex.Client.COMAddin.OL.Panes.Views.WPF;
-using Extensions;
 using Microsoft.Office.Interop.Outlook;
 #endregion
 namespace galvadex.Client.COMAddin.OL

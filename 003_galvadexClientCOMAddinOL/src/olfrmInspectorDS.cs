@@ -14,8 +14,6 @@ using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecMsg.ClientLib.Extensions;
 using SecMsg.ClientLib.Models;
 using SecMsg.ClientLib.Utilities;
-using galvadex.Client.COMAddin.OL.Extensions;
-using galvadex.Client.COMAddin.OL.Features;
 using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
@@ -576,7 +574,7 @@ namespace galvadex.Client.COMAddin.OL
             }
 
             _rightSidePanelStopwatch.Stop();
-            var logData = new FeaturesPerformanceDataObjects.FeatureLoadingRightSidePanelPerformanceDataObject()
+            var logData = new Implementation.Utilities.FeaturesPerformanceDataObjects.FeatureLoadingRightSidePanelPerformanceDataObject()
             {
                 TimeTakenMs = _rightSidePanelStopwatch.Elapsed.TotalMilliseconds
             };

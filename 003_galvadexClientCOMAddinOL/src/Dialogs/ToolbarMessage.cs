@@ -1,10 +1,7 @@
 using galvadex.Client.COMAddin.OL.Dialogs.WPF;
-using galvadex.Client.COMAddin.OL.Implementation.Sync;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Panes;
-using galvadex.Client.COMAddin.OL.SecMessageService;
-using galvadex.Client.COMAddin.OL.Utils;
 using galvadex.Client.COMAddin.OL.ViewModels;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using torvelia.Client.ToolbarUi;

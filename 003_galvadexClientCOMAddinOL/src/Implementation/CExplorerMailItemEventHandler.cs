@@ -3,8 +3,6 @@ using System.Threading.Tasks;
 using galvadex.Client.COMAddin.OL.Implementation.EventHandling;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using NLog;
-using OutlookToolbar.Implementation.UIThreadQueue;
-using UIAutomation.Utilities;
 
 namespace galvadex.Client.COMAddin.OL.Implementation
 {

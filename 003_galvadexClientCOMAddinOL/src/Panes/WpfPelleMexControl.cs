@@ -1808,7 +1808,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                 }, e2mItem, eAction, token, preCreateId);
 
                 logger.Trace("WpfPelleMexControl :: DoInline 13");
-                var key = DraftKey.FromMessage(message);
+                var key = DraftKey.FromMessage(message, !message.IsInbox);
 
                 logger.Trace("WpfPelleMexControl :: DoInline 14");
                 var binding = message.PenInfo?.Binding ?? message.Binding;
@@ -1828,7 +1828,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                     {
                         message.NewMessageDetails.DraftKey = key;
                     }
-                    message.ExtractAndSave();
+                    message.ExtractAndSave(CancellationToken.None);
                     logger.Trace("WpfPelleMexControl :: DoInline 16");
                 }
 

@@ -137,7 +137,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                 // assigned before it is checked below.
                 await AddinModule.CurrentInstance.Runner.Run(() =>
                 {
-                    panel = AddinModule.FindContentPane(e.Message, dieIfNotFound: false);
+                    panel = AddinModule.FindContentPane(e.Message);
                 });
 
                 // It is possible that the mail is not front-most so we can't find it. In that case don't show the message.
@@ -542,7 +542,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
             logger.Error(e.Error, "Portal is suspended/expired/cancelled. Showing error to user.");
             AddinModule.CurrentInstance.Runner.Run(() =>
             {
-                var contentPane = AddinModule.FindContentPane(e.Message, dieIfNotFound: false);
+                var contentPane = AddinModule.FindContentPane(e.Message);
 
                 if( contentPane != null )
                 {

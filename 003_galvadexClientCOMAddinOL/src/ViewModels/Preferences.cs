@@ -6,7 +6,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Preferences;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Legacy.Security;
 using galvadex.Client.COMAddin.OL.Legacy.Utils;
-using galvadex.Client.COMAddin.OL.Properties;
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Resources;
 using SecMsg.ClientLib.Extensions;

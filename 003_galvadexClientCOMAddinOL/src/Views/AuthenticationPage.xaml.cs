@@ -19,7 +19,6 @@ using EO.WebBrowser;
 using EO.WebEngine;
 using Newtonsoft.Json.Linq;
 using NLog;
-using SecureMessagingAddin;
 using SecMsg.ClientLib.Utilities;
 using IO = System.IO;
 using resources = torvelia.Client.ToolbarUi.Resources.SecMsgResources;

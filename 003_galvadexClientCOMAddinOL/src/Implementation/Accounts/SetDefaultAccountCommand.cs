@@ -5,7 +5,6 @@ using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Async;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using galvadex.Client.COMAddin.OL.Legacy;
-using galvadex.Client.COMAddin.OL.Native;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
 {

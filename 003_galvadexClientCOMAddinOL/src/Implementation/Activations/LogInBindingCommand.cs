@@ -5,7 +5,6 @@ using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.ViewModels;
 using torvelia.Client.ToolbarUi.Views.ContentViews.Pages;
 using galvadex.Client.COMAddin.OL.Panes;
-using galvadex.Client.COMAddin.OL.Properties;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;

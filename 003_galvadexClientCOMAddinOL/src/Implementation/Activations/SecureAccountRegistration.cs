@@ -13,6 +13,7 @@ using SecMsg.ClientLib;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Activations
 {
+    using SecureMessagingRestClient = SecMsg.ClientLib.SecureMessagingRestClient;
     using Resources = torvelia.Client.ToolbarUi.Resources;
 
     /// <summary>
@@ -92,7 +93,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
         public static void ShowRegistrationResend(MessageContentPaneForm contentPane, SecMsg.ClientLib.Session session, RegistrationConfirmationInfo regInfo)
         {
             var view = new torvelia.Client.ToolbarUi.Dialogs.Pages.MessagePage();
-            var msg = new Message
+            var msg = new torvelia.Client.ToolbarUi.Message
             {
                 Title = Resources.SecMsgResources.Instance[Resources.SecMsgAddinResourceKey.Registration.ConfirmationExpired.Title],
                 Body = Resources.SecMsgResources.Instance[Resources.SecMsgAddinResourceKey.Registration.ConfirmationExpired.Body],

@@ -63,7 +63,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
                         if (addressEntry != null)
                         {
                             entries.Add(addressEntry);
-                            result.Add(new ResolvedAddress(addressEntry.Address));
+                            result.Add(new ResolvedAddress(addressEntry.Address, null, new string[0]));
                         }
                     }
                     else
@@ -76,7 +76,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
                             {
                                 var recipient = c.Add(recipients[i]);
                                 entries.Add(recipient.AddressEntry);
-                                result.Add(new ResolvedAddress(recipient.Address));
+                                result.Add(new ResolvedAddress(recipient.Address, null, new string[0]));
                             }
                         }
 
@@ -84,7 +84,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
                         if (senderEntry != null)
                         {
                             entries.Add(senderEntry);
-                            result.Add(new ResolvedAddress(senderEntry.Address));
+                            result.Add(new ResolvedAddress(senderEntry.Address, null, new string[0]));
                         }
                     }
 
@@ -238,7 +238,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
 
                     // Starts with the raw address, so if no resolver changes it the input is
                     // returned as it was.
-                    var results = new List<ResolvedAddress>() { new ResolvedAddress(address) };
+                    var results = new List<ResolvedAddress>() { new ResolvedAddress(address, null, new string[0]) };
                     this.ResolveInternal(new[] { entry }.ToList(), results);
                     return results.First();
                 }

@@ -3,8 +3,6 @@ using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.ViewModels;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
-using galvadex.Client.COMAddin.OL.Implementation.Commands;
-using galvadex.Client.COMAddin.OL.Implementation.PelleMexs.Validation;
 using NLog;
 using System.Windows;
 using torvelia.Client.ToolbarUi.Views.Controls;
@@ -34,7 +32,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Audit
             if (userName != null)
                 vm.UserName = userName;
             ctrl.DataContext = vm;
-            dlg.Push(ctrl, isRoot: false);
+            dlg.Push(ctrl, preserve: false);
             dlg.ShowDialog();
 
         }

@@ -19,6 +19,8 @@ using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Bindings
 {
+    using SecureMessagingRestClient = SecMsg.ClientLib.SecureMessagingRestClient;
+
     /// <summary>
     /// Loads portal details, settings and branding into the account view models, and blocks the
     /// account when the portal's status rules out further use.

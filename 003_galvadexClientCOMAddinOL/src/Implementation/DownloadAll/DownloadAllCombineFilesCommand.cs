@@ -17,7 +17,6 @@ using System.Windows;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
-using galvadex.Client.COMAddin.OL.Serialization;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using SecureMessaging.Client.Extensions;
 using torvelia.Client.ToolbarUi.Settings;
@@ -150,7 +149,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
                     var source = new CancellationTokenSource(_cancellationTokenTimeSpan);
                     // This placeholder is always replaced by the awaited result on the next line.
                     SecureMessagingClientResult<DownloadAllZipProgressResponse> r = new SecureMessagingClientResult<DownloadAllZipProgressResponse>(null, false, null);
-                    r = await secureMessagingClient.ExecuteTaskAsync(new DownloadAllZipProgress { DownloadAllGuid = downloadAllZipFileGuid }, Method.Get, source.Token);
+                    r = await secureMessagingClient.ExecuteTaskAsync(new DownloadAllZipProgress { DownloadAllGuid = downloadAllZipFileGuid }, Method.GET, source.Token);
 
                     if (r.Response?.ResponseStatus?.Errors.Any() == true)
                     {

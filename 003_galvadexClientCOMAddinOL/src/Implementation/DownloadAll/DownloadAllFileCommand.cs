@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using galvadex.Client.COMAddin.OL.Implementation.ServicesModels;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.client.OL.OutlookToolbar.Wpf;

@@ -13,7 +13,6 @@ using SecMsg.ClientLib.Utilities;
 using SecMsg.Common.Util;
 using System;
 using System.Linq;
-using category = SecMsg.Common.Util.Office.Category;
 using OlApi = Microsoft.Office.Interop.Outlook;
 using ToolbarViewModels = torvelia.Client.ToolbarUi.ViewModels;
 
@@ -458,7 +457,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 			// before this call.
 			foreach (var att in m.Attachments)
 			{
-				PelleMexVMFactory.AssignAttachmentCommands(m, att);
+				PelleMexVMFactory.AssignAttachmentCommands(m, att, null);
 			}
 
 			m.ESignatureDocuments.AddRange(
@@ -480,7 +479,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 
 			foreach (var att in m.ESignatureDocuments)
 			{
-				PelleMexVMFactory.AssignAttachmentCommands(m, att);
+				PelleMexVMFactory.AssignAttachmentCommands(m, att, null);
 			}
 
 			m.Folders.AddRange(
@@ -503,7 +502,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 
 			foreach (var att in m.Folders)
 			{
-				PelleMexVMFactory.AssignAttachmentCommands(m, att);
+				PelleMexVMFactory.AssignAttachmentCommands(m, att, null);
 			}
 
 			m.NewMessageDetails.Action = this.Action;

@@ -176,7 +176,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                 deadline = DateTime.Now.AddDays((double)settings.DefaultESignatureDeadline);
             }
             foreach (var na in newAttachments) na.Deadline = deadline;
-            var handler = new AttachmentHandler(true);
+            var handler = new AttachmentHandler(true, 0);
 
             var client = await message.GetClient();
 

@@ -20,7 +20,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Drafts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.SecureMessagingRestClient;
-using galvadex.Client.COMAddin.OL.Implementation.Sessions;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Office.Interop.Outlook;
 using SecureMessaging.Messaging.API.ServiceModel.Services;

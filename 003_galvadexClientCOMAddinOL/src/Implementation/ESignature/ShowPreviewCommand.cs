@@ -90,7 +90,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                     // instead of per message.
                     var cacheId = msg?.MessageGuid.ToString("N") ?? $"{binding.PortalGuid:N}_{vm.AttachmentGuid:N}";
 
-                    ReviewAndSignForm.ShowModal(uri, cacheId, Path.GetFileName(vm.FullPath), (vm as ESignatureAttachmentViewModel)?.IsSigned, OnSigned: async () =>
+                    ReviewAndSignForm.ShowModal(uri, cacheId, Path.GetFileName(vm.FullPath), (vm as ESignatureAttachmentViewModel)?.IsSigned, onEsigSigned: async () =>
                     {
                         logger.Debug("Document signed");
                         var response = await sigUpdater.UpdateSignatures(client, this.vm.AttachmentGuid);

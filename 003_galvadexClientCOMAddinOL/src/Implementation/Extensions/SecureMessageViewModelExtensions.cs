@@ -1,6 +1,5 @@
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Resources;
-using galvadex.Client.SMClient;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Drafts;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using Microsoft.Office.Interop.Outlook;
-using galvadex.Client.COMAddin.OL.Implementation.Base;
 
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Features

@@ -128,7 +128,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Features
                         galvadex.Client.COMAddin.OL.COlUtils.CSmtpRecipients.ResolveRecipients(mailItem, false);
 
                     if (checkDefRespList == null ||
-                        (checkDefRespList.ErrorCode != COlUtils.CSmtpRecipients.EErrorCondition.Success))
+                        (checkDefRespList.ErrorCode != COlUtils.CSmtpRecipients.EErrorCondition.NoError))
                     {
                         logger.Info(
                             $"DoItemSend.ResolveRecipients :: System Error. '{(checkDefRespList == null ? "" : checkDefRespList.ErrorMessage)}'. Defaulting to basic email.");

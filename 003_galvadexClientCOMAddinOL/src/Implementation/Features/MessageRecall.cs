@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using galvadex.client.OL.OutlookToolbar.Wpf;
-using galvadex.Client.COMAddin.OL.Implementation.Base;
-using galvadex.Client.COMAddin.OL.Implementation.Constants;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Recall;

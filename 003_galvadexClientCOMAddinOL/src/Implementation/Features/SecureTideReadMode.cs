@@ -1,12 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using galvadex.Client.COMAddin.OL.Implementation.Base;
-using galvadex.Client.COMAddin.OL.Implementation.Constants;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using Microsoft.Office.Interop.Outlook;
-using OutlookToolbar.Preferences;
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.ViewModels;
 using Exception = System.Exception;

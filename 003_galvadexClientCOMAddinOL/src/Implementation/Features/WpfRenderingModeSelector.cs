@@ -1,7 +1,5 @@
 using System.Windows.Interop;
 using System.Windows.Media;
-using OutlookToolbar.Preferences;
-using OutlookToolbar.Preferences.Helpers;
 using NLog;
 
 

@@ -11,7 +11,6 @@ using torvelia.Client.ToolbarUi.Utilities;
 using torvelia.Client.ToolbarUi.ViewModels;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using galvadex.Client.COMAddin.OL.Implementation.Security;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
 using galvadex.Client.COMAddin.OL.Implementation.SecureMessagingRestClient;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
@@ -253,7 +252,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                 await message.WaitForPrecreate();
 
 
-                var handler = new AttachmentHandler(canWarnUser: true,fileSize: 0);
+                var handler = new AttachmentHandler(true, 0);
                 var client = await message.GetClient();
                 try
                 {

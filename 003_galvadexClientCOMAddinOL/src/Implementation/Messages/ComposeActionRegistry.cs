@@ -74,7 +74,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                 ComposeActionRegistry.binding = binding;
         }
 
-        public static EInspectorAction ToEAction(ComposeAction action)
+        public static EInspectorAction ToEAction(this ComposeAction action)
         {
             switch (action)
             {

@@ -15,7 +15,7 @@ using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using ServiceStack;
 
-namespace galvadex.Client.COMAddin.OL.Implementation.Messages;
+namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
 
 public partial class MessageRetriever {
 
@@ -283,4 +283,5 @@ public partial class MessageRetriever {
             message.SecurePoliciesState = SecureMessageModuleState.Failed;
         }
     }
+}
 }

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using galvadex.Client.COMAddin.OL.Implementation.Bindings;
-using galvadex.Client.COMAddin.OL.Implementation.Cryptography;
 using galvadex.Client.COMAddin.OL.Implementation.ESignature;
-using galvadex.Client.COMAddin.OL.Implementation.Exceptions;
-using galvadex.Client.COMAddin.OL.Implementation.Exceptions.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Reading;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
-using galvadex.Client.COMAddin.OL.Legacy.Extensions;
 using galvadex.Client.COMAddin.OL.Panes;
 using galvadex.Client.COMAddin.OL.Properties;
 using NLog;
@@ -116,7 +112,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                 {
                     // Fragments are wrapped so that the "</head>" replacement below always has a
                     // target.
-                    if (!body.Contains("<html", StringComparison.InvariantCultureIgnoreCase))
+                    if (body.IndexOf("<html", StringComparison.InvariantCultureIgnoreCase) < 0)
                         body = $"<html><head></head><body>{body}</body></html>";
 
                         // Every "</head>" gets the meta tags. Guid.Parse throws if PenGuid is not

@@ -1,15 +1,12 @@
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.ViewModels;
-using galvadex.Client.COMAddin.OL.Implementation.Properties;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NLog;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
-using galvadex.Client.COMAddin.OL.Implementation.Sessions;
 using System.Threading;
-using galvadex.Client.COMAddin.OL.Implementation.Encryption;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using SecureMessaging.Messaging.API.ServiceModel.Utilities;

@@ -71,17 +71,17 @@ namespace galvadex.Client.COMAddin.OL.Implementation.PelleMex
                                      // unlocked content.
                                      foreach (var i in message.Attachments)
                                      {
-                                         PelleMexVMFactory.AssignAttachmentCommands(message, i);
+                                         PelleMexVMFactory.AssignAttachmentCommands(message, i, null);
                                      }
 
                                      foreach (var i in message.ESignatureDocuments)
                                      {
-                                         PelleMexVMFactory.AssignAttachmentCommands(message, i);
+                                         PelleMexVMFactory.AssignAttachmentCommands(message, i, null);
                                      }
 
                                      foreach(var i in message.Folders)
                                      {
-                                         PelleMexVMFactory.AssignAttachmentCommands(message, i);
+                                         PelleMexVMFactory.AssignAttachmentCommands(message, i, null);
                                      }
                                  });
                              });

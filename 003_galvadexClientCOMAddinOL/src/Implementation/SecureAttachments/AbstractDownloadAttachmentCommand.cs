@@ -19,7 +19,7 @@ using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Legacy.Security;
 using galvadex.Client.COMAddin.OL.Legacy.Utils;
 using torvelia.Client.ToolbarUi.ViewModels;
-using torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
+using static torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
 using torvelia.Client.ToolbarUi.Resources;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.SecureAttachments

@@ -1,3 +1,4 @@
+using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using NLog;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
@@ -8,7 +9,6 @@ using System.IO;
 using System.Text;
 using System.Threading.Tasks;
 using torvelia.Client.ToolbarUi.Extensions;
-using galvadex.Client.COMAddin.OL.Legacy.Security;
 using ServiceStack;
 using RestSharp;
 using torvelia.Client.ToolbarUi;

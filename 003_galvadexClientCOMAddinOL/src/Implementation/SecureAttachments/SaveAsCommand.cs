@@ -2,7 +2,7 @@ using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Torvelia.Platform;
 using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.ViewModels;
-using torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
+using static torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using Microsoft.Win32;
 using NLog;

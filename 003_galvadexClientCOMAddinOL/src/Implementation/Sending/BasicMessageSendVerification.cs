@@ -10,7 +10,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Activations;
 using galvadex.Client.COMAddin.OL.Implementation.AddressResolution;
 using galvadex.Client.COMAddin.OL.Implementation.Async;
-using galvadex.Client.Common;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Office.Interop.Outlook;
 using NLog;
@@ -35,7 +34,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using UserAndKeys = SecureMessaging.API.ServiceModel.UserAndKeys;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Sending
 {

@@ -83,7 +83,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                     // Opening the signature designer first completes the confirmation with false,
                     // so the send stops while the user edits the document.
                     composite.Add(new SimpleCommand(() => source.SetResult(false)));
-                    composite.Add(new EsigDesignCommand(message, doc));
+                    composite.Add(new EsigDesignCommand(message, doc, null));
                     attachment.EsigDesignCommand = composite;
                 }
 

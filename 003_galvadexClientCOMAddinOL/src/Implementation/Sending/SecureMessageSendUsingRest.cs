@@ -44,6 +44,8 @@ using Exception = System.Exception;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Sending
 {
+    using SecureMessagingRestClient = SecMsg.ClientLib.SecureMessagingRestClient;
+
     public static class SecureMessageSendUsingRest
     {
         private static readonly NLog.Logger logger = LogManager.GetCurrentClassLogger();

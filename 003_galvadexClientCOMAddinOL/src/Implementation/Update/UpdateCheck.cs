@@ -111,7 +111,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Update
                     // The caller's client is reused when one is given. Otherwise a client is taken
                     // from the binding's session with auto-login, so this step may sign the user
                     // in.
-                    client ??= await session.GetClient(autoLogin: true);
+                    client ??= await session.GetClient(true);
                     var serviceSettings = await client.ExecuteTaskAsync(new GetServiceSettings(), RestSharp.Method.GET, cancellationToken: token);
                     settingsResp = serviceSettings?.Response;
                     currentVersion = settingsResp?.CurrentToolbarVersion;

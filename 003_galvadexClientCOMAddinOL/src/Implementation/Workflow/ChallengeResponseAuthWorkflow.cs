@@ -1,8 +1,6 @@
 using torvelia.Client.ToolbarUi.Dialogs.WPF;
 using torvelia.Client.ToolbarUi.Extensions;
 using torvelia.Client.ToolbarUi.ViewModels;
-using galvadex.Client.COMAddin.OL.Legacy.UI;
-using galvadex.Client.COMAddin.OL.Legacy.UI.Invokes;
 using System.Windows;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Workflow

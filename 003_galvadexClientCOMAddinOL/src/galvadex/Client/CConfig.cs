@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using NLog;
 using galvadex.Client.COMAddin;
 using galvadex.Client.COMAddin.OL;
-using galvadex.Client.COMAddin.OL.Implementation.Events.Args;
 using galvadex.Client.COMAddin.OL.Implementation.Features;
 using galvadex.Client.COMAddin.OL.Implementation.SecureMessagingRestClient;
 using galvadex.Client.COMAddin.OL.Legacy;
@@ -19,7 +18,6 @@ using galvadex.Client.COMAddin.OL.ViewModels;
 using galvadex.Client.Dialogs;
 using SecMsg.ClientLib;
 using System.Linq;
-using galvadex.Client.COMAddin.OL.Legacy.Controls.Wpf;
 using SecMsg.ClientLib.Utilities;
 using SecureMessaging.Common.Serialization;
 

@@ -10,7 +10,7 @@ namespace SecMsg.ClientLib.Extensions
         /// rejected even though Enum.Parse would accept it. Null or empty input yields default(T)
         /// and false.
         /// </summary>
-        public static bool EnumTryParse<T>(string input, out T theEnum)
+        public static bool EnumTryParse<T>(this string input, out T theEnum)
         {
             if (!string.IsNullOrEmpty(input))
             {
@@ -41,7 +41,7 @@ namespace SecMsg.ClientLib.Extensions
         /// <summary>
         /// Unparsable text silently becomes default(T), normally the enum's zero value.
         /// </summary>
-        public static T Convert<T>(string text)
+        public static T Convert<T>(this string text)
         {
             T status;
             EnumTryParse(text, out status);

@@ -12,14 +12,10 @@ using galvadex.Client.COMAddin.OL;
 using galvadex.Client.COMAddin.OL.Implementation.AddressResolution;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
-using galvadex.Client.COMAddin.OL.Implementation.Views;
-using galvadex.Client.COMAddin.OL.Implementation.Views.MainWindow.Logic;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Legacy.Messaging;
 using galvadex.Client.COMAddin.OL.Legacy.Security;
 using galvadex.Client.COMAddin.OL.Legacy.Utils;
-using galvadex.Client.COMAddin.OL.Properties;
-using galvadex.Client.COMAddin.OL.PropertyLibrary;
 using Microsoft.Office.Interop.Outlook;
 using torvelia.Client.ToolbarUi.Resources;
 using NLog;
@@ -31,7 +27,6 @@ using Exception = System.Exception;
 using Attachment = Microsoft.Office.Interop.Outlook.Attachment;
 using Attachments = Microsoft.Office.Interop.Outlook.Attachments;
 using galvadex.Client.COMAddin.OL.Implementation;
-using galvadex.Client.COMAddin.OL.Implementation.HostIntegrationAdapters;
 using Microsoft.Office.Core;
 
 namespace galvadex.Client.COMAddin
