@@ -31,7 +31,6 @@ using SecMsg.ClientLib.Utilities;
 using Exception = System.Exception;
 using EventArgs = System.EventArgs;
 using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.Ribbon;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.ViewModels;
 using Fasterflect;

@@ -1,7 +1,4 @@
-using AddinExpress.ExpressApp.Interfaces;
 using torvelia.Client.ToolbarUi;
-using torvelia.Client.ToolbarUi.Dialogs.Extensions;
-using torvelia.Client.ToolbarUi.Models;
 using torvelia.Client.ToolbarUi.Views.ContentViews.Pages;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
@@ -23,7 +20,6 @@ using ImpromptuInterface;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 using SecureMessaging.Messaging.API.ServiceModel;
-using RestSharp.Contrib;
 using Application = Microsoft.Office.Interop.Outlook.Application;
 using Exception = System.Exception;
 using SecMsg.ClientLib.Models;

@@ -16,11 +16,9 @@ namespace galvadex.Client.COMAddin.OL
 	using AddinExpress.MSO;
 	using AddinExpress.OL;
 	using AddinExpress.Extensions;
-	using AddinExpress.MdiChild.OL;
 	using torvelia.Client.ToolbarUi;
 	using torvelia.Client.ToolbarUi.Dialogs.WPF;
 	using torvelia.Client.ToolbarUi.Resources;
-	using torvelia.Client.ToolbarUi.Resources.William;
 	using galvadex.Client.COMAddin.OL.Dialogs;
 	using galvadex.Client.COMAddin.OL.Dialogs.WPF;
 	using galvadex.Client.COMAddin.OL.Implementation;
@@ -34,18 +32,13 @@ namespace galvadex.Client.COMAddin.OL
 	using galvadex.Client.COMAddin.OL.Implementation.Workflow;
 	using galvadex.client.OL.OutlookToolbar;
 	using galvadex.client.OL.OutlookToolbar.Wpf;
-	using galvadex.client.OL.OutlookToolbar.Wpf.Mail;
 	using Infralution.Localization.Wpf;
 	using Microsoft.Win32;
 	using NLog;
 	using SecMsg.ClientLib;
 	using SecMsg.ClientLib.Models;
-	using SecMsg.ClientLib.Structures;
 	using SecMsg.ClientLib.Utilities;
 	using SecMsg.Common.ErrorCodes;
-	using SecMsg.Serialization;
-	using SecureMessaging.Messaging.API.ServiceModel.Background;
-	using SecureMessaging.Messaging.API.ServiceModel.Business;
 	using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 	using DispatcherPriority = System.Windows.Threading.DispatcherPriority;
 	using Exception = System.Exception;
@@ -504,7 +497,7 @@ namespace galvadex.Client.COMAddin.OL
 				var binding = SecureAccountBinding.Default;
 				// The MFA URL comes from the ribbon control's context. As with the account
 				// buttons, the load runs in the background without being awaited.
-				_ = Task.Run(async () => await binding.LoadMfaTokenIntoWebStore(control.Context, WebStore));
+				_ = Task.Run(async () => await binding.LoadMfaTokenIntoWebStore(control.Context as string, WebStore));
 			}
 			performanceLogging.WriteLog(new MethodsPerformanceLogModel { MethodName = MethodBase.GetCurrentMethod().Name, MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName });
 		}

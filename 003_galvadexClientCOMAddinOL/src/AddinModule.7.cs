@@ -16,11 +16,7 @@ namespace galvadex.Client.COMAddin.OL
 	using galvadex.Client.COMAddin.OL.Implementation.Messages;
 	using NLog;
 	using SecMsg.ClientLib;
-	using SecMsg.ClientLib.Messaging;
 	using SecMsg.Common;
-	using SecMsg.Common.Globalization;
-	using SecMsg.Common.Login.Participants;
-	using SecMsg.Common.LoginInformationManagement;
 	using Microsoft.Office.Interop.Outlook;
 	using Application = Microsoft.Office.Interop.Outlook.Application;
 	using Exception = System.Exception;
@@ -35,26 +31,15 @@ namespace galvadex.Client.COMAddin.OL
 	using Fasterflect;
 	using Infralution.Localization.Wpf;
 	using Newtonsoft.Json;
-	using SecMsg.ClientLib.iprove;
 	using SecMsg.ClientLib.Models;
-	using SecMsg.ClientLib.Models.Dtos;
-	using SecMsg.ClientLib.ServiceApi;
 	using SecMsg.ClientLib.Utilities;
-	using SecMsg.Serialization;
 	using Client.COMAddin.OL.Implementation.Models;
-	using SecMsg.ClientLib.Dto;
-	using SecMsg.ClientLib.HelperExtensions;
-	using SecMsg.ClientLib.Services;
-	using SecMsg.Common.ConversationExport;
 	using TextBox = System.Windows.Controls.TextBox;
 	using System.Net.NetworkInformation;
 	using Microsoft.ApplicationInsights;
 	using Microsoft.ApplicationInsights.DataContracts;
 	using Microsoft.ApplicationInsights.Extensibility;
-	using Microsoft.WindowsAPICodePack.Shell;
-	using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
     using System.Web;
-    using DataFormats = Microsoft.Office.Interop.Outlook.DataFormats;
     using File = System.IO.File;
     using Microsoft.Win32;
 

@@ -11,14 +11,12 @@ using NLog.Targets;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System.Linq;
-using torvelia.Client.Mfa;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using System.Windows;
 using torvelia.Client.ToolbarUi.Dialogs.WPF;
 using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using System.Reflection;
-using ServiceStack.Mq;
 using System.Windows.Forms;
 using SecMsg.ClientLib.Models;
 // Do not remove the special comments "//~~["
@@ -28,7 +26,6 @@ using System.Windows.Resources;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Collections;
-using torvelia.Client.SimpleIntegratedApp.Windows;
 using galvadex.Client.COMAddin.OL.Implementation.Activations;
 //~~]
 namespace galvadex.Client.COMAddin.OL

@@ -30,7 +30,6 @@ using torvelia.Client.ToolbarUi.Resources;
 using Microsoft.Office.Interop.Outlook;
 using SecMsg.ClientLib;
 using SecMsg.ClientLib.Extensions;
-using SecureMessaging.Client.Extensions;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecureMessaging.Messaging.API.ServiceModel.Services;

@@ -64,7 +64,7 @@ namespace galvadex.Client.COMAddin.OL
         {
             switch (eFormat)
             {
-                case EMail2Format.mfHTML:
+                case EMail2Format.mfHtml:
                     return OlBodyFormat.olFormatHTML;
                 case EMail2Format.mfText:
                     return OlBodyFormat.olFormatPlain;

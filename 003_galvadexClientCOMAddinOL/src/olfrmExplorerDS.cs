@@ -84,7 +84,7 @@ namespace galvadex.Client.COMAddin.OL
                                 implementation.SetCurrentItem(
                                     container.Add(
                                         COlUIHandler.GetExplorerSelectedItem(ExplorerObj as _Explorer) as MailItem,
-                                        nameof(Implementation)), explorerID: 0);
+                                        nameof(Implementation)));
                             implementation.GetFolderFunc = GetFolder;
                             implementation.AfterRefresh += (object sender, EventArgs args) => { DoSelectionChange(); };
                             var ctrl = implementation as Control;
@@ -119,8 +119,7 @@ namespace galvadex.Client.COMAddin.OL
                 {
                     implementation.SetCurrentItem(
                         container.Add(
-                            COlUIHandler.GetExplorerSelectedItem(ExplorerObj as _Explorer) as MailItem),
-                        explorerID: 0);
+                            COlUIHandler.GetExplorerSelectedItem(ExplorerObj as _Explorer) as MailItem));
                 };
                 implementation.GetFolderFunc = GetFolder;
                 // This handler is added on every set, so assigning the same instance twice calls

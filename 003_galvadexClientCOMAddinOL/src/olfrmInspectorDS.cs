@@ -20,7 +20,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
-using DevComponents.DotNetBar.Controls;
 
 namespace galvadex.Client.COMAddin.OL
 {

@@ -51,6 +51,23 @@ namespace Fasterflect
             return type.GetProperty(name, Flags.AllMembers);
         }
 
+        /// <summary>
+        /// Sets the named property when the object has a writable one the value fits; false
+        /// otherwise.
+        /// </summary>
+        public static bool TrySetPropertyValue(this object obj, string name, object value)
+        {
+            var property = obj.GetType().GetProperty(name, Flags.AllMembers);
+            if (property == null || !property.CanWrite)
+                return false;
+            if (value != null && !property.PropertyType.IsInstanceOfType(value))
+                return false;
+            if (value == null && property.PropertyType.IsValueType && Nullable.GetUnderlyingType(property.PropertyType) == null)
+                return false;
+            property.SetValue(obj, value, null);
+            return true;
+        }
+
         /// <summary>The type of a field, property, event or method's return; a type gives itself.</summary>
         public static Type Type(this MemberInfo member)
         {

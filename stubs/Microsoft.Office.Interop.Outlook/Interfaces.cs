@@ -69,6 +69,17 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _Account
     {
         string SmtpAddress { get; }
+        Store DeliveryStore { get; }
+    }
+
+    /// <summary>A send/receive group; the add-in only keeps and releases one.</summary>
+    public interface SyncObject
+    {
+    }
+
+    public interface Store
+    {
+        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
     }
 
     public interface Account : _Account
@@ -113,6 +124,7 @@ namespace Microsoft.Office.Interop.Outlook
         Items Items { get; }
         string Name { get; }
         object Parent { get; }
+        Store Store { get; }
         string StoreID { get; }
     }
 

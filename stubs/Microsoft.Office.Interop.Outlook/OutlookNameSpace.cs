@@ -93,7 +93,7 @@ namespace Microsoft.Office.Interop.Outlook
             {
                 entry = FindEntryBySmtp(smtpAddress) ?? AddEntry(name, smtpAddress, "SMTP", smtpAddress);
             }
-            var account = new OutlookAccount(smtpAddress, name, exchange, entry);
+            var account = new OutlookAccount(smtpAddress, name, exchange, entry) { DeliveryStore = Store };
             accounts.List.Add(account);
             return account;
         }
@@ -205,6 +205,9 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public string SmtpAddress { get; private set; }
+
+        /// <summary>The store the account's mail is delivered to: the profile's one store.</summary>
+        public Store DeliveryStore { get; internal set; }
 
         public string DisplayName { get; private set; }
 

@@ -30,7 +30,7 @@ namespace Microsoft.Office.Interop.Outlook
     /// ("\\DisplayName", what Outlook shows) holding the default folders. Attachments of its items are
     /// files in AttachmentDirectory.
     /// </summary>
-    public class OutlookStore
+    public class OutlookStore : Store
     {
         private readonly Dictionary<OlDefaultFolders, OutlookFolder> defaultFolders = new Dictionary<OlDefaultFolders, OutlookFolder>();
 
@@ -67,6 +67,11 @@ namespace Microsoft.Office.Interop.Outlook
         internal OutlookNameSpace NameSpace { get; private set; }
 
         internal NamedPropertyMap NamedProperties { get; private set; }
+
+        MAPIFolder Store.GetDefaultFolder(OlDefaultFolders FolderType)
+        {
+            return GetDefaultFolder(FolderType);
+        }
 
         public OutlookFolder GetDefaultFolder(OlDefaultFolders folderType)
         {
@@ -191,6 +196,11 @@ namespace Microsoft.Office.Interop.Outlook
         }
 
         public OutlookStore Store { get; private set; }
+
+        Store MAPIFolder.Store
+        {
+            get { return Store; }
+        }
 
         internal OutlookFolder ParentFolder { get; private set; }
 

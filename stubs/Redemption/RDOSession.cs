@@ -146,6 +146,18 @@ namespace Redemption
             return string.Equals(EntryID1, EntryID2, StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>The folder at a path such as "\\Mailbox\Sent Items"; null when there is none.</summary>
+        public RDOFolder2 GetFolderFromPath(string Path)
+        {
+            var folder = LoggedOnSession.GetFolderFromPath(Path) as OutlookFolder;
+            return folder == null ? null : new RDOFolder2(this, folder);
+        }
+
+        public RDOFolder2 GetDefaultFolder(rdoDefaultFolders FolderType)
+        {
+            return new RDOFolder2(this, LoggedOnSession.Store.GetDefaultFolder((OlDefaultFolders)(int)FolderType));
+        }
+
         public RDOMail GetMessageFromID(string EntryIDMessage, [Optional] object EntryIDStore, [Optional] object Flags)
         {
             return new RDOMail(this, (OutlookMailItem)LoggedOnSession.GetItemFromID(EntryIDMessage));

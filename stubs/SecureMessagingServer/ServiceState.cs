@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
+using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 
 namespace SecureMessagingServer
@@ -85,6 +86,7 @@ namespace SecureMessagingServer
             ServiceSettings = new GetServiceSettingsResponse
             {
                 ServiceName = "Secure Messaging",
+                ProductType = ProductTypeEnum.EmailMessagePrivacy,
                 DefaultSecureSettings = new DefaultSecureSettings { DefaultSecure = "Disabled" }
             };
             // Every feature is listed, switched off until a setting switches it on.

@@ -177,7 +177,7 @@ namespace galvadex.Client.COMAddin.OL.Dialogs
         /// anything when the UI is not ready or the dialog fails to open with
         /// InvalidOperationException.
         /// </summary>
-        public static DialogResult ShowMessage(string sMsg, string sTitle, EMail2MsgBoxType e2MsgBoxType, string sLink, string sLinkText)
+        public static DialogResult ShowMessage(string sMsg, string sTitle, EMail2MsgBoxType e2MsgBoxType, string sLink = null, string sLinkText = null)
         {
             var result = DialogResult.Cancel;
             // The progress form is hidden while the modal is up, so it cannot cover or block the

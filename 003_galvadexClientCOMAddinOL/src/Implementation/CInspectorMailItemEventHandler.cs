@@ -4,7 +4,7 @@ using Microsoft.Office.Interop.Outlook;
 
 namespace galvadex.Client.COMAddin.OL.Implementation
 {
-	public class CInspectorMailItemEventHandler : CMailItemEvents
+	public partial class CInspectorMailItemEventHandler : CMailItemEvents
 	{
 		private Inspector _inspector;
 		public Inspector Inspector

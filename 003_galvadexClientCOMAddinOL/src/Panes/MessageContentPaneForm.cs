@@ -170,6 +170,11 @@ namespace galvadex.Client.COMAddin.OL.Panes
         /// The value Pop leaves in the local is copied back to the caller afterwards. If there is
         /// no current page, page comes back unchanged.
         /// </summary>
+        public void Pop()
+        {
+            PopInternal(() => contentViewPanel1.Pop());
+        }
+
         public void Pop(ref System.Windows.FrameworkElement page)
         {
             System.Windows.FrameworkElement tempPage = page; 

@@ -38,7 +38,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Legacy.Messaging;
-using galvadex.Client.COMAddin.OL.Resources;
 using galvadex.Client.COMAddin.OL.ViewModels;
 using NLog;
 using galvadex.client.OL.OutlookToolbar.Wpf;
@@ -862,7 +861,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                     message = PelleMexVMFactory.Create(this, false);
                     var mailItemHolder = RcwHolderFactory.Create<_MailItem>();
                     mailItemHolder.SetValue(mailItem);
-                    message.SetItem(mailItemHolder);
+                    message.SetItem<RcwHolder<_MailItem>, _MailItem>(mailItemHolder);
                 }
 
                 token.ThrowIfCancellationRequested();

@@ -8,20 +8,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using galvadex.Client.COMAddin.OL.Dialogs;
-using galvadex.Client.COMAddin.OL.Helpers;
+using galvadex.Client.COMAddin.OL.Notifications;
 using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
-using galvadex.Client.COMAddin.OL.Implementation.Pen;
 using galvadex.Client.COMAddin.OL.Implementation.Workflow;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Legacy.svcData;
-using galvadex.Client.COMAddin.OL.Notifications;
 using galvadex.Client.COMAddin.OL.Properties;
 using NLog;
 using torvelia.Client.ToolbarUi.Resources;
-using galvadex.Client.COMAddin.OL.Implementation.MailQueue;
 
 namespace galvadex.Client.COMAddin.OL.Toolbars
 {

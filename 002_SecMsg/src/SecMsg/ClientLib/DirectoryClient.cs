@@ -107,6 +107,22 @@ namespace SecMsg.ClientLib
         }
 
         /// <summary>
+        /// How the user signs in to the portal. Null when the directory answered with an error, so
+        /// the question stays open; an empty Results means no single sign-on.
+        /// </summary>
+        public async Task<PublicGetSsoUserResponse> GetSsoUser(Guid portalGuid, string emailAddress, CancellationToken token = default, bool bypassCache = false)
+        {
+            var response = (await ExecuteTaskAsync(new PublicGetSsoUser { ServiceGuid = portalGuid, EmailAddress = emailAddress }, token, bypassCache)).Item2;
+            if (response == null || !string.IsNullOrEmpty(response.ResponseStatus?.ErrorCode))
+            {
+                logger.Info($"No SSO answer for {emailAddress} on portal {portalGuid}: {response?.ResponseStatus?.ErrorCode} {response?.ResponseStatus?.Message}");
+                return null;
+            }
+
+            return response;
+        }
+
+        /// <summary>
         /// Sends a directory request. An error answer comes back as the response with its
         /// ResponseStatus set; a failed connection throws SecureMessagingClientException.
         /// </summary>

@@ -404,7 +404,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
                             close();
                         });
                         dvm.UserHeaderVisibility = Visibility.Visible;
-                    });
+                    }, CancellationToken.None);
 
                 }
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using torvelia.Client.ToolbarUi;
-using torvelia.Client.ToolbarUi.Preferences;
 using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.Utilities;
 using galvadex.Client.COMAddin.OL.Implementation.Activations;
@@ -29,7 +28,7 @@ using Recipient = Microsoft.Office.Interop.Outlook.Recipient;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
 {
-    public class SecureAccountBinding : IAccountBinding
+    public partial class SecureAccountBinding : IAccountBinding
     {
         private string _portalUser;
         private string _sessionToken;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using SecureMessaging.API.ServiceModel;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using NLog;
-using SecMsg.Serialization;
 using Fasterflect;
 using SecMsg.ClientLib;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;

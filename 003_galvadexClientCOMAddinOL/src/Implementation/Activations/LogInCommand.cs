@@ -5,7 +5,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using SecMsg.ClientLib;
-using SecMsg.ClientLib.Business;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using NLog;
 using Outlook = Microsoft.Office.Interop.Outlook;

@@ -11,7 +11,6 @@ using galvadex.client.OL.OutlookToolbar.Wpf;
 using NLog;
 using SecMsg.Common.ErrorCodes;
 using SecMsg.ClientLib;
-using SecMsg.ClientLib.Exceptions;
 using SecMsg.ClientLib.Utilities;
 using SecMsg.Common;
 using SecureMessaging.Messaging.API.ServiceModel.Services;

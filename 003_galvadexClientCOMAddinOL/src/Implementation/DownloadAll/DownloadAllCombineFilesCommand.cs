@@ -1,8 +1,7 @@
 using NLog;
-using SecureMessaging.Client.Messaging.Utilities;
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Resources;
-using torvelia.Client.ToolbarUi.Services;
+using Resources = torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.ViewModels;
 using SecMsg.ClientLib;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
@@ -18,8 +17,6 @@ using galvadex.client.OL.OutlookToolbar.Wpf;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using SecureMessaging.Client.Extensions;
-using torvelia.Client.ToolbarUi.Settings;
 using galvadex.Client.COMAddin.OL;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Legacy;
@@ -44,7 +41,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
             _downloadAllAttachmentType = downloadAllAttachmentTypeEnum;
             // This value is only read again through GetDownloadAllAttachment, which repeats the
             // same choice.
-            _downloadAllAttachment = downloadAllAttachmentTypeEnum == DownloadAllAttachmentTypeEnum.Approve ? message.DownloadAllDocForApproval : message.DownloadAllSecureFile;
+            _downloadAllAttachment = downloadAllAttachmentTypeEnum == DownloadAllAttachmentTypeEnum.Documents ? message.DownloadAllDocForApproval : message.DownloadAllSecureFile;
             _message = message;
         }
 
@@ -104,7 +101,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
 
                     // The guid is stored before polling starts, so a later click resumes this zip
                     // through the branch above instead of starting a new one.
-                    if (_downloadAllAttachmentType == DownloadAllAttachmentTypeEnum.Approve)
+                    if (_downloadAllAttachmentType == DownloadAllAttachmentTypeEnum.Documents)
                     {
                         _message.DownloadAllDocForApproval.DownloadAllZipFileGuid = downloadAllGuid;
                     }
@@ -133,7 +130,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
         /// </summary>
         private DownloadAllAttachment GetDownloadAllAttachment()
         {
-            return _downloadAllAttachmentType == DownloadAllAttachmentTypeEnum.Approve ? _message.DownloadAllDocForApproval : _message.DownloadAllSecureFile;
+            return _downloadAllAttachmentType == DownloadAllAttachmentTypeEnum.Documents ? _message.DownloadAllDocForApproval : _message.DownloadAllSecureFile;
         }
 
 

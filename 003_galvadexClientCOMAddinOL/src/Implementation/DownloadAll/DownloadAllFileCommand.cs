@@ -128,9 +128,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
 
         private DownloadAllAttachment GetDownloadAllAttachment()
         {
-            // DownloadAllDocForApproval is used only for DocForApproval; every other attachment
+            // DownloadAllDocForApproval is used only for Documents; every other attachment
             // type, including any added later, falls back to DownloadAllSecureFile.
-            return _downloadAllAttachmentType != DownloadAllAttachmentTypeEnum.DocForApproval
+            return _downloadAllAttachmentType != DownloadAllAttachmentTypeEnum.Documents
                 ? _message.DownloadAllSecureFile
                 : _message.DownloadAllDocForApproval;
         }

@@ -110,7 +110,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
             // surfaces as an AlreadySent error.
             if (draft.Status.EnumEquals(MessageStatusEnum.Sent))
             {
-                throw new SecureMessagingServicesException(new ResponseStatus(((int)ToolbarErrorCodes.AlreadySent).ToString("D"),
+                throw new SecureMessagingServicesException(new ServiceStack.ResponseStatus(((int)ToolbarErrorCodes.AlreadySent).ToString("D"),
                     $"Message {message.NewMessageDetails.MessageGuid} was already sent."));
             }
 

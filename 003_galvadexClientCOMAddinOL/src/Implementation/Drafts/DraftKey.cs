@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using NLog;
 using SecMsg.ClientLib;
 using SecMsg.ClientLib.Utilities;
-using SecMsg.Common.Util;
 using System;
 using System.Linq;
 using OlApi = Microsoft.Office.Interop.Outlook;

@@ -159,7 +159,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                                            .ToList();
             // Commands are assigned before the documents are inserted, so every item already has
             // its actions when it appears on the slip.
-            newAttachments.ForEach(doc => PelleMexVMFactory.AssignAttachmentCommands(message, doc));
+            newAttachments.ForEach(doc => PelleMexVMFactory.AssignAttachmentCommands(message, doc, null));
             // Each document is inserted at index 0, so the batch appears in reverse selection
             // order above existing documents.
             newAttachments.ForEach(na => message.ESignatureDocuments.Insert(0, na));

@@ -29,7 +29,6 @@ using SecMsg.ClientLib;
 using System.IO.Packaging;
 using Microsoft.Win32;
 using RestSharp;
-using SecMsg.Serialization;
 using CAttachment = torvelia.Client.ToolbarUi.MailAttachment;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.ESignature

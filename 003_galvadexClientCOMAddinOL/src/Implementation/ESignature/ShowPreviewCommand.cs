@@ -93,7 +93,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                     ReviewAndSignForm.ShowModal(uri, cacheId, Path.GetFileName(vm.FullPath), (vm as ESignatureAttachmentViewModel)?.IsSigned, onEsigSigned: async () =>
                     {
                         logger.Debug("Document signed");
-                        var response = await sigUpdater.UpdateSignatures(client, this.vm.AttachmentGuid);
+                        var response = await sigUpdater.UpdateSignatures(client, this.vm.AttachmentGuid, System.Threading.CancellationToken.None);
                         // No response means the signatures could not be refreshed, so the slip is
                         // left unchanged.
                         if (response.Response == null)

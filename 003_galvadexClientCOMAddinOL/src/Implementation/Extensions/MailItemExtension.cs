@@ -13,6 +13,7 @@ using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Legacy.Messaging;
 using Exception = System.Exception;
+using RdoPropType = Redemption.RdoPropType;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
 {
@@ -425,7 +426,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
         /// Matches are performed against the attachment FileName.
         /// Returns a list of the filenames of the removed attachments.
         /// </summary>
-        public static IEnumerable<string> RemoveAttachments(this _MailItem mailItem, string excludingRegex)
+        public static IEnumerable<string> RemoveAttachments(this _MailItem mailItem, string excludingRegex = null)
         {
             Regex exRegex = null;
             if (excludingRegex != null)
@@ -1331,7 +1332,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                     return resolver.Resolve(sender.Address);
                 }
 
-                return new ResolvedAddress(sender.Address, sender.SMTPAddress, sender.Alias)
+                return new ResolvedAddress(sender.Address, sender.SMTPAddress, new[] { sender.Alias })
                 {
                     EntryId = rdoMail.SenderEntryID,
                 };
@@ -1426,7 +1427,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                     return new ResolvedAddress(
                         recipient.Address,
                         recipient.SMTPAddress,
-                        address.Alias)
+                        new[] { address.Alias })
                     {
                         EntryId = recipient.EntryID,
                     };

@@ -81,7 +81,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
         encoding.CreateOrModifyChild("enc-msgDetails", msgDetails =>
         {
             msgDetails.SetValue("str-from", participant.EmailAddress);
-            msgDetails.SetValue("str-format", message.Details.BodyFormat == MessageBodyFormatEnum.Html ? EMail2Format.HTML.GetEnumDescription() : EMail2Format.Text.GetEnumDescription());
+            msgDetails.SetValue("str-format", message.Details.BodyFormat == MessageBodyFormatEnum.Html ? EMail2Format.mfHtml.GetEnumDescription() : EMail2Format.mfText.GetEnumDescription());
         });
         deSt = CCryptoEngine.EncryptBase(encoding.Encode());
 
@@ -362,9 +362,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                     ToolbarMessage.ShowMessage(
                         SecMsgResources.Instance["*" + SecMsgResourceKey.Pellemex.ATTACHMENTS_SECURE_EMAIL_DISABLE.MESSAGE].Replace("{size}", ex.Message),
                         SecMsgResources.Instance[SecMsgResourceKey.Pellemex.ATTACHMENTS_SECURE_EMAIL_DISABLE.TITLE],
-                        EMail2MsgBoxType.e2mOK,
-                        buttonTrue: null,
-                        buttonFalse: null
+                        EMail2MsgBoxType.e2mOK
                     );
                 }
                 catch(Exception ex)

@@ -1,11 +1,8 @@
 using torvelia.Client.ToolbarUi;
-using torvelia.Client.ToolbarUi.Services;
 using galvadex.Client.COMAddin.OL.Dialogs;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
-using galvadex.client.OL.OutlookToolbar.TransformATL;
-using galvadex.client.OL.OutlookToolbar.Utilities;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Office.Interop.Outlook;
 using NLog;

@@ -129,7 +129,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             SecureMessagingClientResult<GetServicePublicSettingsResponse> servicePublicSettingsResponse = await client.ExecuteTaskAsync(
                 new GetServicePublicSettings(),
                 token: token,
-                forceRefresh: true);
+                bypassCache: true);
 
             message.CanUseDownloadAll = FeatureFlagUtils.IsFeatureFlagEnabled(servicePublicSettingsResponse?.Response?.FeatureFlags, FeatureFlagEnum.ConsumerDownloadAllAttachments);
             if (message.CanUseDownloadAll) {

@@ -27,7 +27,6 @@ using SecureMessaging.Messaging.API.ServiceModel.Services;
 using Microsoft.Office.Interop.Outlook;
 using MailItem = Microsoft.Office.Interop.Outlook.MailItem;
 using ServiceStack;
-using ServiceStack.Text;
 using torvelia.Client.ToolbarUi;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.DataContracts;

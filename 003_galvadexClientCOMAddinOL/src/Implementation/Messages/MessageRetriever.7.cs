@@ -9,10 +9,9 @@ using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using System.Threading;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
-using SecureMessaging.Messaging.API.ServiceModel.Utilities;
 using Microsoft.ApplicationInsights;
-using SecureMessaging.Crypto;
 using SecMsg.ClientLib;
+using SecMsg.ClientLib.Utilities;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using Newtonsoft.Json;
@@ -20,7 +19,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using SecureMessaging.Messaging.API.ServiceModel;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
-using torvelia.Client.COMAddin.OL.Implementation.Utilities;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 {
@@ -49,7 +47,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
         /// the UI thread. The section is disabled when the attachments are null, the settings are
         /// missing, or e-signatures are not enabled.
         /// </summary>
-        private async System.Threading.Tasks.Task PopulateEsigsAsync(OutlookTransaction transaction, IEnumerable<AttachmentSummary> esigs,
+        private async System.Threading.Tasks.Task PopulateEsigsAsync(SecureMessagingTransaction<OutlookTransaction> transaction, IEnumerable<AttachmentSummary> esigs,
             SecureMessageViewModel message, SecureMessagingClientResult<GetServiceSettingsResponse> settings, GetMessageResponse gmr, CancellationToken token)
         {
             OutlookTransaction.Continue(transaction);
@@ -89,7 +87,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
         /// <summary>
         /// The folders argument is only checked for null. The folder content comes from gmr.
         /// </summary>
-        private async Task PopulateFoldersAsync(OutlookTransaction transaction, IEnumerable<AttachmentSummary> folders,
+        private async Task PopulateFoldersAsync(SecureMessagingTransaction<OutlookTransaction> transaction, IEnumerable<AttachmentSummary> folders,
             SecureMessageViewModel message, SecureMessagingClientResult<GetServiceSettingsResponse> settings, GetMessageResponse gmr)
         {
             OutlookTransaction.Continue(transaction);
@@ -252,7 +250,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                     // The status is only ever set to EXPIRED here. It is not reset when the
                     // message is not expired.
                     if (message.IsExpired)
-                        message.TrackingInfo.StatusEnum = MessageStatusEnum.EXPIRED;
+                        message.TrackingInfo.StatusEnum = MessageStatusEnum.Expired;
                 }
 
                 return result;

@@ -19,6 +19,7 @@ using System.Windows.Media;
 using NLog;
 using ServiceStack;
 using SecureMessaging.Messaging.API.ServiceModel.Requests.Messages;
+using Action = SecureMessaging.Messaging.API.ServiceModel.Requests.Messages.Action;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 {
@@ -131,7 +132,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
             {
                 // A missing error code counts as 0. Only error code 79 is turned into a status
                 // notice, and every other service error is rethrown unchanged.
-                if (int.Parse(ex?.Response?.ResponseStatus?.ErrorCode ?? "0") == 79)
+                if (int.Parse(ex?.Response?.ErrorCode ?? "0") == 79)
                 {
                     return HandleRetrieveMessageStatus(ex.GetResponse<GetMessageResponse>(), message, ex);
                 }
@@ -380,7 +381,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
             // Only attachments of the e-signature type are queried. Each request bypasses the
             // cache so signature results are current.
             var esigs = ((MessageSummary)getMessageResponse).Attachments.Where(a =>
-                a.Type.EnumEquals(AttachmentTypeEnum.Esignature));
+                a.Type.EnumEquals(AttachmentTypeEnum.ESignature));
 
             var responses = await Task.WhenAll(esigs.Select(a =>
                 client.ExecuteTaskAsync<GetSignaturesResponse>(new GetSignatures() { AttachmentGuid = a.Guid },

@@ -116,7 +116,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 				var deadline = new CancellationTokenSource(TimeSpan.FromMilliseconds(30 * 1000)).Token;
 				var linkedCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(message.Token, deadline);
 				var cancellationToken = linkedCancellationTokenSource.Token;
-				CheckAttachmentZipStatusResponse statusResponse = null;
+				SecureMessagingClientResult<CheckAttachmentZipStatusResponse> statusResponse = null;
 				// Polls every 500 ms until the server reports 100 percent; a null response or any
 				// other percentage just keeps looping until the deadline fires.
 				while (true)

@@ -1,5 +1,6 @@
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Extensions;
+using SecMsg.ClientLib.Extensions;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;

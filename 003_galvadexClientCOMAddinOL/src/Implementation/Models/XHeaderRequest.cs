@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
-using torvelia.Client.ToolbarUi.WinForms;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Models
 {

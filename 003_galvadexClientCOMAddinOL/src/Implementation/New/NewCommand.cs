@@ -10,7 +10,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Features;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
-using SecureMessaging.Messaging.API.ServiceModel.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +22,6 @@ using galvadex.Client.COMAddin.OL.Implementation.ESignature;
 using galvadex.Client.COMAddin.OL.Implementation.Audit;
 using galvadex.Client.COMAddin.OL.Implementation.Activations;
 using SecMsg.ClientLib.Utilities;
-using Configuration = galvadex.Client.COMAddin.OL.Implementation.Constants.Configuration;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.New
 {

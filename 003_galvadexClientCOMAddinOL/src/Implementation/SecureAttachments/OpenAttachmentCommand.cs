@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using torvelia.Client.ToolbarUi;
-using torvelia.Client.ToolbarUi.Utility;
 using static torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
 using galvadex.Client.COMAddin.OL.Implementation.SecureMessagingRestClient;
 using galvadex.Client.COMAddin.OL.Legacy;

@@ -5,7 +5,6 @@ using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using SecMsg.ClientLib.Attachments.Queue;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
-using SecureMessaging.Messaging.API.ServiceModel.Values;
 using System;
 using System.Threading.Tasks;
 using RestSharp;

@@ -1,5 +1,4 @@
 using torvelia.Client.ToolbarUi;
-using torvelia.Client.ToolbarUi.Torvelia.Platform;
 using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.ViewModels;
 using static torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;

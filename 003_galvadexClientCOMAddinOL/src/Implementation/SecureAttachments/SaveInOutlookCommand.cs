@@ -1,6 +1,4 @@
 using torvelia.Client.ToolbarUi;
-using torvelia.Client.ToolbarUi.Torvelia.Platform;
-using torvelia.Client.ToolbarUi.Torvelia.Security;
 using torvelia.Client.ToolbarUi.Resources;
 using torvelia.Client.ToolbarUi.ViewModels;
 using static torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules.ReadingMessageAttachments;
@@ -12,7 +10,6 @@ using Microsoft.Office.Interop.Outlook;
 using NLog;
 using RestSharp;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
-using SecureMessaging.Messaging.API.ServiceModel.Values;
 using System;
 using System.IO;
 using System.Linq;

@@ -40,6 +40,7 @@ using SecureMessaging.Messaging.API.ServiceModel.Entities;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using Action = System.Action;
+using Attachment = Microsoft.Office.Interop.Outlook.Attachment;
 using Exception = System.Exception;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Sending
@@ -1649,7 +1650,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                                             // AttachmentPlaceholder
                                             var attachments = placeholderContainer.Add(previewMailItem.Attachments);
 
-                                            if ((ab?.ServiceSettings?.IsLinkedToZixPortPortal == true) == false)
+                                            if ((ab?.ServiceSettings?.IsLinkedToBellalioPortPortal == true) == false)
                                                 AddPlaceholderAttachments(false, wrapper.AllAttachmentFileNames, tempFolder, attachments);
                                             else
                                                 logger.Trace("Portal is linked to a ZixPort portal, skipping attachment placeholders.");

@@ -10,7 +10,6 @@ using System.Timers;
 using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Extensions;
 using torvelia.Client.ToolbarUi.ViewModels;
-using torvelia.SecureMessaging.Messaging.APIClient;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Models;

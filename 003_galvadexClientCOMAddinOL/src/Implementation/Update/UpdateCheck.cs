@@ -13,7 +13,6 @@ using galvadex.Client.COMAddin.OL.Panes;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using NLog;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
-using SecMsg.Client.ErrorCodes;
 using SecMsg.ClientLib;
 using SecMsg.ClientLib.Extensions;
 using torvelia.Client.ToolbarUi.ViewModels;

@@ -2,7 +2,6 @@ using torvelia.Client.ToolbarUi;
 using torvelia.Client.ToolbarUi.Resources;
 using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using System;
-using torvelia.Client.ToolbarUi.Interfaces;
 
 
 namespace galvadex.Client.COMAddin.OL.Implementation.Utilities

@@ -39,7 +39,7 @@ namespace SecureMessaging.API.ServiceModel
         [DataMember]
         public virtual ServiceStatus ServiceStatus { get; set; }
         [DataMember]
-        public virtual bool? SSOEnabled { get; set; }
+        public virtual bool SSOEnabled { get; set; }
         /// <summary>
         /// The addresses of the portal's services, by kind.
         /// </summary>

@@ -22,7 +22,6 @@ using NLog;
 using SecMsg.ClientLib.Models;
 using SecMsg.ClientLib.Utilities;
 using Newtonsoft.Json;
-using torvelia.Client.ToolbarUi.Configuration;
 using Exception = System.Exception;
 using Attachment = Microsoft.Office.Interop.Outlook.Attachment;
 using Attachments = Microsoft.Office.Interop.Outlook.Attachments;

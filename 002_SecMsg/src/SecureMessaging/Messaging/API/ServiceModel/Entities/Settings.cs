@@ -11,6 +11,14 @@ namespace SecureMessaging.Messaging.API.ServiceModel.Entities
     {
         [DataMember]
         public virtual bool Enabled { get; set; }
+
+        /// <summary>
+        /// (bool)feature: a feature the settings do not name counts as off.
+        /// </summary>
+        public static explicit operator bool(BoolFeature feature)
+        {
+            return feature != null && feature.Enabled;
+        }
     }
 
     [DataContract]

@@ -33,7 +33,7 @@ namespace SecureMessaging.Messaging.API.ServiceModel.Services
         [DataMember]
         public virtual string ServiceName { get; set; }
         [DataMember]
-        public virtual ProductTypeEnum? ProductType { get; set; }
+        public virtual ProductTypeEnum ProductType { get; set; }
         [DataMember]
         public virtual string WebAppLink { get; set; }
         [DataMember]
