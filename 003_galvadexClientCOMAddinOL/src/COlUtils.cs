@@ -890,7 +890,7 @@ namespace galvadex.Client.COMAddin.OL
             
         }
 
-        internal static string GetRealRecipientSMTPEmailAddress(Microsoft.Office.Interop.Outlook._MailItem e1mItem, OlExchangeConnectionMode? eExMode)
+        internal static string GetRealRecipientSMTPEmailAddress(Microsoft.Office.Interop.Outlook._MailItem e1mItem, OlExchangeConnectionMode? eExMode = null)
         {
             var performanceLogging = new PerformanceLogging();
 

@@ -18,6 +18,7 @@ using galvadex.Client.COMAddin.OL.Implementation;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
+using galvadex.Client.COMAddin.OL.Implementation.Features;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
 
@@ -246,6 +247,9 @@ namespace galvadex.Client.COMAddin.OL
                 logger.Warn(ex);
             }
         }
+
+        /// <summary>The add-in module that made the form.</summary>
+        private AddinModule AddinModule => AddinModule.CurrentInstance;
 
         public AddinModule adxMod
         {

@@ -40,6 +40,8 @@ namespace torvelia.Client.ToolbarUi
         public string BindingKey { get => Get<string>(null); set => Set(value); }
         public string OutlookMailItemId { get => Get<string>(null); set => Set(value); }
         public string Status { get => Get<string>(null); set => Set(value); }
+        public string UploadedBy { get => Get<string>(null); set => Set(value); }
+        public DateTime UploadedOn { get => Get(DateTime.MinValue); set => Set(value); }
         public AttachmentStatusEnum AttachmentStatus { get => Get(AttachmentStatusEnum.New); set => Set(value); }
         public PelleMexAttachmentInformation AttachmentInfo { get => Get<PelleMexAttachmentInformation>(null); set => Set(value); }
         public DateTime? Deadline { get => Get<DateTime?>(null); set => Set(value); }

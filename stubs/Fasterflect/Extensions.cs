@@ -33,6 +33,12 @@ namespace Fasterflect
                 .ToList();
         }
 
+        /// <summary>The first attribute of the type, inherited ones included, or null.</summary>
+        public static T Attribute<T>(this MemberInfo member) where T : Attribute
+        {
+            return member.Attributes(typeof(T)).OfType<T>().FirstOrDefault();
+        }
+
         /// <summary>The properties that carry at least one of the given attributes.</summary>
         public static IList<PropertyInfo> PropertiesWith(this Type type, Flags flags, params Type[] attributeTypes)
         {

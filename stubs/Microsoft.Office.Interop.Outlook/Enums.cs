@@ -2,6 +2,16 @@
 // add-in names, with the members it names and Outlook's numbers (the add-in casts to and from int).
 namespace Microsoft.Office.Interop.Outlook
 {
+    public enum OlAccountType
+    {
+        olExchange = 0,
+        olImap = 1,
+        olPop3 = 2,
+        olHttp = 3,
+        olEas = 4,
+        olOtherAccount = 5
+    }
+
     public enum OlAddressEntryUserType
     {
         olExchangeUserAddressEntry = 0,

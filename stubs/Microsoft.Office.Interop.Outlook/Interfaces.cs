@@ -69,6 +69,8 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _Account
     {
         string SmtpAddress { get; }
+        string DisplayName { get; }
+        OlAccountType AccountType { get; }
         Store DeliveryStore { get; }
     }
 

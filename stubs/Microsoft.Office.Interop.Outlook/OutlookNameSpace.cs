@@ -213,6 +213,11 @@ namespace Microsoft.Office.Interop.Outlook
 
         public bool IsExchange { get; private set; }
 
+        public OlAccountType AccountType
+        {
+            get { return IsExchange ? OlAccountType.olExchange : OlAccountType.olPop3; }
+        }
+
         public OutlookAddressEntry AddressEntry { get; private set; }
 
         public override string ToString()

@@ -1117,7 +1117,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                     // CannotRetrievePendingRegistration.
                     if (e2mItem != null && (message.PenInfo == null || message.PenInfo.IsBasic))
                     {
-                        binding = SecureAccountBinding.FromMailItem(mailItem, Guid.Parse(e2mItem.e2K.penGuid), resolveSender: true);
+                        binding = SecureAccountBinding.FromMailItem(mailItem, Guid.Parse(e2mItem.e2K.penGuid), getOwnerFromMailItem: true);
 
                         if (binding == null)
                         {

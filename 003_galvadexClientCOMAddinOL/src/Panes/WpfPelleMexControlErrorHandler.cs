@@ -105,7 +105,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
             {
                 using (var container = new CComContainer())
                 {
-                    MailItem mailItem = e.Message
+                    MailItem mailItem = (MailItem)e.Message
                         .GetMailItem(container);
 
                     // When read rights on shared sent items are disabled, retrying cannot succeed,
@@ -174,7 +174,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                 {
                     using (var container = new CComContainer())
                     {
-                        MailItem mailItem = e.Message
+                        MailItem mailItem = (MailItem)e.Message
                             .GetMailItem(container);
 
                         key = COlUtils.GetSenderSMTPEmailAddress(mailItem);
@@ -232,7 +232,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
             {
                 using (var container = new CComContainer())
                 {
-                    MailItem mailItem = e.Message
+                    MailItem mailItem = (MailItem)e.Message
                         .GetMailItem(container);
 
 
@@ -320,7 +320,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
 
                         using (var container = new CComContainer())
                         {
-                            MailItem mailItem = e.Message
+                            MailItem mailItem = (MailItem)e.Message
                                 .GetMailItem(container);
 
                             if (mailItem != null)
@@ -588,7 +588,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
             COlUIHandler.IgnoreNextSend = true;
             using (var container = new CComContainer())
             {
-                MailItem mailItem = msg.GetMailItem(container);
+                MailItem mailItem = (MailItem)msg.GetMailItem(container);
                 try
                 {
                     if (mailItem != null)
@@ -769,16 +769,16 @@ namespace galvadex.Client.COMAddin.OL.Panes
 
                             page.DataContext = svm;
 
-                            // With popFormBeforeReturning false, the current form is left in place
+                            // The current form is left in place
                             // and the new page is pushed on top of it.
-                            contentPane.Push(page, popFormBeforeReturning: false);
+                            contentPane.Push(page);
                         });
                     });
 
                     action(vm);
 
                     // Push the login form in, squishing the pellemex
-                    contentPane.Push(securePage, popFormBeforeReturning: false);
+                    contentPane.Push(securePage);
                 });
             }
             perfLog.WriteLog(new MethodsPerformanceLogModel { MethodName = MethodBase.GetCurrentMethod().Name, MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName });

@@ -54,7 +54,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
             return isHtml;
         }
 
-        public static async Task<SaveMessageResponse> SaveMessage(this SecureMessagingClient client, SecureMessageViewModel message, CancellationToken token)
+        public static async Task<SaveMessageResponse> SaveMessage(this SecureMessagingClient client, SecureMessageViewModel message, CancellationToken token = default)
         {
             var nmd = message.NewMessageDetails;
             var mo = message.Options;

@@ -139,7 +139,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 		/// Creates the property if needed and overwrites its value; returns false instead of
 		/// throwing. Pass saveChanges false when the caller saves the item itself.
 		/// </summary>
-		public bool ToMailItem(OlApi._MailItem mailItem, bool isSentItem, bool saveChanges = true)
+		public bool ToMailItem(OlApi._MailItem mailItem, bool isSentItem = false, bool saveChanges = true)
 		{
 			using (var container = new CComContainer())
 			{
@@ -238,11 +238,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 			}
 
 			Guid portalGuid = Guid.Empty;
-			SecureAccountBinding binding = message.PenInfo?.Binding;
+			SecureAccountBinding binding = message.PenInfo?.Binding as SecureAccountBinding;
 			// Legacy keys without a service guid can only resolve through the message's own
 			// binding.
 			if (binding == null && !string.IsNullOrEmpty(key.ServiceGuid) && Guid.TryParse(key.ServiceGuid, out portalGuid))
-				binding = SecureAccountBinding.FromUserAndPortalGuid(key.EmailAddress, portalGuid);
+				binding = SecureAccountBinding.FromUserAndPortalGuid(key.EmailAddress, portalGuid) as SecureAccountBinding;
 
 			if (binding == null)
 			{

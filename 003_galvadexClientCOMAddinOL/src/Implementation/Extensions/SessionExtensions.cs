@@ -162,7 +162,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
             return null;
         }
 
-        public static void SetNotificationText(this Session s, Guid mg, string text, NotificationFormat format, IEnumerable<MessageParticipant> participants)
+        public static void SetNotificationText(this Session s, Guid mg, string text, NotificationFormat format, IEnumerable<MessageParticipant> participants = null)
         {
             var info = GetNotificationByMessageGuid(s, mg);
             var keyEmpty = ReadingMessageKey.New(mg, Guid.Empty);

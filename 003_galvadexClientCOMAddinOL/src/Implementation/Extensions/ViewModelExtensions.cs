@@ -16,6 +16,12 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
     {
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
+        /// <summary>The element's data context as the view model type, null when it is another.</summary>
+        public static T GetVm<T>(this System.Windows.FrameworkElement element) where T : class
+        {
+            return element.DataContext as T;
+        }
+
         /// <summary>
         /// Returns null when no session matches the binding. The portal details fill into the
         /// returned object later, on a background task whose errors are only logged.

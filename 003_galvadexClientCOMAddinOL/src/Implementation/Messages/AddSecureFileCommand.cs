@@ -213,7 +213,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
             if (!message.IsAttachmentsExpanded)
                 await AddinModule.CurrentInstance.Runner.RunInUIThread(() => { message.IsAttachmentsExpanded = true; });
 
-            await handler.UploadAttachments(restClient, message.Binding, message.NewMessageDetails.MessageGuid, newAttachments, null, skipSending: true, deleteAfterwards);
+            await handler.UploadAttachments(restClient, message.Binding, message.NewMessageDetails.MessageGuid, newAttachments, null, forceAsync: true, deleteAfterwards);
             return newAttachments;
         }
     }

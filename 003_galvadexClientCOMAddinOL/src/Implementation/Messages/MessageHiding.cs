@@ -23,7 +23,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
         /// mailItem defaults to the message's own item. True when the item changed, so the caller
         /// saves it.
         /// </summary>
-        public static bool HideMessageIfNeeded(CMailItemEvents owner, SecureMessageViewModel message, _MailItem mailItem = null,
+        public static bool HideMessageIfNeeded(this CMailItemEvents owner, SecureMessageViewModel message, _MailItem mailItem = null,
             bool hidden = false, bool hideSent = false)
         {
             if (message == null)

@@ -55,7 +55,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
         public static void PrepopulateParticipants(_MailItem mailItem, SecureMessageViewModel message) {
             using var cc = new CComContainer();
             List<Recipient> recipients = cc
-                .AddRange<Recipient>(cc.Add(mailItem.Recipients));
+                .AddRange<Recipient>(cc.Add(mailItem.Recipients)).ToList();
 
             // The Outlook recipient types are 1 for To, 2 for Cc and 3 for Bcc.
             IEnumerable<User> toUsers = recipients.Where(r => r.Type == 1).Select(MakeUser);
@@ -65,7 +65,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             // The participant list is rebuilt from scratch, with the sender first and then To, Cc
             // and Bcc.
             message.Participants.Clear();
-            var participants = ConvertToParticipants("FR:", MakeUser(mailItem.SenderName ?? "", mailItem.SenderEmailAddress))
+            var participants = ConvertToParticipants("FR:", new[] { MakeUser(mailItem.SenderName ?? "", mailItem.SenderEmailAddress) })
                 .Concat(ConvertToParticipants("TO:", toUsers))
                 .Concat(ConvertToParticipants("CC:", ccUsers))
                 .Concat(ConvertToParticipants("BCC:", bccUsers))
@@ -82,7 +82,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             CancellationToken token = default,
             bool manualRetrieve = false, bool saveNotification = true, SecureMessagingClient smClient = null) {
             using var cc = new CComContainer();
-            MailItem mailItem = message.GetMailItem(cc);
+            MailItem mailItem = (MailItem)message.GetMailItem(cc);
             HashSet<string> olAttachmentNames = new(mailItem.GetAllAttachmentNames());
             SetModuleVisibility(message);
             if (token == default) {
@@ -333,7 +333,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
         /// Used for results retrieved from the server.
         /// </summary>
         public bool PopulateParticipants(SecureMessageViewModel message, GetMessageResponse gmr, System.Action detailsAction) {
-            var newParticipants = ConvertToParticipants("FR:", gmr.Sender)
+            var newParticipants = ConvertToParticipants("FR:", new[] { gmr.Sender })
                 .Concat(ConvertToParticipants("TO:", gmr.To))
                 .Concat(ConvertToParticipants("CC:", gmr.Cc))
                 .Concat(ConvertToParticipants("BCC:", gmr.Bcc))

@@ -209,7 +209,7 @@ public partial class MessageRetriever {
         var (item, accountBinding) = await SecureMessageAccountExplorer.FindMessageSummary(messageGuid, portalGuid, accounts);
 
         if (item == null) {
-            throw new ArgumentException($"Unable to locate secure message with GUID {messageGuid} for accounts {string.Join(", ", accounts.Select(a => a.AppSettings.AccountSetName))}.");
+            throw new ArgumentException($"Unable to locate secure message with GUID {messageGuid} for accounts {string.Join(", ", accounts.Select(a => a.GetKey()))}.");
         }
 
         return new Tuple<MessageSummary, SecureAccountBinding>(item, accountBinding);

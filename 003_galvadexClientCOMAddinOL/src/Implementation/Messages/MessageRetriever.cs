@@ -100,7 +100,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                 // mail item do not outlive this call.
                 using (var comContainer = new CComContainer())
                 {
-                    this.PrepopulateParticipants(message.GetMailItem(comContainer), message);
+                    PrepopulateParticipants(message.GetMailItem(comContainer), message);
                 }
             }
 

@@ -5,6 +5,7 @@ using torvelia.Client.ToolbarUi.ViewModels;
 using torvelia.Client.ToolbarUi.Views.Windows;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using galvadex.Client.COMAddin.OL.Implementation.Async;
+using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.Client.COMAddin.OL.Implementation.Bindings;
 using galvadex.Client.COMAddin.OL.Implementation.Features;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;

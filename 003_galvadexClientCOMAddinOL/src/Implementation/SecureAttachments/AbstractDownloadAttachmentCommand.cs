@@ -213,7 +213,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SecureAttachments
 
             // No token means nothing is streamed. The method returns normally, so the caller still
             // marks the folder as downloaded.
-            if (token.IsNullOrEmpty())
+            if (string.IsNullOrEmpty(token))
             {
                 logger.Error("Token for download folder {0} is null or empty", attachment.AttachmentGuid);
                 return;

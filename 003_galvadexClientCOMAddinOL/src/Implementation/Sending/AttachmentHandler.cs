@@ -71,11 +71,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                 .Select(a => new
                 {
                     a,
-                    attType =       a.a.attachument is ESignatureAttachmentViewModel ? AttachmentTypeEnum.EsignDocument :
-                                    a.a.attachument is FolderFileAttachmentViewModel ? AttachmentTypeEnum.FolderFiles :
+                    attType =       a.attachument is ESignatureAttachmentViewModel ? AttachmentTypeEnum.EsignDocument :
+                                    a.attachument is FolderFileAttachmentViewModel ? AttachmentTypeEnum.FolderFiles :
                                     AttachmentTypeEnum.File
                 })
-                .Select(a => new SecMsgAttachment(a.a.a.fn)
+                .Select(a => new SecMsgAttachment(a.a.fi.FullName)
                 {
                     BindingKey = ((galvadex.Client.COMAddin.OL.Implementation.Accounts.SecureAccountBinding)binding).GetKey(),
                     MessageGuid = messageGuid,

@@ -9,6 +9,7 @@ using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Activations;
 using galvadex.Client.COMAddin.OL.Implementation.AddressResolution;
 using galvadex.Client.COMAddin.OL.Implementation.Async;
+using galvadex.Client.COMAddin.OL.Implementation.Extensions;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Office.Interop.Outlook;
 using NLog;

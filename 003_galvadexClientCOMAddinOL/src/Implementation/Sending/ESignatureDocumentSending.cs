@@ -93,7 +93,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                 viewModel.CancelCommand = new SimpleCommand(() => source.SetResult(false));
                 
                 return page;
-            });
+            }, false, message.Token);
         }
 
         /// <summary>

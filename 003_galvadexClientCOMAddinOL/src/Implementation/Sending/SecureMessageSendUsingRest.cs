@@ -126,7 +126,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                     progressPage = new ProgressPage();
                     progressVm = new ProgressViewModel();
                     progressVm.CloseCommand = closeCmd;
-                    sendResult.ContentForm = progressForm.ViewPanel;
+                    sendResult.ContentForm = progressForm;
                     sendResult.Pages.Add(progressPage);
                     progressPage.DataContext = progressVm;
                     progressForm.Push(progressPage, true);

@@ -20,6 +20,11 @@ namespace SecMsg.ClientLib.Extensions
             Enumerable.Range(0, 256).Select(x => System.Tuple.Create(x.ToString("X2"), x)).
                 ToDictionary(t => t.Item1, t2 => (byte)t2.Item2);
 
+        public static bool EqualsIgnoreCase(this string source, string other)
+        {
+            return string.Equals(source, other, StringComparison.OrdinalIgnoreCase);
+        }
+
         public static string HashString(this string source)
         {
             using (var md5 = MD5.Create())
