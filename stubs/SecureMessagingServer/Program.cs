@@ -14,6 +14,9 @@ namespace SecureMessagingServer
             var host = new ServiceHost(state, port);
             AccountRoutes.Register(host);
             AttachmentRoutes.Register(host);
+            SendingRoutes.Register(host);
+            ReadingRoutes.Register(host);
+            SupportRoutes.Register(host);
             return host;
         }
 

@@ -61,7 +61,7 @@ namespace SecureMessagingServer
         public int ChunkCount => (int)Math.Max(1, (TotalBytes + ChunkSize - 1) / ChunkSize);
     }
 
-    public class StoredMessage
+    public partial class StoredMessage
     {
         public Guid Guid = Guid.NewGuid();
         public Guid ConversationGuid;
@@ -75,7 +75,7 @@ namespace SecureMessagingServer
     /// Users, sessions and tokens, the portal and its settings, messages and attachments. Callers
     /// lock on the state itself.
     /// </summary>
-    public class ServiceState
+    public partial class ServiceState
     {
         private readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
         private readonly Dictionary<string, Session> authTokens = new Dictionary<string, Session>();
