@@ -357,20 +357,15 @@ namespace galvadex.Client.COMAddin.OL
 				// If the active potal url has mfa enabled, the button is of this time
 				// we want to launch a message right from the mfa url
 				// Generate a valid activation for the current portal binding and send over to MFA
-				// description there will hold the mfa url for that account packed there, so we need to unpack
+				// description there holds the key of that account, so we need to unpack
 				if (button.Id.Contains("adxRibbonButton_mfa_Act"))
 				{
-					// The description is expected to hold "mfaUrl|activationGuid". With fewer than
-					// two parts, or with a second part that is not a GUID, this throws before any
-					// token is loaded.
-					var info = button.Description.Split('|');
-					var mfaUrl = info[0];
-					var activationString = info[1];
-					var account = galvadex.Client.COMAddin.OL.Implementation.Accounts.SecureAccountBinding.Get(Guid.Parse(activationString), mfaUrl);
+					// The description holds the account's key, "PortalUser|PortalGuid"
+					// (EnableMfaRibbonButton); the MFA page is the account's web app.
+					var account = SecureAccountBinding.FromKey(button.Description);
 					// The token load is not awaited, so the click handler returns at once and the
-					// ribbon is not held up by the network call. A trailing slash is added to the
-					// URL before it is passed on.
-					_ = Task.Run(async () => await account.LoadMfaTokenIntoWebStore(string.Concat(mfaUrl, "/"), WebStore));
+					// ribbon is not held up by the network call.
+					_ = Task.Run(async () => await account.LoadMfaTokenIntoWebStore(account.ServiceSettings?.WebAppLink, WebStore));
 					return;
 				}
 				if (button.Tag == 0) // new secure
@@ -384,6 +379,15 @@ namespace galvadex.Client.COMAddin.OL
 				}
 			}
 			performanceLogging.WriteLog(new MethodsPerformanceLogModel { MethodName = MethodBase.GetCurrentMethod().Name, MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName });
+		}
+
+		/// <summary>
+		/// The command-bar menu's Preferences ("settings") and Accounts items open what the ribbon
+		/// buttons open.
+		/// </summary>
+		internal void ShowFromMenu(string parameter)
+		{
+			adxrbRibbonButton_OnClick(parameter == "settings" ? adxrbPreferences : adxrbEmail2Accounts, null, false);
 		}
 
 		private async void adxrbRibbonButton_OnClick(object sender, IRibbonControl control, bool pressed)

@@ -254,12 +254,12 @@ namespace galvadex.Client.COMAddin.OL
 							vm.ForceSecureConversion = true;
 						}
 						bool flag3 = true;
-						// A failing force-send check cancels the send here but does not return.
-						// The flow goes on to the default-secure check and the actual send, and
-						// line 281 then sets Cancel again from sendResult.IsCancelled.
+						// A failing force-send check cancels the send and ends the handler: the
+						// item is neither sent nor closed.
 						if (!ForceSendSecure.CheckForceSendSecure(vm, ref flag3))
 						{
 							e.Cancel = true;
+							return;
 						}
 						if (!vm.IsSecure)
 						{
@@ -689,6 +689,10 @@ namespace galvadex.Client.COMAddin.OL
 					else if (parameter == "updates")
 					{
 						COlUIHandler.CheckForUpdates();
+					}
+					else if (parameter == "settings" || parameter == "accounts")
+					{
+						AddinModule.CurrentInstance.ShowFromMenu(parameter);
 					}
 					else if (parameter == "invites")
 					{

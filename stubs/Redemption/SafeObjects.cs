@@ -22,8 +22,9 @@ namespace Redemption
             }
             set
             {
+                // Null detaches the wrapper, as Redemption allows.
                 var mail = value as OutlookMailItem;
-                if (mail == null)
+                if (mail == null && value != null)
                     throw new ArgumentException("Item must be a mail item of the Outlook stand-in.");
                 item = mail;
             }

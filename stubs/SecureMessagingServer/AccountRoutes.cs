@@ -26,7 +26,9 @@ namespace SecureMessagingServer
                 lock (state)
                 {
                     var user = state.FindUser(login.Username ?? "");
-                    if (user == null || user.Password != login.Password)
+                    if (user == null)
+                        throw new ServiceError(ErrorCodes.EmailNotFound, "No account for " + login.Username + ".");
+                    if (user.Password != login.Password)
                         throw new ServiceError(ErrorCodes.InvalidCredentials, "Invalid user name or password.");
                     r.Session = state.OpenSession(user);
                     return new LoginResponse { SessionToken = r.Session.Token };
@@ -72,6 +74,7 @@ namespace SecureMessagingServer
                     var user = state.AddUser(register.EmailAddress, register.Password, pending: true);
                     user.FirstName = register.FirstName;
                     user.LastName = register.LastName;
+                    state.IssueRegistrationToken(user);
                     r.Session = state.OpenSession(user);
                     return new RegisterUserResponse { SessionToken = r.Session.Token };
                 }

@@ -18,7 +18,7 @@ namespace SecureMessagingServer
                 var request = (PreCreateMessage)r.Dto;
                 lock (state)
                 {
-                    var message = new StoredMessage { Owner = r.Session.User, ActionCode = request.ActionCode };
+                    var message = new StoredMessage { Owner = r.Session.User, ActionCode = request.ActionCode, FyeoPassword = request.Password };
                     message.ConversationGuid = request.ParentGuid.HasValue && state.Messages.TryGetValue(request.ParentGuid.Value, out var parent)
                         ? parent.ConversationGuid : Guid.NewGuid();
                     state.Messages[message.Guid] = message;
@@ -64,7 +64,7 @@ namespace SecureMessagingServer
                 var request = (UploadAttachmentChunk)r.Dto;
                 lock (state)
                 {
-                    var attachment = state.VisibleAttachment(r.Session, request.AttachmentGuid);
+                    var attachment = state.OwnAttachment(r.Session, request.AttachmentGuid);
                     if (request.ChunkNumber < 1 || request.ChunkNumber > attachment.ChunkCount || !r.Files.TryGetValue("upload", out var bytes))
                         throw new ServiceError(ErrorCodes.InvalidRequest, $"Chunk {request.ChunkNumber} of {attachment.ChunkCount} without its data.");
                     attachment.Chunks[request.ChunkNumber] = bytes;
@@ -76,7 +76,7 @@ namespace SecureMessagingServer
             {
                 lock (state)
                 {
-                    var attachment = state.VisibleAttachment(r.Session, ((FinishMicroserviceUpload)r.Dto).AttachmentGuid);
+                    var attachment = state.OwnAttachment(r.Session, ((FinishMicroserviceUpload)r.Dto).AttachmentGuid);
                     var missing = Enumerable.Range(1, attachment.ChunkCount).Where(n => !attachment.Chunks.ContainsKey(n)).ToList();
                     if (missing.Any())
                         throw new ServiceError(ErrorCodes.InvalidRequest, "Chunks missing: " + string.Join(", ", missing) + ".");
@@ -91,7 +91,7 @@ namespace SecureMessagingServer
             {
                 lock (state)
                 {
-                    var attachment = state.VisibleAttachment(r.Session, ((DeleteAttachment)r.Dto).AttachmentGuid);
+                    var attachment = state.OwnAttachment(r.Session, ((DeleteAttachment)r.Dto).AttachmentGuid);
                     Drop(state, attachment);
                     return new DeleteAttachmentResponse();
                 }
@@ -150,6 +150,9 @@ namespace SecureMessagingServer
         static void Drop(ServiceState state, StoredAttachment attachment)
         {
             state.Attachments.Remove(attachment.Guid);
+            // A root folder (its own FolderGuid) takes its files with it.
+            foreach (var file in state.Attachments.Values.Where(a => a.FolderGuid == attachment.Guid).ToList())
+                Drop(state, file);
             if (state.Messages.TryGetValue(attachment.MessageGuid, out var message))
                 message.Attachments.Remove(attachment.Guid);
         }

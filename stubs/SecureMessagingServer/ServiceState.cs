@@ -13,6 +13,7 @@ namespace SecureMessagingServer
     public static class ErrorCodes
     {
         public const int InvalidCredentials = 1;
+        public const int EmailNotFound = 920;
         public const int FolderEmpty = 53;
         public const int InvalidGuid = 61;
         public const int InvalidRequest = 70;
@@ -69,6 +70,21 @@ namespace SecureMessagingServer
         public string ActionCode;
         public string Status = "Draft";
         public List<Guid> Attachments = new List<Guid>();
+        /// <summary>The message as last saved (recipients, subject, body, options); null until SaveMessage.</summary>
+        public SaveMessage Saved;
+        /// <summary>When SendMessage sent it; null while it is a draft.</summary>
+        public DateTime? SentOn;
+        /// <summary>The eyes-only password given at pre-create or send; null when there is none.</summary>
+        public string FyeoPassword;
+        /// <summary>The x-sm-client-name of the program that sent it.</summary>
+        public string SentFromClient;
+        public List<Extension> Extensions = new List<Extension>();
+        /// <summary>Challenge-response codes of invited recipients, by address.</summary>
+        public Dictionary<string, string> ChallengeCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The message's e-signature documents (attachment guid) and their deadlines.</summary>
+        public Dictionary<Guid, DateTime?> ESignatureDeadlines = new Dictionary<Guid, DateTime?>();
+        /// <summary>Signature fields placed on each e-signature document in the design step.</summary>
+        public Dictionary<Guid, List<SignatureDraft>> DraftSignatures = new Dictionary<Guid, List<SignatureDraft>>();
     }
 
     /// <summary>
@@ -185,7 +201,16 @@ namespace SecureMessagingServer
             throw new ServiceError(ErrorCodes.InvalidGuid, "No message " + messageGuid + ".");
         }
 
+        /// <summary>An attachment its owner, or a recipient of its sent message, may read.</summary>
         public StoredAttachment VisibleAttachment(Session session, Guid attachmentGuid)
+        {
+            if (Attachments.TryGetValue(attachmentGuid, out var attachment) && (attachment.Owner == session.User || CanReadAttachments(session.User, attachment.MessageGuid)))
+                return attachment;
+            throw new ServiceError(ErrorCodes.InvalidGuid, "No attachment " + attachmentGuid + ".");
+        }
+
+        /// <summary>An attachment of the session's own user, the only one who may change it.</summary>
+        public StoredAttachment OwnAttachment(Session session, Guid attachmentGuid)
         {
             if (Attachments.TryGetValue(attachmentGuid, out var attachment) && attachment.Owner == session.User)
                 return attachment;

@@ -7,6 +7,10 @@ using SecMsg.ClientLib.Utilities;
 using SecureMessagingServer;
 using Xunit;
 
+// The add-in keeps static state (its current module, the registry, the session manager), so test
+// classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Security.Tests
 {
     /// <summary>

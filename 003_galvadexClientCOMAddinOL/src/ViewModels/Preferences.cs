@@ -387,9 +387,8 @@ namespace galvadex.Client.COMAddin.OL.ViewModels
                     var propertyType = property.Type();
                     if (innerKeyName != null)
                     {
-                        // Compared with the KeyName value. RuntimeOps is declared with KeyName
-                        // "RuntimeOptions", so this comparison does not match it.
-                        if (innerKeyName == "RuntimeOps")
+                        // Compared with the KeyName value RuntimeOps is declared with.
+                        if (innerKeyName == "RuntimeOptions")
                         {
                             if (CRegistry.ExistsCUKey("runtime"))
                             {
@@ -404,7 +403,7 @@ namespace galvadex.Client.COMAddin.OL.ViewModels
                                     // attribute is type of PrefAttribute in Attributes()
                                     PrefAttribute innerPrefAttr = (PrefAttribute)innerProperty.Attributes(typeof(PrefAttribute)).First();
                                     legacyName = innerPrefAttr.LegacyName;
-                                    if (innerProperty.GetType().IsAssignableFrom(typeof(bool)))
+                                    if (innerProperty.Type().IsAssignableFrom(typeof(bool)) && legacyName != null && runtimeOps.ContainsKey(legacyName))
                                     {
                                         // The old runtime values counted as true when stored as
                                         // "y", "on" or "true". Anything else becomes false.

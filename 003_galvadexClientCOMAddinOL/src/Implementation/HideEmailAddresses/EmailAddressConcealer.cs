@@ -172,11 +172,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.HideEmailAddresses
                 // as a folder.
                 if (attachment.IsEsign)
                 {
-                    attachmentTypeEnum = AttachmentTypeEnum.ESign;
+                    attachmentTypeEnum = AttachmentTypeEnum.ESignatures;
                 }
                 if (attachment.IsFolder)
                 {
-                    attachmentTypeEnum = AttachmentTypeEnum.Folder;
+                    attachmentTypeEnum = AttachmentTypeEnum.Folders;
                 }
 
                 string placeholder =

@@ -1,8 +1,11 @@
 using Microsoft.Office.Interop.Outlook;
 using NLog;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
+using galvadex.Client.COMAddin.OL.Implementation.AddressResolution;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
+using galvadex.Client.COMAddin.OL.Implementation.Features;
 using galvadex.Client.COMAddin.OL.Implementation.Reading;
+using galvadex.Client.COMAddin.OL.Implementation.SecureAttachments;
 using galvadex.Client.COMAddin.OL.Implementation.Update;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using SecMsg.Common.ErrorCodes;
@@ -227,8 +230,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
 
             var gmr = default(GetMessageResponse);
             var trkr = default(SecureMessagingClientResult<SearchTrackingPagedResponse>);
-            // When participants came from the cache this completes at once. Otherwise
-            // refreshTracking waits on it before touching the UI.
+            // When participants came from the cache this completes at once. Otherwise it
+            // completes once the fetched participants are in, and refreshTracking waits on it
+            // before touching the UI.
             var participantsLoaded = new TaskCompletionSource<bool>();
             if (message.ParticipantsLoadedFromCache) {
                 participantsLoaded.SetResult(true);
@@ -236,8 +240,45 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             System.Action detailsAction = null;
             var transaction = OutlookTransaction.GetCurrentTransaction();
             // Tracking runs off the UI thread, and the current Outlook transaction is handed over
-            // so the worker can continue it.
-            await Task.Run(() => refreshTracking(transaction, msgGuid, session, message, trkr, participantsLoaded, token));
+            // so the worker can continue it. It runs while the body is fetched and is awaited last.
+            var tracking = Task.Run(() => refreshTracking(transaction, msgGuid, session, message, trkr, participantsLoaded, token));
+            try {
+                gmr = (await GetMessageFromBindingAsync(message.Binding as SecureAccountBinding, msgGuid, message, password, true, token)).Response;
+                PopulateParticipants(message, gmr, detailsAction);
+            } finally {
+                // Tracking waits on this, so it completes when the fetch fails too.
+                participantsLoaded.TrySetResult(true);
+            }
+            PrepareExtensions(gmr, message);
+            ReplyToNotificationDetection.TestMessage(AddressResolver.CreateInstance(AddinModule.CurrentInstance.HostMajorVersion).Resolve(mailItem.SenderEmailAddress),
+                gmr, message, message.Binding as SecureAccountBinding);
+            message.ConversationGuid = gmr.ConversationGuid;
+            if (gmr.Status.EnumTryParse(out MessageStatusEnum status) && status == MessageStatusEnum.Recalled) {
+                message.IsRecalled = true;
+                message.TrackingInfo.StatusEnum = status;
+            }
+
+            await AddinModule.CurrentInstance.Runner.RunInUIThread(() => PopulateAttachments(message, gmr, settings?.Response?.WebAppLink));
+            // With auto-retrieve on, the files within the size limit that the item lacks are saved
+            // into it (a null limit lets every size pass).
+            if (autoRetrieveAttachments && !message.IsRecalled) {
+                foreach (AttachmentSummary aSum in gmr.Attachments.Where(a => a.Status != "Deleted" && !(a.FileSize > autoRetrieveAttachmentsSize) && !olAttachmentNames.Contains(a.FileName))) {
+                    MailAttachment mAtt = message.Attachments.FirstOrDefault(a => a.AttachmentGuid == aSum.Guid);
+                    if (mAtt != null && !mAtt.IsDownloading && !mAtt.IsDownloaded) {
+                        try {
+                            new SaveInOutlookCommand(message, mAtt).Execute(null);
+                        } catch (System.Exception e) {
+                            logger.Error(e, "Auto-Retrieve attachments failed.");
+                        }
+                    }
+                }
+            }
+            await PopulateEsigsAsync(transaction, gmr.Attachments.Where(a => a.Type.EnumEquals(AttachmentTypeEnum.ESignature)).ToList(), message, settings, gmr, token);
+            await PopulateFoldersAsync(transaction, gmr.Attachments.Where(a => a.Type.EnumEquals(AttachmentTypeEnum.Folder)).ToList(), message, settings, gmr);
+            UpdateMailOptions(message, gmr);
+            await AddinModule.CurrentInstance.Runner.Run<_MailItem>(mi => UpdateBody(mi, message, COlState.GetE2MItem(mi, false), gmr), mailItem);
+            message.IsRetrievable = false;
+            await tracking;
 
             // The notification is read again after tracking so it is stored together with the
             // participant list as it now stands.

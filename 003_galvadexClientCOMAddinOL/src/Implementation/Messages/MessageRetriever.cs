@@ -220,8 +220,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                             message,
                             "recall",
                             new SolidColorBrush(Color.FromRgb(76, 5, 232)),
-                            SecMsgResources.Instance[
-                                SecMsgAddinResourceKey.Message.Expired.MessageExpiredContent]);
+                            string.Format(SecMsgResources.Instance[
+                                SecMsgAddinResourceKey.Message.Recalled.MessageRecalledContent], resp.RecallReason));
                     });
                     resp.Body = body;
                 }

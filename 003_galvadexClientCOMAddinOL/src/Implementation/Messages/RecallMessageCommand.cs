@@ -32,7 +32,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                     return;
                 }
 
-                MessageRecall.Recall(message);
+                await MessageRecall.Recall(message);
                 
 
             }

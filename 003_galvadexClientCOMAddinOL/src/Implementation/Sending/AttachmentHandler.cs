@@ -39,8 +39,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
         }
 
         /// <summary>
-        /// Only attachments with status New are processed, and they are marked Attached once
-        /// queueing finishes.
+        /// Every attachment passed in is processed: callers pass only the ones they just added,
+        /// which carry the status their list shows (New, Ready, Pending, Attached). They are
+        /// marked Attached once queueing finishes.
         /// </summary>
         public async Task UploadAttachments(SecureMessagingClient client,
             IAccountBinding binding,
@@ -52,9 +53,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
         {
             PerformanceLogging pl = new PerformanceLogging();
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
-            var viableAttachments = attachments
-                .Where(a => a.AttachmentStatus == AttachmentStatusEnum.New)
-                .ToList();
+            var viableAttachments = attachments.ToList();
 
             // Each New attachment becomes one SecMsgAttachment. Its FileLength is read from the
             // file on disk at this point, so a missing file throws before any upload begins.
@@ -127,8 +126,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                 return;
             }
             await UploadAsync(client, uploads, folderGuid);
-            // Statuses change only after UploadAsync returns. If it throws, the attachments stay
-            // New and are picked up again on the next call.
+            // Statuses change only after UploadAsync returns. If it throws, the attachments keep
+            // the status they had.
             viableAttachments.ForEach(a => a.AttachmentStatus = AttachmentStatusEnum.Attached);
 
             pl.WriteLog(new MethodsPerformanceLogModel()

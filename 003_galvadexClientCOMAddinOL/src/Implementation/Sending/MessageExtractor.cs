@@ -25,7 +25,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             var recipients = COlUtils.CSmtpRecipients.ResolveRecipients(mailItem, dontSave);
             // Clearing first keeps repeated extraction from duplicating recipients in the model.
             ClearRecipients(message);
-            foreach (var r in recipients.Recipients)
+            // A failed resolution (null) is reported by PrepareRecipients below.
+            foreach (var r in recipients?.Recipients ?? Enumerable.Empty<COlUtils.CSmtpRecipient>())
             {
                 message.AddName(r.Address, r.Name);
             }

@@ -1696,20 +1696,16 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                                             helper.SendItem(previewMailItem, message, wrapper.SendResponse)
                                                   .ContinueWith(t =>
                                                   {
-
-                                                      // t.Result rethrows when the task faulted, so the
-                                                      // Exception branch below is not reached for a fault.
-                                                      var messageId = t.Result;
-
-                                                      if (t.Exception != null)
+                                                      // A faulted task is logged; its Result would rethrow.
+                                                      if (t.IsFaulted)
                                                       {
                                                           logger.Error(t.Exception);
                                                       }
                                                       // add alias to sentitems cache so that we can delete it later and 
                                                       // so the ui properly shows the email in its complete state.
-                                                      else if (messageId != null && savedKey != null)
+                                                      else if (t.Result != null && savedKey != null)
                                                       {
-                                                          SentItemsCache.AddAlias(messageId, savedKey);
+                                                          SentItemsCache.AddAlias(t.Result, savedKey);
                                                       }
                                                   });
                                             logger.Info("Message sent from server: cancelling send, closing inspector.");

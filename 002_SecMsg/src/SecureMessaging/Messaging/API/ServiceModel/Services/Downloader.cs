@@ -34,10 +34,9 @@ namespace SecureMessaging.Messaging.API.ServiceModel.Services
     [DataContract]
     public class InitDownloadAll : IReturn<InitDownloadAllResponse>
     {
-        /// <summary>
-        /// These two properties lack DataMember, so a data-contract serializer does not send them.
-        /// </summary>
+        [DataMember]
         public virtual string MessageGuid { get; set; }
+        [DataMember]
         public virtual string Type { get; set; }
     }
 

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Threading.Tasks;
+using galvadex.Client.COMAddin.OL.Implementation.Accounts;
+using galvadex.Client.COMAddin.OL.Implementation.Drafts;
+using galvadex.Client.COMAddin.OL.Implementation.HideEmailAddresses;
+using galvadex.Client.COMAddin.OL.Implementation.Messages;
+using galvadex.Client.COMAddin.OL.Implementation.Sending;
+using Microsoft.Office.Interop.Outlook;
+using Redemption;
+using RestSharp;
+using SecMsg.ClientLib;
+using SecMsg.ClientLib.Attachments;
+using SecMsg.ClientLib.Attachments.Queue;
+using SecMsg.ClientLib.Extensions;
+using SecMsg.ClientLib.Models;
+using SecMsg.ClientLib.Utilities;
+using SecureMessaging.Common.Serialization;
+using SecureMessaging.Messaging.API.ServiceModel.Entities;
+using SecureMessaging.Messaging.API.ServiceModel.Services;
+using torvelia.Client.ToolbarUi;
+using torvelia.Client.ToolbarUi.Resources;
+using torvelia.Client.ToolbarUi.ViewModels;
+using Xunit;
+using static galvadex.Client.COMAddin.OL.Implementation.Features.DefaultSecure;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Jobs A3-A14 (sending). SecureMessageViewModel has a WPF field, so jobs enter where the add-in
+    /// names no WPF type: the mail item, the requests the send builds, what the service stored.
+    /// </summary>
+    [Collection("service")]
+    public class AddinSendingJobsTests
+    {
+        private readonly ServiceFixture service;
+
+        public AddinSendingJobsTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        async Task<SecureMessagingClient> LoggedIn(BasicAccountBinding account)
+        {
+            var client = await service.Sessions.GetSessionFromBinding(() => account).GetClient();
+            Assert.True(await client.Login(account.PortalUser, "secret", CancellationToken.None));
+            return client;
+        }
+
+        static async Task<Guid> Draft(SecureMessagingClient client, string fyeo, params string[] to)
+        {
+            var guid = (await client.ExecuteTaskAsync(new PreCreateMessage { ActionCode = "New" }, Method.POST)).Response.MessageGuid;
+            await client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid, To = to.ToList(), Subject = "s", Body = "&lt;b&gt;", MessageOptions = new MessageOptions { FYEOType = fyeo } }, Method.PUT);
+            return guid;
+        }
+
+        static async Task<SendMessageResponse> Send(SecureMessagingClient client, Guid guid, bool invite = false, string cra = null) =>
+            (await client.ExecuteTaskAsync(new SendMessage { MessageGuid = guid, InviteNewUsers = invite, CraCode = cra, NotificationFormats = new List<string> { "HTML" } }, Method.PUT)).Response;
+
+        static async Task<SecMsgAttachment> Upload(SecureMessagingClient client, Guid guid, string text, Guid? folder = null)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, text);
+            var upload = new SecMsgAttachment(file) { MessageGuid = guid, FileLength = text.Length, FolderGuid = folder };
+            await new ChunkedAttachmentUploader().Upload(client, guid, new List<SecMsgAttachment> { upload }, CancellationToken.None, true, true, folder);
+            return upload;
+        }
+
+        static string Error(Func<Task> call) =>
+            Assert.ThrowsAnyAsync<Exception>(call).Result.GetInnerExceptions().ToList().TakeFirst<SecureMessagingServicesException>().Response.ErrorCode;
+
+        [Fact]
+        public async Task A3_SendStoresTheMailsRecipientsBodyAndOptionsAndReturnsTheNotification()
+        {
+            var sender = service.NewAccount();
+            var bob = service.NewAccount().PortalUser;
+            var client = await LoggedIn(sender);
+            var mail = (_MailItem)new OutlookApplication().CreateItem(OlItemType.olMailItem);
+            mail.Recipients.Add(bob);
+            mail.Recipients.ResolveAll();
+            mail.BodyFormat = OlBodyFormat.olFormatPlain;
+            mail.Body = "Terms & conditions";
+            var details = new NewMessageDetailsViewModel();
+            Assert.True(mail.ExtractBodyInto(details, out _));
+            Assert.True(mail.ExtractRecipientsInto(details));
+
+            var guid = (await client.ExecuteTaskAsync(new PreCreateMessage { ActionCode = "New" }, Method.POST)).Response.MessageGuid;
+            await client.ExecuteTaskAsync(new SaveMessage
+            {
+                MessageGuid = guid, To = details.To, Cc = details.Cc, Bcc = details.Bcc, Body = WebUtility.HtmlEncode(details.Body),
+                BodyFormat = details.Format.ToString(), MessageOptions = new MessageOptions { AllowReply = true, FYEOType = "Disabled" }
+            }, Method.PUT);
+            var sent = await Send(client, guid);
+            await client.ExecuteTaskAsync(new SetMessageExtensions { MessageGuid = guid, Extensions = { new Extension { Name = "OlSenderEmail", Value = sender.PortalUser } } }, Method.PUT);
+
+            Assert.Contains(guid.ToString("D"), sent.NotificationBodyHtml);
+            var stored = service.State.Messages[guid];
+            Assert.Equal(new[] { bob, "Terms & conditions", "PlainText" }, new[] { stored.Saved.To.Single(), stored.Saved.Body.TrimEnd(), stored.Saved.BodyFormat });
+            Assert.True(stored.Saved.MessageOptions.AllowReply && stored.SentOn.HasValue);
+            Assert.Equal(sender.PortalUser, stored.Extensions.Single().Value);
+            Assert.Equal("70", Error(() => client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid }, Method.PUT)));
+        }
+
+        [Fact]
+        public async Task A9_DraftIsSavedUnderItsKeyAndRestoredFromTheSession()
+        {
+            var account = service.NewAccount();
+            var guid = await Draft(await LoggedIn(account), "Disabled", account.PortalUser);
+            Assert.Equal("<b>", service.State.Messages[guid].Saved.Body);
+
+            var mail = (_MailItem)new OutlookApplication().CreateItem(OlItemType.olMailItem);
+            var key = new DraftKey(guid, service.State.PortalGuid.ToString(), account.PortalUser);
+            Assert.True(key.ToMailItem(mail));
+            Assert.Equal($"mse{guid}|{service.State.PortalGuid}|{account.PortalUser}", mail.UserProperties["secMsgDraftKey"].Value);
+
+            var session = service.Sessions.GetSessionFromBinding(() => account);
+            session.Store(key, new SecureMessageDraftInfo(Guid.Empty) { MessageGuid = guid, AllowForward = true });
+            Assert.True(session.TryGet(new DraftKey(guid, service.State.PortalGuid.ToString(), account.PortalUser), out SecureMessageDraftInfo restored));
+            Assert.True(restored.AllowForward);
+        }
+
+        [Fact]
+        public async Task A6_SharedFileIsPreCreatedThenUploadedByTheMonitorFromTheQueue()
+        {
+            var client = await LoggedIn(service.NewAccount());
+            var guid = await Draft(client, "Disabled", "x@example.com");
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, new string('q', 1000));
+            var upload = new SecMsgAttachment(file) { MessageGuid = guid, FileLength = 1000 };
+
+            // AttachmentHandler.UploadAsync: pre-create only, then the queue item; the monitor's
+            // AttachmentUploader uploads it with the session it carries.
+            await new ChunkedAttachmentUploader().Upload(client, guid, new List<SecMsgAttachment> { upload }, CancellationToken.None, true, false, null);
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            using (var addin = new AttachmentQueues(folder))
+            using (var monitor = new AttachmentQueues(folder))
+            {
+                addin.Start(timeout.Token, out var write, out var read);
+                monitor.Start(read, write, timeout.Token);
+                addin.Queue.WriteObject(new ClientServiceCommand { UploadFile = new AttachmentQueueMessageData { AttachmentGuid = upload.AttachmentGuid, UploadFile = new UploadFileData { SessionToken = client.SessionToken, ServiceUri = client.BaseUrl.AbsoluteUri, Data = Serializer.Serialize(upload) } } }, true);
+
+                var item = monitor.Queue.ReadObject(timeout.Token).Data.UploadFile.UploadFile;
+                var queued = Serializer.Deserialize<SecMsgAttachment>(item.Data);
+                var monitorClient = new SecureMessagingClient(new Uri(item.ServiceUri), new BasicAccountBinding(item.SessionToken), "QueueMonitor", "1.0", new ClientCache((string)null));
+                await new ChunkedAttachmentUploader().Upload(monitorClient, queued.MessageGuid, new List<SecMsgAttachment> { queued }, CancellationToken.None);
+            }
+            Assert.Equal(File.ReadAllBytes(file), service.State.Attachments[upload.AttachmentGuid].Data);
+            Assert.Contains(upload.AttachmentGuid, service.State.Messages[guid].Attachments);
+        }
+
+        [Fact]
+        public async Task A7_A8_SharedFolderIsCreatedWithItsFilesAndRemovedWithThem()
+        {
+            var account = service.NewAccount();
+            var client = await LoggedIn(account);
+            var guid = await Draft(client, "Disabled", account.PortalUser);
+            var folder = await new AttachmentHandler(true, 0).CreateRootFolder(client, null, guid, new FolderAttachmentViewModel { DisplayName = "Docs", Size = 3 });
+            var inFolder = await Upload(client, guid, "abc", folder);
+            Assert.Equal(folder, service.State.Attachments[inFolder.AttachmentGuid].FolderGuid);
+            Assert.Equal(new[] { folder, inFolder.AttachmentGuid }, service.State.Messages[guid].Attachments);
+
+            await client.ExecuteTaskAsync(new RemoveAttachment { MessageGuid = guid, AttachmentGuid = folder }, Method.DELETE);
+            Assert.False(service.State.Attachments.ContainsKey(inFolder.AttachmentGuid));
+        }
+
+        [Fact]
+        public void A13_SentCopyGetsOnePlaceholderPerAttachmentNamingItsKind()
+        {
+            var outlook = new OutlookApplication();
+            var mail = (_MailItem)outlook.CreateItem(OlItemType.olMailItem);
+            mail.Save();
+            var rdo = RedemptionLoader.NewRdoSession();
+            rdo.MAPIOBJECT = outlook.Session.MAPIOBJECT;
+            EmailAddressConcealer.AddPlaceholderAttachments(new[] { new MailAttachment { DisplayName = "a.pdf" }, new FolderAttachmentViewModel { DisplayName = "Docs" } },
+                Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")), rdo.GetMessageFromID(mail.EntryID).Attachments);
+
+            var placeholders = mail.Attachments.Cast<OutlookAttachment>().ToList();
+            Assert.Equal(new[] { "a.pdf.txt", "Docs.txt" }, placeholders.Select(a => a.FileName));
+            Assert.Equal(new[] { SecMsgAddinResourceKey.Sending.PlaceholderText, SecMsgAddinResourceKey.Sending.PlaceholderTextFolders }.Select(SecMsgResources.Instance.GetString),
+                placeholders.Select(a => File.ReadLines(a.StoredPath).First()));
+        }
+
+        [Fact]
+        public void A4_DefaultSecureConvertsForPolicyAttachmentsButNotForImagesOtherDomainsOrWhenDisabled()
+        {
+            var binding = new SecureAccountBinding { PortalUser = "me@example.com", ServiceSettings = new GetServiceSettingsResponse() };
+            var policy = binding.ServiceSettings.DefaultSecureSettings = new DefaultSecureSettings { DefaultSecure = "Default", DefaultSecureListAttach = new BoolFeature { Enabled = true }, DefaultSecureAttachExcludeEmbedImg = new BoolFeature { Enabled = true }, DefaultSecureDomainList = new List<string> { "secure.example" } };
+            var mail = (_MailItem)new OutlookApplication().CreateItem(OlItemType.olMailItem);
+            var image = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllText(image, "png");
+            mail.Attachments.Add(image);
+            Assert.Equal(EDefaultSecureUserSelection.NotApplicable, CheckDefaultSecureAttachments(binding, mail.Attachments));
+
+            File.WriteAllText(Path.ChangeExtension(image, ".pdf"), "pdf");
+            mail.Attachments.Add(Path.ChangeExtension(image, ".pdf"));
+            Assert.Equal(EDefaultSecureUserSelection.UseSecure, CheckDefaultSecureAttachments(binding, mail.Attachments));
+            Assert.Equal(EDefaultSecureUserSelection.NotApplicable, CheckDefaultSecureDomains(binding, "bob@other.example", "", ""));
+            policy.DefaultSecure = "Disabled";
+            Assert.Equal(EDefaultSecureUserSelection.NotApplicable, CheckDefaultSecureAttachments(binding, mail.Attachments));
+        }
+
+        [Fact]
+        public void A5_SecureReplyButtonsMapToComposeActionsAndOpenTheForward()
+        {
+            Assert.Equal(new[] { ComposeAction.ReplySecure, ComposeAction.ReplyAllSecure, ComposeAction.ForwardSecure, ComposeAction.None },
+                new[] { 354, 355, 356, 4 }.Select(ComposeActionRegistry.ButtonIdToComposeAction).ToArray());
+            var outlook = new OutlookApplication();
+            var mail = (_MailItem)outlook.CreateItem(OlItemType.olMailItem);
+            mail.Subject = "Question";
+            Composing.DoAction(ComposeAction.ForwardSecure, null, mail);
+            Assert.Equal("FW: Question", ((_MailItem)outlook.ActiveInspector().CurrentItem).Subject);
+        }
+    }
+}
