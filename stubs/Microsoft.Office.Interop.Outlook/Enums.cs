@@ -5,11 +5,8 @@ namespace Microsoft.Office.Interop.Outlook
     public enum OlAccountType
     {
         olExchange = 0,
-        olImap = 1,
         olPop3 = 2,
-        olHttp = 3,
-        olEas = 4,
-        olOtherAccount = 5
+        olHttp = 3
     }
 
     public enum OlAddressEntryUserType

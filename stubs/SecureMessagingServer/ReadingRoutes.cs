@@ -54,12 +54,6 @@ namespace SecureMessagingServer
 
     public static class ReadingRoutes
     {
-        public const int ConfidentialPasswordNeeded = 36;
-        public const int FyeoPasswordNeeded = 38;
-        public const int MessageRecalled = 942;
-        public const int WrongPassword = 945;
-        public const int TrackingOff = 910;
-
         public static void Register(ServiceHost host)
         {
             var state = host.State;
@@ -78,7 +72,7 @@ namespace SecureMessagingServer
                     if (!isOwner)
                     {
                         if (message.Status == "Recalled")
-                            throw new ServiceError(MessageRecalled, message.RecallReason ?? "");
+                            throw new ServiceError(ErrorCodes.MessageRecalled, message.RecallReason ?? "");
                         CheckPassword(message, reader, r.Header("x-sm-password"));
                     }
                     if (request.RetrieveBody != false && (isOwner || response.Status != "Expired"))
@@ -127,7 +121,7 @@ namespace SecureMessagingServer
                         var isOwner = message.Owner == r.Session.User;
                         var options = message.Saved?.MessageOptions;
                         if (options != null && (isOwner ? !options.AllowTracking : !options.ShareTracking))
-                            throw new ServiceError(TrackingOff, "Tracking is not available for this message.");
+                            throw new ServiceError(ErrorCodes.TrackingOff, "Tracking is not available for this message.");
                         if (message.SentOn != null)
                             details.Add(new TrackingDetail { MessageGuid = message.Guid, ActorUserGuid = message.Owner.Guid, ActorUserEmail = message.Owner.Email, TrackingType = isOwner ? "MyMessageSent" : "MessageSent", Date = message.SentOn.Value, ClientName = message.SentFromClient });
                         details.AddRange(message.Tracking);
@@ -339,9 +333,9 @@ namespace SecureMessagingServer
                 return;
             var expected = type == "AccountPassword" ? reader.Password : message.FyeoPassword;
             if (string.IsNullOrEmpty(header))
-                throw new ServiceError(type == "AccountPassword" ? ConfidentialPasswordNeeded : FyeoPasswordNeeded, "This message needs a password.");
+                throw new ServiceError(type == "AccountPassword" ? ErrorCodes.ConfidentialPasswordNeeded : ErrorCodes.FyeoPasswordNeeded, "This message needs a password.");
             if (Encoding.UTF8.GetString(Convert.FromBase64String(header)) != expected)
-                throw new ServiceError(WrongPassword, "The password is not correct.");
+                throw new ServiceError(ErrorCodes.WrongPassword, "The password is not correct.");
         }
 
         static T Summarize<T>(ServiceState state, StoredMessage message) where T : MessageSummary, new()

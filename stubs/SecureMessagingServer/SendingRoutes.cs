@@ -12,11 +12,6 @@ namespace SecureMessagingServer
 {
     public static class SendingRoutes
     {
-        public const int NotRegistered = 30;
-        public const int ChallengeCodeNeeded = 44;
-        public const int OneNewRecipientAtATime = 45;
-        public const int NoFyeoPassword = 51;
-
         public static void Register(ServiceHost host)
         {
             var state = host.State;
@@ -116,7 +111,7 @@ namespace SecureMessagingServer
                     if (!string.IsNullOrEmpty(request.Password))
                         message.FyeoPassword = request.Password;
                     if (saved.MessageOptions?.FYEOType == "UniquePassword" && string.IsNullOrEmpty(message.FyeoPassword))
-                        throw new ServiceError(NoFyeoPassword, "An eyes-only message needs its password.");
+                        throw new ServiceError(ErrorCodes.NoFyeoPassword, "An eyes-only message needs its password.");
 
                     var newRecipients = recipients.Where(a => state.FindUser(a) == null).ToList();
                     if (newRecipients.Any() && !request.InviteNewUsers)
@@ -124,9 +119,9 @@ namespace SecureMessagingServer
                         // The addresses travel in Errors, one per entry, as well as in the text.
                         return new SendMessageResponse
                         {
-                            ResponseStatus = new ResponseStatus(NotRegistered.ToString(), "These recipients are not registered:\n" + string.Concat(newRecipients.Select(a => " - " + a + "\n")))
+                            ResponseStatus = new ResponseStatus(ErrorCodes.NotRegistered.ToString(), "These recipients are not registered:\n" + string.Concat(newRecipients.Select(a => " - " + a + "\n")))
                             {
-                                Errors = newRecipients.Select(a => new ResponseError { ErrorCode = NotRegistered.ToString(), FieldName = "Recipients", Message = a }).ToList()
+                                Errors = newRecipients.Select(a => new ResponseError { ErrorCode = ErrorCodes.NotRegistered.ToString(), FieldName = "Recipients", Message = a }).ToList()
                             }
                         };
                     }
@@ -137,9 +132,9 @@ namespace SecureMessagingServer
                     if (newRecipients.Any() && !string.IsNullOrEmpty(cra))
                     {
                         if (newRecipients.Count > 1)
-                            throw new ServiceError(OneNewRecipientAtATime, "Only one new recipient can be invited at a time.");
+                            throw new ServiceError(ErrorCodes.OneNewRecipientAtATime, "Only one new recipient can be invited at a time.");
                         if (string.IsNullOrWhiteSpace(request.CraCode))
-                            throw new ServiceError(ChallengeCodeNeeded, "A challenge-response code is needed for the new recipient:\r\n - " + newRecipients[0] + " \r\n" + cra);
+                            throw new ServiceError(ErrorCodes.ChallengeCodeNeeded, "A challenge-response code is needed for the new recipient:\r\n - " + newRecipients[0] + " \r\n" + cra);
                         message.ChallengeCodes[newRecipients[0]] = request.CraCode.Trim();
                     }
                     foreach (var address in newRecipients)

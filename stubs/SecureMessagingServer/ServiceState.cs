@@ -22,6 +22,15 @@ namespace SecureMessagingServer
         public const int AccountPending = 804;
         public const int SessionExpired = 811;
         public const int UserNotActive = 915;
+        public const int NotRegistered = 30;
+        public const int ConfidentialPasswordNeeded = 36;
+        public const int FyeoPasswordNeeded = 38;
+        public const int ChallengeCodeNeeded = 44;
+        public const int OneNewRecipientAtATime = 45;
+        public const int NoFyeoPassword = 51;
+        public const int TrackingOff = 910;
+        public const int MessageRecalled = 942;
+        public const int WrongPassword = 945;
     }
 
     public class User

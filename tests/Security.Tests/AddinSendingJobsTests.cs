@@ -58,8 +58,8 @@ namespace Security.Tests
             return guid;
         }
 
-        static async Task<SendMessageResponse> Send(SecureMessagingClient client, Guid guid, bool invite = false, string cra = null) =>
-            (await client.ExecuteTaskAsync(new SendMessage { MessageGuid = guid, InviteNewUsers = invite, CraCode = cra, NotificationFormats = new List<string> { "HTML" } }, Method.PUT)).Response;
+        static async Task<SendMessageResponse> Send(SecureMessagingClient client, Guid guid) =>
+            (await client.ExecuteTaskAsync(new SendMessage { MessageGuid = guid, NotificationFormats = new List<string> { "HTML" } }, Method.PUT)).Response;
 
         static async Task<SecMsgAttachment> Upload(SecureMessagingClient client, Guid guid, string text, Guid? folder = null)
         {
