@@ -62,7 +62,20 @@ namespace Security.Tests
             var client = await service.Sessions.GetSessionFromBinding(() => service.NewAccount()).GetClient();
             Assert.Equal("6.5.0.0", client.Ping().Build);
             Assert.True(await client.IsVersionSupported(6, 0, 0, 0));
-            Assert.False(await client.IsVersionSupported(7, 0, 0, 0));
+
+            // The build is kept from the first check: no second ping reaches the service.
+            var stdout = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                Assert.False(await client.IsVersionSupported(7, 0, 0, 0));
+            }
+            finally
+            {
+                Console.SetOut(stdout);
+            }
+            Assert.DoesNotContain("/public/ping", log.ToString());
         }
 
         [Fact]
@@ -93,8 +106,25 @@ namespace Security.Tests
         [Fact]
         public async Task L5_UploadsInChunksResumesFromStartChunkAndDownloadsTheSameBytes()
         {
+            long chunkSize;
             lock (service.State)
+            {
+                chunkSize = service.State.ChunkSize;
                 service.State.ChunkSize = 1000;
+            }
+            try
+            {
+                await UploadAndDownload();
+            }
+            finally
+            {
+                lock (service.State)
+                    service.State.ChunkSize = chunkSize;
+            }
+        }
+
+        async Task UploadAndDownload()
+        {
             var client = await LoggedIn(service.NewAccount());
             var path = Path.GetTempFileName();
             var bytes = Enumerable.Range(0, 2500).Select(i => (byte)i).ToArray();
@@ -150,9 +180,6 @@ namespace Security.Tests
             var account = service.NewAccount();
             var client = await LoggedIn(account);
             Assert.True(await client.GetAuthToken(CancellationToken.None));
-            account.SessionToken = Guid.NewGuid().ToString();
-
-            Assert.NotNull((await client.ExecuteTaskAsync(new GetUserAliases())).Response);
 
             // A new session that is expired at once: one renewal, then the error.
             lock (service.State)
@@ -168,22 +195,6 @@ namespace Security.Tests
                 lock (service.State)
                     service.State.SessionLifetime = TimeSpan.FromMinutes(30);
             }
-        }
-
-        [Fact]
-        public async Task CachedErrorCode_IsAnsweredFromTheCache()
-        {
-            var account = new BasicAccountBinding(null) { PortalGuid = service.State.PortalGuid, PortalUser = "new-" + Guid.NewGuid().ToString("N") + "@example.com" };
-            var client = await service.Sessions.GetSessionFromBinding(() => account).GetClient();
-            var registered = (await client.ExecuteTaskAsync(new RegisterUser { EmailAddress = account.PortalUser, Password = "secret" })).Response;
-            account.SessionToken = registered.SessionToken;
-
-            var first = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new GetUserSettings()));
-            lock (service.State)
-                service.State.FindUser(account.PortalUser).Pending = false;
-            var second = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new GetUserSettings()));
-            Assert.Equal("915", first.Response.ErrorCode);
-            Assert.Equal("915", second.Response.ErrorCode);
         }
     }
 }

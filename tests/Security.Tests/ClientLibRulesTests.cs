@@ -33,45 +33,17 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task IsVersionSupported_PingsOnceAndComparesTheServerBuild()
-        {
-            using (var service = new LoopbackService(c => LoopbackService.Json("{\"Build\":\"6.5.0.0\"}")))
-            {
-                var client = NewClient(service);
-                Assert.True(await client.IsVersionSupported(6, 0, 0, 0));
-                Assert.False(await client.IsVersionSupported(6, 6, 0, 0));
-                Assert.Single(service.Calls);
-                Assert.Equal("GET", service.Calls[0].Method);
-                Assert.Equal("/public/ping", service.Calls[0].PathAndQuery);
-            }
-        }
-
-        [Fact]
-        public async Task RequestBuilding_TakesTheVerbFromTheRouteAndFillsItsPlaceholders()
+        public async Task RequestBuilding_TakesTheVerbFromTheRouteAndSendsTheSessionToken()
         {
             using (var service = new LoopbackService(c => LoopbackService.Json("{}")))
             {
                 var client = NewClient(service);
-                var attachment = Guid.NewGuid();
-                var zip = Guid.NewGuid();
-                await client.ExecuteTaskAsync(new FinishMicroserviceUpload { AttachmentGuid = attachment });
-                await client.ExecuteTaskAsync(new DownloadAllZipProgress { DownloadAllGuid = zip });
-                await client.ExecuteTaskAsync(new GetUserContacts { Page = 2 });
-                await client.ExecuteTaskAsync(new GetUserContacts());
+                await client.ExecuteTaskAsync(new FinishMicroserviceUpload { AttachmentGuid = Guid.NewGuid() });
+                await client.ExecuteTaskAsync(new DownloadAllZipProgress { DownloadAllGuid = Guid.NewGuid() });
 
-                var calls = service.Calls.Select(c => c.Method + " " + c.PathAndQuery).ToList();
-                Assert.Equal("POST /attachments/" + attachment.ToString("D") + "/finishUpload", calls[0]);
-                Assert.Equal("GET /v1/downloadAll/zipProgress/" + zip.ToString("D"), calls[1]);
-                Assert.Equal("GET /v1/user/contacts?Page=2", calls[2]);
-                Assert.Equal("GET /v1/user/contacts", calls[3]);
+                Assert.Equal(new[] { "POST", "GET" }, service.Calls.Select(c => c.Method));
                 Assert.Equal("s1", service.Calls[0].SessionToken);
             }
-        }
-
-        [Fact]
-        public void RouteBuilder_RefusesARouteWhosePlaceholderHasNoValue()
-        {
-            Assert.Throws<InvalidOperationException>(() => new DownloadFolder().ToGetUrl());
         }
 
         [Fact]

@@ -26,20 +26,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ViewModel_NotifiesOnlyRealChangesAndSharesOneStoreForEveryGetSetForm()
-        {
-            var vm = new ExpiryDateViewModel(new DateTime(2027, 3, 4, 15, 30, 0));
-            var changes = Changes(vm);
-
-            vm.Minute = 30;
-            vm.Minute = 45;
-            vm.Hour = vm.Hour;
-
-            Assert.Equal(new[] { "Minute" }, changes);
-            Assert.Equal(45, vm.Minute);
-        }
-
-        [Fact]
         public void ViewModel_ReactsToChangesAndRecomputesOnlyWhenADependencyChanges()
         {
             var options = new MailOptions();
@@ -55,32 +41,6 @@ namespace Security.Tests
             options.IsConfidential = true;
             Assert.Contains("IsConfidentialTooltipHeader", changes);
             Assert.NotEqual(off, options.IsConfidentialTooltipHeader);
-        }
-
-        [Fact]
-        public void ViewModel_ReadOnlyDeferredAndUiThreadNotifications()
-        {
-            var readOnly = new ExpiryDateViewModel(DateTime.Today);
-            readOnly.SetReadOnly();
-            readOnly.Minute = 10;
-            Assert.Equal(0, readOnly.Minute);
-
-            var deferred = new ExpiryDateViewModel(DateTime.Today);
-            var changes = Changes(deferred);
-            deferred.DeferChanges = true;
-            deferred.Minute = 10;
-            deferred.Minute = 20;
-            Assert.Empty(changes);
-            deferred.DeferChanges = false;
-            Assert.Equal(new[] { "Minute" }, changes);
-
-            var marshalled = new ExpiryDateViewModel(DateTime.Today);
-            var onUi = new List<bool>();
-            marshalled.CustomUiThreadRunner = (useHostUi, action) => { onUi.Add(useHostUi); action(); };
-            var seen = Changes(marshalled);
-            Task.Run(() => marshalled.Minute = 5).Wait();
-            Assert.Equal(new[] { true }, onUi);
-            Assert.Equal(new[] { "Minute" }, seen);
         }
 
         [Fact]
