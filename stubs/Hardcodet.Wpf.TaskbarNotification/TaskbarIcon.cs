@@ -1,11 +1,12 @@
 // Stand-in for Hardcodet's TaskbarIcon (Hardcodet.Wpf.TaskbarNotification, not served): the tray
 // icon of QueueMonitor. The shell's tray is not rebuilt: the icon is an element that keeps its
-// tooltip, its left-click command and its context menu for the host to use, and shows custom
-// balloons as WPF popups that close after their timeout.
+// image, its tooltip, its left-click command and its context menu for the host to use, and shows
+// custom balloons as WPF popups that close after their timeout.
 using System;
 using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace Hardcodet.Wpf.TaskbarNotification
@@ -14,6 +15,21 @@ namespace Hardcodet.Wpf.TaskbarNotification
     {
         private Popup balloon;
         private DispatcherTimer closeTimer;
+        private ImageSource iconSource;
+
+        /// <summary>
+        /// The icon's image. As in the library, which makes the shell icon from it, it is read from
+        /// the application's resources by its pack URI, so an image that is no resource fails here.
+        /// </summary>
+        public ImageSource IconSource
+        {
+            get { return iconSource; }
+            set
+            {
+                Application.GetResourceStream(new Uri(value.ToString())).Stream.Dispose();
+                iconSource = value;
+            }
+        }
 
         public string ToolTipText { get; set; }
 

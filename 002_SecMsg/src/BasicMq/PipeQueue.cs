@@ -211,12 +211,13 @@ namespace BasicMq
         }
 
         /// <summary>
-        /// Puts a message read earlier back in this side's queue, with its data as it is now.
+        /// Puts a message read earlier back in this side's queue, with its data as it is now; its
+        /// saved copy is written again, also after an ack, so it outlives a restart.
         /// </summary>
         public void ReEnqueue(QueueMessage<T> message)
         {
             message.Json = JsonConvert.SerializeObject(message);
-            if (folder != null && File.Exists(SavedPath(message.Id)))
+            if (folder != null)
                 File.WriteAllText(SavedPath(message.Id), message.Json, Encoding.UTF8);
             incoming.Add(message);
         }

@@ -995,6 +995,8 @@ namespace torvelia.Client.ToolbarUi.Resources
 		{
 			/// <summary> Resource key 'QueueMonitor.CompletedUploading'. </summary>
 			public static readonly string CompletedUploading = "QueueMonitor.CompletedUploading";
+			/// <summary> Resource key 'QueueMonitor.Exit'. </summary>
+			public static readonly string Exit = "QueueMonitor.Exit";
 			/// <summary> Resource key 'QueueMonitor.FirstMessage'. </summary>
 			public static readonly string FirstMessage = "QueueMonitor.FirstMessage";
 			/// <summary> Resource key 'QueueMonitor.NotificationIconTooltip'. </summary>

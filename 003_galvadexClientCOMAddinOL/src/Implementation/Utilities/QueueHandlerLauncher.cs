@@ -99,15 +99,15 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
 				{
 					while (true)
 					{
-						// A cancellation is checked only after the read returns, and m is
-						// dereferenced before that check.
+						// A cancellation is checked only after the read returns. A null read comes
+						// at shutdown or when the pipe closes, and ends the loop too.
 						var m = q.Queue.ReadObject(source.Token);
 						logger.Trace("QHL ID: " + m?.Id + ".");
-						var cmd = m.Data;
-						if (source.Token.IsCancellationRequested)
+						if (m == null || source.Token.IsCancellationRequested)
 						{
 							break;
 						}
+						var cmd = m.Data;
 						if (cmd == null)
 						{
 							continue;

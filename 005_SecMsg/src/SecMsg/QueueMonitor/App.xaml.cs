@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using Hardcodet.Wpf.TaskbarNotification;
 using SecMsg.ClientLib.Attachments.Queue;
 using SecMsg.QueueMonitor.Commands;
@@ -40,9 +41,11 @@ namespace SecMsg.QueueMonitor
             Queues = new AttachmentQueues(AttachmentsUploadFolder);
             ViewModel = new QueueMonitorViewModel();
             Popup = new AttachmentsPopup { DataContext = ViewModel };
-            var exit = new MenuItem { Header = "Exit", Command = new ExitApplicationCommand() };
+            var exit = new MenuItem { Header = SecMsgResources.Instance[SecMsgAddinResourceKey.QueueMonitor.Exit], Command = new ExitApplicationCommand() };
             NotifyIcon = new TaskbarIcon
             {
+                // A blank placeholder: the icon's art is not in the source.
+                IconSource = new BitmapImage(new Uri("pack://application:,,,/SecMsg.QueueMonitor;component/Resources/QueueMonitor.ico")),
                 ToolTipText = SecMsgResources.Instance[SecMsgAddinResourceKey.QueueMonitor.NotificationIconTooltip],
                 LeftClickCommand = new ShowPopupCommand(),
                 ContextMenu = new ContextMenu { Items = { exit } }

@@ -43,6 +43,8 @@ namespace SecMsg.QueueMonitor
         /// <summary>The folder of the upload requests the add-in keeps until they are done.</summary>
         public static string UploadQueueFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PelleMex", "Toolbar", "data", "upload-queue");
 
+        private static string PidFile => Path.Combine(UploadQueueFolder, "queuemonitor.pid");
+
         [STAThread]
         public static int Main(string[] args)
         {
@@ -64,23 +66,30 @@ namespace SecMsg.QueueMonitor
             app.Exit += (s, e) => stop.Cancel();
             DisplayUpdater.Run(stop.Token);
             Task.Factory.StartNew(() => app.Runner.RunQueue(stop.Token, options.WritePipe, options.ReadPipe), TaskCreationOptions.LongRunning);
-            return app.Run();
+            var exitCode = app.Run();
+            // The kept id goes with this monitor, unless a newer monitor has put its own there.
+            if (File.Exists(PidFile) && File.ReadAllText(PidFile) == Process.GetCurrentProcess().Id.ToString())
+                File.Delete(PidFile);
+            return exitCode;
         }
 
         /// <summary>
         /// Leaves this monitor's process id in the queue folder; with stopOlder it first stops the
-        /// monitor whose id is there.
+        /// monitor whose id is there, when that process is this program.
         /// </summary>
         private static void KeepProcessId(bool stopOlder)
         {
-            var pidFile = Path.Combine(UploadQueueFolder, "queuemonitor.pid");
+            var pidFile = PidFile;
             try
             {
                 if (stopOlder && File.Exists(pidFile) && int.TryParse(File.ReadAllText(pidFile), out var pid) && pid != Process.GetCurrentProcess().Id)
                 {
                     var older = Process.GetProcessById(pid);
-                    older.Kill();
-                    older.WaitForExit(5000);
+                    if (older.ProcessName == Process.GetCurrentProcess().ProcessName)
+                    {
+                        older.Kill();
+                        older.WaitForExit(5000);
+                    }
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is System.ComponentModel.Win32Exception)

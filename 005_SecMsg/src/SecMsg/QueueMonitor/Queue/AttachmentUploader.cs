@@ -63,6 +63,11 @@ namespace SecMsg.QueueMonitor.Queue {
 
         public UploadAttachmentState State { get { return state; } }
 
+        /// <summary>
+        /// The row Start shows the upload in; the files of a folder share the folder's row.
+        /// </summary>
+        public UploadingFileViewModel Row { get; private set; }
+
         private static NLog.Logger logger = LogManager.GetCurrentClassLogger();
         private static bool firstNotificationDisplayed = false;
 
@@ -139,8 +144,9 @@ namespace SecMsg.QueueMonitor.Queue {
             catch(Exception ex) {
                 logger.Error(ex, "Error during setup of status and adding attachment to view model files.");
             }
-            // The calling assembly's name and version identify this client to the service.
-            var caller = Assembly.GetCallingAssembly();
+            Row = file;
+            // QueueMonitor's own assembly name and version identify this client to the service.
+            var caller = typeof(AttachmentUploader).Assembly;
             var client = new SecureMessagingClient(new Uri(State.Item.ServiceUri, UriKind.Absolute), new BasicAccountBinding(State.Item.SessionToken), caller.FullName, caller.GetName().Version.ToString(), new ClientCache((string)null));
             try {
                 var attachUploader = new ChunkedAttachmentUploader();
@@ -178,7 +184,13 @@ namespace SecMsg.QueueMonitor.Queue {
                             try {
                                 // Progress is tracked per file within a folder, so the folder
                                 // total is the sum over all its files, not this file's position.
-                                folderFileProgress = FolderProgress.ListFolderFilesProgress.FirstOrDefault(folderFile => folderFile.FolderGuid == attachment.FolderGuid && folderFile.FolderFileGuid == file.AttachmentGuid);
+                                // A file enters the list with its first progress; the folder's
+                                // size is the sum of the lengths of the folder's files.
+                                folderFileProgress = FolderProgress.ListFolderFilesProgress.FirstOrDefault(folderFile => folderFile.FolderGuid == attachment.FolderGuid && folderFile.FolderFileGuid == attachment.AttachmentGuid);
+                                if(folderFileProgress == null) {
+                                    folderFileProgress = new FolderFileProgress { FolderGuid = attachment.FolderGuid.Value, FolderName = attachment.FolderName, FolderFileGuid = attachment.AttachmentGuid, FolderFilePath = attachment.SourceFileFullPath, FolderSize = attachment.FolderFilesAttachment.Sum(folderFile => folderFile.FileLength) };
+                                    FolderProgress.ListFolderFilesProgress.Add(folderFileProgress);
+                                }
                                 if(folderFileProgress != null) {
                                     folderFileProgress.BytesUploaded = file.BytesUploaded;
                                     // - update collection data
@@ -238,9 +250,10 @@ namespace SecMsg.QueueMonitor.Queue {
                     firstNotificationDisplayed = true;
                 }
                 await uploadTask;
-                // remove it from the list when its sent
+                // remove it from the list when its sent; a folder's row goes when the whole folder is
                 App.CurrentApp.NotifyIcon.Dispatcher.Invoke(() => {
-                    App.CurrentApp.ViewModel.Files.Remove(file);
+                    if(attachment.FolderGuid == null)
+                        App.CurrentApp.ViewModel.Files.Remove(file);
                     // Only sources marked temporary are deleted after a successful upload. A
                     // failure to delete is logged and does not fail the upload.
                     if(attachment.IsTemporaryFile) {

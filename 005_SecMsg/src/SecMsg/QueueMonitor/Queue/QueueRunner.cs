@@ -34,6 +34,11 @@ namespace SecMsg.QueueMonitor.Queue
         /// an upload request is read.
         /// </summary>
         private static ConcurrentDictionary<Guid, bool> inprogAttachmentGuids = new ConcurrentDictionary<Guid, bool>();
+        /// <summary>
+        /// The folder of each upload of a folder's file, so a cancel of the folder's GUID reaches
+        /// the uploads of its files.
+        /// </summary>
+        private static ConcurrentDictionary<Guid, Guid> uploadFolders = new ConcurrentDictionary<Guid, Guid>();
 
         public TimeSpan TimeOut { get; set; }
 
@@ -104,8 +109,8 @@ namespace SecMsg.QueueMonitor.Queue
                             sma = SecureMessaging.Common.Serialization.Serializer.Deserialize<SecMsgAttachment>(s);
                             logger.Info("Received upload file request for file " + sma.FileName);
                             // The GUID is marked in progress before the duplicate and missing-file
-                            // checks. Those early exits leave it marked, which delays the idle
-                            // shutdown.
+                            // checks. A duplicate leaves it marked for the upload already running;
+                            // the other early exits clear it.
                             inprogAttachmentGuids[sma.AttachmentGuid] = true;
 
                             tokSrc = new CancellationTokenSource();
@@ -121,13 +126,16 @@ namespace SecMsg.QueueMonitor.Queue
                             {
                                 logger.Warn("File " + sma.SourceFileFullPath + " does not currently exist. Can't upload. Skipping.");
                                 message.Ack();
+                                RemoveInProgAttachment(sma.AttachmentGuid);
                                 continue;
                             }
                             // The token source is registered before the cancelled check, so a
                             // cancelled item stays in tokenSources and later duplicates are
                             // skipped as "already processing".
                             tokenSources[sma.AttachmentGuid] = tokSrc;
-                            if (cancelledItems.Contains(sma.AttachmentGuid))
+                            if (sma.FolderGuid != null)
+                                uploadFolders[sma.AttachmentGuid] = sma.FolderGuid.Value;
+                            if (cancelledItems.Contains(sma.AttachmentGuid) || (sma.FolderGuid != null && cancelledItems.Contains(sma.FolderGuid.Value)))
                             {
                                 logger.Error("Item was cancelled. GUID: {0}, {1}", sma.AttachmentGuid, sma.SourceFileFullPath);
                                 message.Ack();
@@ -153,8 +161,9 @@ namespace SecMsg.QueueMonitor.Queue
                                     {
                                         var e = t?.Exception.GetInner<SecureMessagingServicesException>();
                                         // On cancellation the message is acked and the row removed
-                                        // only if the row is still marked UploadCanceled. That
-                                        // status is set by CancelFile.
+                                        // only if the upload's row is still marked UploadCanceled.
+                                        // That status is set by CancelFile; a folder's files share
+                                        // its row.
                                         if (t.Status == TaskStatus.Canceled)
                                         {
                                             tokenSources.TryRemove(sma.AttachmentGuid, out tokSrc);
@@ -163,7 +172,7 @@ namespace SecMsg.QueueMonitor.Queue
                                             {
                                                 lock (App.CurrentApp.ViewModel.Files)
                                                 {
-                                                    var item = App.CurrentApp.ViewModel.Files.FirstOrDefault(ma => ma.AttachmentGuid == sma.AttachmentGuid);
+                                                    var item = uploader.Row;
                                                     if (item != null && item.AttachmentStatus == SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled)
                                                     {
                                                         var fileData = Serializer.Deserialize<SecMsgAttachment>(uf.UploadFile.Data);
@@ -242,14 +251,13 @@ namespace SecMsg.QueueMonitor.Queue
                             {
                                 // A cancel that arrives before its upload is still recorded, so
                                 // the later upload request is rejected. The add-in's cancel names
-                                // the attachment by its GUID alone.
+                                // the attachment, or the folder, by its GUID alone. A running
+                                // upload is cancelled as the tray's cancel does it, so its
+                                // continuation ends it.
                                 var cancelGuid = uf.UploadFile != null ? SecureMessaging.Common.Serialization.Serializer.Deserialize<SecMsgAttachment>(s).AttachmentGuid : uf.AttachmentGuid;
                                 cancelledItems.Add(cancelGuid);
                                 RemoveInProgAttachment(cancelGuid);
-                                if (tokenSources.TryGetValue(cancelGuid, out tokSrc))
-                                {
-                                    tokSrc.Cancel();
-                                }
+                                CancelFile(cancelGuid);
                                 message.Ack();
                             }
                         }
@@ -293,21 +301,22 @@ namespace SecMsg.QueueMonitor.Queue
         #endregion
 
         /// <summary>
-        /// Does nothing when the GUID has no token source. The row is set to UploadCanceled before
-        /// cancelling, so the cancel continuation will find it and remove it. This assumes the row
-        /// exists in Files.
+        /// Does nothing when no upload has the GUID, as its own or as its folder's. The row is set
+        /// to UploadCanceled before cancelling, so the cancel continuation will find it and remove
+        /// it. A row not yet (or no longer) in Files is not marked.
         /// </summary>
         public void CancelFile(Guid fileGuid)
         {
-            CancellationTokenSource cancelSrc = null;
-            if (tokenSources.TryGetValue(fileGuid, out cancelSrc))
+            var cancelSrcs = tokenSources.Where(kvp => kvp.Key == fileGuid || (uploadFolders.TryGetValue(kvp.Key, out var folder) && folder == fileGuid)).Select(kvp => kvp.Value).ToList();
+            if (cancelSrcs.Any())
             {
                 lock (App.CurrentApp.ViewModel.Files)
                 {
                     var file = App.CurrentApp.ViewModel.Files.FirstOrDefault(ma => ma.AttachmentGuid == fileGuid);
-                    file.AttachmentStatus = SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled;
+                    if (file != null)
+                        file.AttachmentStatus = SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled;
 
-                    cancelSrc.Cancel();
+                    cancelSrcs.ForEach(cancelSrc => cancelSrc.Cancel());
                 }
             }
         }

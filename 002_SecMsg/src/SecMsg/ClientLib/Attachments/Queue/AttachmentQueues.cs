@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using BasicMq;
@@ -14,7 +15,7 @@ namespace SecMsg.ClientLib.Attachments.Queue
     {
         private static readonly TimeSpan ResetSessionTimeout = TimeSpan.FromMinutes(2);
         private readonly object sync = new object();
-        private TaskCompletionSource<ResetSessionResponse> resetSession;
+        private readonly Queue<TaskCompletionSource<ResetSessionResponse>> resetSessions = new Queue<TaskCompletionSource<ResetSessionResponse>>();
 
         public AttachmentQueues(string folder)
         {
@@ -54,16 +55,17 @@ namespace SecMsg.ClientLib.Attachments.Queue
         }
 
         /// <summary>
-        /// Asks the add-in for a new session for the account and waits for its answer.
+        /// Asks the add-in for a new session for the account and waits for its answer. The add-in
+        /// answers the requests in order, so each answer goes to the oldest waiter.
         /// </summary>
         public ResetSessionResponse ResetSession(string bindingKey)
         {
             var waiter = new TaskCompletionSource<ResetSessionResponse>();
             lock (sync)
             {
-                resetSession = waiter;
+                resetSessions.Enqueue(waiter);
+                Queue.WriteObject(new ClientServiceCommand { ResetSession = new ResetSessionCommand { BindingKey = bindingKey } });
             }
-            Queue.WriteObject(new ClientServiceCommand { ResetSession = new ResetSessionCommand { BindingKey = bindingKey } });
             if (!waiter.Task.Wait(ResetSessionTimeout))
                 throw new TimeoutException("The add-in gave no new session.");
             return waiter.Task.Result;
@@ -80,8 +82,8 @@ namespace SecMsg.ClientLib.Attachments.Queue
                 return false;
             lock (sync)
             {
-                resetSession?.TrySetResult(message.Data.ResetSessionResponse);
-                resetSession = null;
+                if (resetSessions.Count > 0)
+                    resetSessions.Dequeue().TrySetResult(message.Data.ResetSessionResponse);
             }
             return true;
         }
