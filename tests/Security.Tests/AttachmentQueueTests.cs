@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SecMsg.ClientLib.Attachments.Queue;
@@ -52,6 +53,40 @@ namespace Security.Tests
                 monitor.ShowProgress(attachment, 42);
                 Assert.Equal(42, addin.Queue.ReadObject(timeout.Token).Data.ShowProgress.BytesUploaded);
                 Assert.Null(monitor.Queue.ReadObject(new CancellationTokenSource(200).Token));
+            }
+        }
+
+        [Fact]
+        public void Queue_AnswersEachRenewalAndKeepsARequeuedUploadForTheNextMonitor()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "secmsg-queue-" + Guid.NewGuid().ToString("N"));
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+            using (var addin = new AttachmentQueues(folder))
+            {
+                addin.Start(timeout.Token, out var write, out var read);
+                using (var monitor = new AttachmentQueues(folder))
+                {
+                    monitor.Start(read, write, timeout.Token);
+                    // Two uploads find the session expired at once; the add-in answers in order.
+                    var renewals = new[] { "a", "b" }.Select(key => Task.Run(() => monitor.ResetSession(key))).ToArray();
+                    var asked = new[] { addin.Queue.ReadObject(timeout.Token), addin.Queue.ReadObject(timeout.Token) };
+                    foreach (var request in asked)
+                        addin.Queue.WriteObject(new ClientServiceCommand { ResetSessionResponse = new ResetSessionResponse { SessionToken = request.Data.ResetSession.BindingKey } });
+                    Assert.True(Task.WaitAll(renewals, 10000));
+                    Assert.Equal(new[] { "a", "b" }, renewals.Select(r => r.Result.SessionToken));
+
+                    // A failed upload is acked and requeued with one more failure, as QueueRunner does.
+                    addin.Queue.WriteObject(new ClientServiceCommand { UploadFile = new AttachmentQueueMessageData { UploadFile = new UploadFileData { Data = "{}" } } }, true);
+                    var upload = monitor.Queue.ReadObject(timeout.Token);
+                    upload.Ack();
+                    upload.Data.UploadFile.Failures++;
+                    monitor.Queue.ReEnqueue(upload);
+                }
+                using (var next = new AttachmentQueues(folder))
+                {
+                    next.Start(read, write, timeout.Token);
+                    Assert.Equal(1, next.Queue.ReadObject(new CancellationTokenSource(2000).Token).Data.UploadFile.Failures);
+                }
             }
         }
     }

@@ -45,7 +45,7 @@ namespace SecMsg.QueueMonitor
             NotifyIcon = new TaskbarIcon
             {
                 // A blank placeholder: the icon's art is not in the source.
-                IconSource = new BitmapImage(new Uri("pack://application:,,,/SecMsg.QueueMonitor;component/Resources/QueueMonitor.ico")),
+                IconSource = new BitmapImage(new Uri("pack://application:,,,/SecMsg.QueueMonitor;component/src/SecMsg/QueueMonitor/Resources/QueueMonitor.ico")),
                 ToolTipText = SecMsgResources.Instance[SecMsgAddinResourceKey.QueueMonitor.NotificationIconTooltip],
                 LeftClickCommand = new ShowPopupCommand(),
                 ContextMenu = new ContextMenu { Items = { exit } }
