@@ -6,7 +6,7 @@ namespace torvelia.Client.ToolbarUi.Views.ContentViews.Pages {
     /// </summary>
     public partial class DialogPage : UserControl {
         /// <summary>
-        /// Hosts no content of its own; the XAML declares an empty control.
+        /// Shows a DialogViewModel: its title, HTML message and up to three buttons.
         /// </summary>
         public DialogPage() {
             InitializeComponent();
