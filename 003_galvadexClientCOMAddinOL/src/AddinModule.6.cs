@@ -403,9 +403,8 @@ namespace galvadex.Client.COMAddin.OL
 			}
 			else if (sender == adxrbHelpItem1)
 			{
-				// The product type must be one of these four keys, because the indexer below has
-				// no fallback. Mail-only and SLFA accounts get their own help path suffix, and the
-				// other two use the base URL.
+				// Mail-only and SLFA accounts get their own help path suffix; any other product
+				// type uses the base URL.
 				var packageFeaturesLink = new Dictionary<ProductTypeEnum, string>
 				{
 					{ProductTypeEnum.MailOnly, "/emp"},// mailOnly
@@ -416,7 +415,7 @@ namespace galvadex.Client.COMAddin.OL
 				var productType = string.Empty;
 				if (SecureAccountBinding.Default?.ServiceSettings != null)
 				{
-					productType = packageFeaturesLink[SecureAccountBinding.Default.ServiceSettings.ProductType];
+					packageFeaturesLink.TryGetValue(SecureAccountBinding.Default.ServiceSettings.ProductType, out productType);
 				}
 				COlUIHandler.PackageFeatureLinkOnClick("helpItem1", Configuration.HelpPageUrl + productType);
 			}
@@ -499,8 +498,8 @@ namespace galvadex.Client.COMAddin.OL
 			else if (sender == adxrbMfa)
 			{
 				var binding = SecureAccountBinding.Default;
-				// The MFA URL comes from the ribbon control's context. As with the account
-				// buttons, the load runs in the background without being awaited.
+				// The control's context is not an address, so the MFA page is the account's web-app
+				// link. As with the account buttons, the load runs in the background without being awaited.
 				_ = Task.Run(async () => await binding.LoadMfaTokenIntoWebStore(control.Context as string, WebStore));
 			}
 			performanceLogging.WriteLog(new MethodsPerformanceLogModel { MethodName = MethodBase.GetCurrentMethod().Name, MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName });

@@ -419,9 +419,10 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
                 });
             };
 
-            // ShowDialog blocks here until the window closes. The task is awaited afterwards, so
-            // it must already be complete by then or this await waits for good.
+            // ShowDialog blocks here until the window closes. A window closed without a login
+            // completes the task here with no binding.
             d.ShowDialog();
+            tcs.TrySetResult(null);
 
             await tcs.Task;
 
