@@ -7,8 +7,9 @@
 //        [--click NAME] [--compose "TO|SUBJECT|BODY|ATTACHMENT"] [--send] [--receive "FROM|SUBJECT|HTML"]
 //        [--select SUBJECT] [--wait SECONDS] [--quit]
 //
-// --directory sets the add-in's own setting for the directory address (Preferences.RuntimeOps.CccUrl)
-// before the add-in starts, so that it looks its services up at that address.
+// --directory writes the directory address where the add-in reads it on a user's machine (the
+// value CccUrl of HKCU\Software\PelleMex\Toolbar\Preferences\RuntimeOptions) before the add-in
+// starts, so that it looks its services up at that address.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -49,7 +50,7 @@ namespace OutlookHost
 
             var addin = Assembly.LoadFrom(Path.GetFullPath(addinPath));
             if (directory != null)
-                Step("set the add-in's directory address to " + directory, () => SetDirectory(addin, directory));
+                Step("set the add-in's directory address to " + directory, () => SetDirectory(directory));
 
             var outlook = new OutlookApplication();
             var mailbox = outlook.AddAccount(account);
@@ -135,13 +136,11 @@ namespace OutlookHost
             return 0;
         }
 
-        /// <summary>Sets Preferences.RuntimeOps.CccUrl through the add-in's own preferences and saves them.</summary>
-        private static void SetDirectory(Assembly addin, string url)
+        /// <summary>Writes the directory address into the add-in's RuntimeOptions registry key.</summary>
+        private static void SetDirectory(string url)
         {
-            dynamic preferences = Activator.CreateInstance(addin.GetType("galvadex.Client.COMAddin.OL.ViewModels.Preferences", true));
-            preferences.Load();
-            preferences.RuntimeOps.CccUrl = url;
-            preferences.Save();
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\PelleMex\Toolbar\Preferences\RuntimeOptions"))
+                key.SetValue("CccUrl", url);
         }
 
         /// <summary>Runs one user action and prints its outcome; false when it threw.</summary>

@@ -104,7 +104,8 @@ namespace SecureMessagingServer
                         FirstName = user.FirstName,
                         LastName = user.LastName,
                         State = "Active",
-                        RegistrationDate = user.RegistrationDate
+                        RegistrationDate = user.RegistrationDate,
+                        EnableMfa = user.Mfa
                     };
                 }
             });
@@ -176,6 +177,22 @@ namespace SecureMessagingServer
                     foreach (ServiceUrlType kind in Enum.GetValues(typeof(ServiceUrlType)))
                         info.Urls[kind] = state.BaseUrl;
                     return info;
+                }
+            }, true);
+
+            // An SSO user signs in through the identity proxy, which is this server too; anyone else
+            // gets an empty answer, meaning no single sign-on.
+            host.Handle<PublicGetSsoUser>(r =>
+            {
+                var request = (PublicGetSsoUser)r.Dto;
+                lock (state)
+                {
+                    if (request.ServiceGuid != state.PortalGuid)
+                        throw new ServiceError(ErrorCodes.InvalidGuid, "No such service.");
+                    var response = new PublicGetSsoUserResponse();
+                    if (state.FindUser(request.EmailAddress ?? "")?.Sso == true)
+                        response.Results.Add(new SsoUser { SsoEnabled = true, SsoProxyUrl = state.BaseUrl });
+                    return response;
                 }
             }, true);
         }

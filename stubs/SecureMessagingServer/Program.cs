@@ -1,5 +1,6 @@
 // Stand-in for the secure messaging service and its directory service. Start:
-//   mono SecureMessagingServer.exe PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--session-minutes N]
+//   mono SecureMessagingServer.exe PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--sso-user EMAIL:PASSWORD]...
+//                                       [--mfa-user EMAIL:PASSWORD]... [--session-minutes N]
 //                                       [--setting NAME=VALUE]... [--feature-flag NAME]...
 using System;
 using System.Threading;
@@ -24,7 +25,7 @@ namespace SecureMessagingServer
         {
             if (args.Length < 1 || !int.TryParse(args[0], out var port))
             {
-                Console.Error.WriteLine("Usage: SecureMessagingServer PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--session-minutes N] [--setting NAME=VALUE]... [--feature-flag NAME]...");
+                Console.Error.WriteLine("Usage: SecureMessagingServer PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--sso-user EMAIL:PASSWORD]... [--mfa-user EMAIL:PASSWORD]... [--session-minutes N] [--setting NAME=VALUE]... [--feature-flag NAME]...");
                 return 2;
             }
 
@@ -42,8 +43,12 @@ namespace SecureMessagingServer
                     case "--portal":
                         break;
                     case "--user":
+                    case "--sso-user":
+                    case "--mfa-user":
                         var colon = value.IndexOf(':');
-                        state.AddUser(value.Substring(0, colon), value.Substring(colon + 1));
+                        var user = state.AddUser(value.Substring(0, colon), value.Substring(colon + 1));
+                        user.Sso = args[i] == "--sso-user";
+                        user.Mfa = args[i] == "--mfa-user";
                         break;
                     case "--session-minutes":
                         state.SessionLifetime = TimeSpan.FromMinutes(double.Parse(value));

@@ -66,6 +66,7 @@ namespace SecureMessagingServer
             State = state;
             Url = $"http://127.0.0.1:{port}/";
             state.BaseUrl = Url;
+            state.ServiceSettings.WebAppLink = state.ServiceSettings.WebAppLink ?? Url;
             listener.Prefixes.Add(Url);
         }
 

@@ -41,6 +41,10 @@ namespace SecureMessagingServer
         public string FirstName;
         public string LastName;
         public bool Pending;
+        /// <summary>Signs in through single sign-on (PublicGetSsoUser).</summary>
+        public bool Sso;
+        /// <summary>Has MFA switched on in its user settings.</summary>
+        public bool Mfa;
         public DateTime RegistrationDate = DateTime.UtcNow;
         public List<string> Aliases = new List<string>();
         public int SettingsVersion = 1;

@@ -103,6 +103,30 @@ namespace Security.Tests
             Assert.Null(binding.AuthToken);
         }
 
+        [Fact]
+        public async Task A26_TheDirectoryAnswersWhetherTheUserSignsInThroughSso()
+        {
+            var (binding, _) = await Account(logIn: false);
+            lock (service.State)
+                service.State.FindUser(binding.PortalUser).Sso = true;
+            var ssoUser = await DirectoryClient.Instance.GetSsoUser(binding.PortalGuid, binding.PortalUser, CancellationToken.None, false);
+            Assert.True(ssoUser.Results.Single().SsoEnabled);
+        }
+
+        [Fact]
+        public async Task A31_MfaButtonShowsForAUserWithMfaAndOpensTheWebApp()
+        {
+            lock (service.State)
+                service.State.SetServiceSetting("EnableMfa", "true");
+            var (binding, _) = await Account();
+            service.State.FindUser(binding.PortalUser).Mfa = true;
+            await SecureAccountBinding.LoadSettingsAndAliases(binding, true);
+
+            var available = typeof(AddinModule).GetMethod("IsAccountMfaAvailable", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)available.Invoke(AddinModule.CurrentInstance, new object[] { binding }));
+            Assert.True(Uri.IsWellFormedUriString(binding.ServiceSettings.WebAppLink, UriKind.Absolute));
+        }
+
         /// <summary>The add-in's registry key as a first start leaves it: no preferences yet.</summary>
         static void NoPreferencesYet()
         {
