@@ -118,8 +118,10 @@ namespace Security.Tests
         {
             lock (service.State)
                 service.State.SetServiceSetting("EnableMfa", "true");
-            var (binding, _) = await Account();
-            service.State.FindUser(binding.PortalUser).Mfa = true;
+            var (binding, client) = await Account(logIn: false);
+            lock (service.State)
+                service.State.FindUser(binding.PortalUser).Mfa = true;
+            Assert.True(await client.Login(binding.PortalUser, "secret", CancellationToken.None));
             await SecureAccountBinding.LoadSettingsAndAliases(binding, true);
 
             var available = typeof(AddinModule).GetMethod("IsAccountMfaAvailable", BindingFlags.NonPublic | BindingFlags.Instance);
