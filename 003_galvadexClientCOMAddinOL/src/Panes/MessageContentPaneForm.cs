@@ -165,16 +165,16 @@ namespace galvadex.Client.COMAddin.OL.Panes
 	        return func(msg);
         }
 
-        /// <summary>
-        /// page goes through a local copy because a ref parameter cannot be captured by the lambda.
-        /// The value Pop leaves in the local is copied back to the caller afterwards. If there is
-        /// no current page, page comes back unchanged.
-        /// </summary>
         public void Pop()
         {
             PopInternal(() => contentViewPanel1.Pop());
         }
 
+        /// <summary>
+        /// page goes through a local copy because a ref parameter cannot be captured by the lambda.
+        /// The value Pop leaves in the local is copied back to the caller afterwards. If there is
+        /// no current page, page comes back unchanged.
+        /// </summary>
         public void Pop(ref System.Windows.FrameworkElement page)
         {
             System.Windows.FrameworkElement tempPage = page; 

@@ -244,6 +244,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             var tracking = Task.Run(() => refreshTracking(transaction, msgGuid, session, message, trkr, participantsLoaded, token));
             try {
                 gmr = (await GetMessageFromBindingAsync(message.Binding as SecureAccountBinding, msgGuid, message, password, true, token)).Response;
+                // The fetch ignores API errors, so a locked, recalled or unknown message comes back
+                // as its ResponseStatus alone; it goes on to the error handlers. A deleted message
+                // (79) is rendered by UpdateBody.
+                if (!string.IsNullOrEmpty(gmr.ResponseStatus?.ErrorCode) && gmr.ResponseStatus.ErrorCode != "79")
+                    throw new SecureMessagingServicesException(gmr.ResponseStatus, gmr);
                 PopulateParticipants(message, gmr, detailsAction);
             } finally {
                 // Tracking waits on this, so it completes when the fetch fails too.
@@ -253,9 +258,17 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             ReplyToNotificationDetection.TestMessage(AddressResolver.CreateInstance(AddinModule.CurrentInstance.HostMajorVersion).Resolve(mailItem.SenderEmailAddress),
                 gmr, message, message.Binding as SecureAccountBinding);
             message.ConversationGuid = gmr.ConversationGuid;
-            if (gmr.Status.EnumTryParse(out MessageStatusEnum status) && status == MessageStatusEnum.Recalled) {
+            gmr.BodyFormat.EnumTryParse(out MessageBodyFormatEnum bodyFormat);
+            message.Details.BodyFormat = bodyFormat;
+            message.TrackingInfo.DateCreated = gmr.Date.ToLocalTime();
+            message.TrackingInfo.ExpiryDate = gmr.ExpiryDate?.ToLocalTime();
+            message.TrackingInfo.ArchiveDate = gmr.LastArchiveDate?.ToLocalTime();
+            message.TrackingInfo.RetentionDate = gmr.RetentionDate?.ToLocalTime();
+            message.TrackingInfo.MessageId = gmr.Guid.ToString();
+            gmr.Status.EnumTryParse(out MessageStatusEnum status);
+            message.TrackingInfo.StatusEnum = status;
+            if (status == MessageStatusEnum.Recalled) {
                 message.IsRecalled = true;
-                message.TrackingInfo.StatusEnum = status;
             }
 
             await AddinModule.CurrentInstance.Runner.RunInUIThread(() => PopulateAttachments(message, gmr, settings?.Response?.WebAppLink));

@@ -530,11 +530,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
         }
 
         /// <summary>
-        /// Runs the first pass immediately on the calling thread.
+        /// Runs the first pass immediately on the calling thread, then one each time the timer
+        /// elapses.
         /// </summary>
         private async Task Start()
         {
             this.AppFoldersOnSyncEnd();
+            this.syncTimer.Elapsed += SyncTimerOnElapsed;
+            this.syncTimer.Start();
         }
 
         private void AppFoldersOnSyncEnd()
