@@ -37,12 +37,17 @@ namespace SecureMessagingServer
         public bool CanReadAttachments(User user, Guid messageGuid) =>
             Messages.TryGetValue(messageGuid, out var message) && message.Status != "Recalled" && IsRecipient(user, message);
 
+        /// <summary>The owner and recipients read a message; with ShareDS on, any user of the portal reads a sent one.</summary>
         public StoredMessage ReadableMessage(Session session, Guid messageGuid)
         {
-            if (Messages.TryGetValue(messageGuid, out var message) && (message.Owner == session.User || IsRecipient(session.User, message)))
+            if (Messages.TryGetValue(messageGuid, out var message) && (message.Owner == session.User || IsRecipient(session.User, message)
+                || (ServiceSettings.ShareDS?.Enabled == true && message.SentOn != null)))
                 return message;
             throw new ServiceError(ErrorCodes.InvalidGuid, "No message " + messageGuid + ".");
         }
+
+        public IEnumerable<StoredAttachment> FolderFiles(StoredAttachment folder) =>
+            Attachments.Values.Where(a => a.FolderGuid == folder.Guid && a != folder);
     }
 
     /// <summary>The file behind a download-all link; the link is opened without a session.</summary>
@@ -73,7 +78,17 @@ namespace SecureMessagingServer
                     {
                         if (message.Status == "Recalled")
                             throw new ServiceError(ErrorCodes.MessageRecalled, message.RecallReason ?? "");
-                        CheckPassword(message, reader, r.Header("x-sm-password"));
+                        // A locked message answers 38 with its summary, whose options tell the
+                        // add-in eyes-only from confidential.
+                        try
+                        {
+                            CheckPassword(message, reader, r.Header("x-sm-password"));
+                        }
+                        catch (ServiceError e) when (e.Code == ErrorCodes.FyeoPasswordNeeded)
+                        {
+                            response.ResponseStatus = new ResponseStatus(e.Code.ToString(), e.Message);
+                            return response;
+                        }
                     }
                     if (request.RetrieveBody != false && (isOwner || response.Status != "Expired"))
                         response.Body = message.Saved?.Body;
@@ -147,7 +162,7 @@ namespace SecureMessagingServer
                     {
                         AttachmentProgresses = (((GetAttachmentsUploadProgress)r.Dto).AttachmentGuids ?? new List<Guid>())
                             .Select(g => state.VisibleAttachment(r.Session, g))
-                            .Select(a => new AttachmentProgress { AttachmentGuid = a.Guid, Status = AttachmentStatus(a) }).ToList()
+                            .Select(a => new AttachmentProgress { AttachmentGuid = a.Guid, Status = AttachmentStatus(state, a) }).ToList()
                     };
                 }
             });
@@ -234,6 +249,33 @@ namespace SecureMessagingServer
                     if (!state.DownloadTokens.TryGetValue(((DownloadAttachmentWithToken)r.Dto).DownloadToken, out var guid) || !state.Attachments.TryGetValue(guid, out var attachment) || attachment.Data == null)
                         throw new ServiceError(ErrorCodes.InvalidGuid, "No such download token.");
                     return attachment.Data;
+                }
+            }, isPublic: true);
+
+            host.Handle<GetDownloadFolderToken>(r =>
+            {
+                var request = (GetDownloadFolderToken)r.Dto;
+                lock (state)
+                {
+                    var folder = state.VisibleAttachment(r.Session, request.FolderGuid);
+                    var message = state.Messages[folder.MessageGuid];
+                    if (!folder.IsFolder)
+                        throw new ServiceError(ErrorCodes.InvalidGuid, "No folder " + folder.Guid + ".");
+                    if (message.Owner != r.Session.User)
+                        CheckPassword(message, r.Session.User, request.Password == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(request.Password)));
+                    var token = Guid.NewGuid();
+                    state.DownloadTokens[token] = folder.Guid;
+                    return new GetDownloadFolderTokenResponse { Token = token.ToString("N") };
+                }
+            });
+
+            host.Handle<DownloadFolder>(r =>
+            {
+                lock (state)
+                {
+                    if (!Guid.TryParse(((DownloadFolder)r.Dto).Token, out var token) || !state.DownloadTokens.TryGetValue(token, out var guid) || !state.Attachments.TryGetValue(guid, out var folder) || !folder.IsFolder)
+                        throw new ServiceError(ErrorCodes.InvalidGuid, "No such download token.");
+                    return Zip(state.FolderFiles(folder));
                 }
             }, isPublic: true);
 
@@ -324,7 +366,7 @@ namespace SecureMessagingServer
 
         /// <summary>
         /// A recipient of a message for your eyes only gives its password, of a confidential one the
-        /// account password (Base64 of UTF-8 in x-sm-password).
+        /// account password (Base64 of UTF-8 in x-sm-password); without it either answers 38.
         /// </summary>
         static void CheckPassword(StoredMessage message, User reader, string header)
         {
@@ -333,7 +375,7 @@ namespace SecureMessagingServer
                 return;
             var expected = type == "AccountPassword" ? reader.Password : message.FyeoPassword;
             if (string.IsNullOrEmpty(header))
-                throw new ServiceError(type == "AccountPassword" ? ErrorCodes.ConfidentialPasswordNeeded : ErrorCodes.FyeoPasswordNeeded, "This message needs a password.");
+                throw new ServiceError(ErrorCodes.FyeoPasswordNeeded, "This message needs a password.");
             if (Encoding.UTF8.GetString(Convert.FromBase64String(header)) != expected)
                 throw new ServiceError(ErrorCodes.WrongPassword, "The password is not correct.");
         }
@@ -361,24 +403,26 @@ namespace SecureMessagingServer
         }
 
         static IEnumerable<AttachmentSummary> Attachments(ServiceState state, StoredMessage message) =>
-            message.Attachments.Where(state.Attachments.ContainsKey).Select(g => state.Attachments[g]).Select(a => new AttachmentSummary
+            message.Attachments.Where(state.Attachments.ContainsKey).Select(g => state.Attachments[g]).Where(a => a.FolderGuid == null || a.IsFolder).Select(a => new AttachmentSummary
             {
                 Guid = a.Guid,
                 FileName = a.FileName,
                 OriginalFileExtension = Path.GetExtension(a.FileName),
                 Type = AttachmentType(message, a),
-                Status = AttachmentStatus(a),
+                Status = AttachmentStatus(state, a),
                 FileSize = a.TotalBytes,
                 UploadedBy = a.Owner.Email,
                 UploadDate = message.SentOn ?? DateTime.UtcNow,
                 ESignatureDeadline = message.ESignatureDeadlines.TryGetValue(a.Guid, out var deadline) ? deadline : null
             });
 
-        /// <summary>Documents sent for signing are listed as ESignature, the other files as SecureMessage.</summary>
+        /// <summary>Root folders are listed as Folder (their files under them), documents sent for signing as ESignature, the other files as SecureMessage.</summary>
         static string AttachmentType(StoredMessage message, StoredAttachment attachment) =>
-            message.ESignatureDeadlines.ContainsKey(attachment.Guid) ? "ESignature" : "SecureMessage";
+            attachment.IsFolder ? "Folder" : message.ESignatureDeadlines.ContainsKey(attachment.Guid) ? "ESignature" : "SecureMessage";
 
-        static string AttachmentStatus(StoredAttachment attachment) => attachment.Data != null ? "Ready" : "InProgress";
+        /// <summary>A folder is ready when all its files are.</summary>
+        static string AttachmentStatus(ServiceState state, StoredAttachment attachment) =>
+            (attachment.IsFolder ? state.FolderFiles(attachment).All(f => f.Data != null) : attachment.Data != null) ? "Ready" : "InProgress";
 
         static IEnumerable<string> Recipients(StoredMessage message) =>
             new[] { message.Saved?.To, message.Saved?.Cc, message.Saved?.Bcc }.Where(l => l != null).SelectMany(l => l);

@@ -51,8 +51,8 @@ namespace SecureMessagingServer
                 lock (state)
                 {
                     var message = Draft(state, r.Session, request.MessageGuid);
-                    // A root folder is the attachment whose folder is itself; its files are
-                    // pre-created with this FolderGuid.
+                    // A root folder is the attachment whose folder is itself; it holds the files
+                    // pre-created with this FolderGuid and is ready when they are.
                     var folder = new StoredAttachment { MessageGuid = message.Guid, Owner = r.Session.User, FileName = request.Name, TotalBytes = request.Size, ChunkSize = state.ChunkSize };
                     folder.FolderGuid = folder.Guid;
                     state.Attachments[folder.Guid] = folder;

@@ -23,7 +23,6 @@ namespace SecureMessagingServer
         public const int SessionExpired = 811;
         public const int UserNotActive = 915;
         public const int NotRegistered = 30;
-        public const int ConfidentialPasswordNeeded = 36;
         public const int FyeoPasswordNeeded = 38;
         public const int ChallengeCodeNeeded = 44;
         public const int OneNewRecipientAtATime = 45;
@@ -68,6 +67,9 @@ namespace SecureMessagingServer
         public Dictionary<int, byte[]> Chunks = new Dictionary<int, byte[]>();
         public byte[] Data;
 
+        /// <summary>A root folder is its own folder: it has no data, its files name it as their folder.</summary>
+        public bool IsFolder => FolderGuid == Guid;
+
         public int ChunkCount => (int)Math.Max(1, (TotalBytes + ChunkSize - 1) / ChunkSize);
     }
 
@@ -111,7 +113,7 @@ namespace SecureMessagingServer
             ServiceSettings = new GetServiceSettingsResponse
             {
                 ServiceName = "Secure Messaging",
-                ProductType = ProductTypeEnum.EmailMessagePrivacy,
+                ProductType = ProductTypeEnum.SLF,
                 DefaultSecureSettings = new DefaultSecureSettings { DefaultSecure = "Disabled" }
             };
             // Every feature is listed, switched off until a setting switches it on.
