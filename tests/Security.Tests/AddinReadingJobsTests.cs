@@ -1,14 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using galvadex.Client.COMAddin.OL.Implementation.Extensions;
+using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Reading;
 using galvadex.Client.COMAddin.OL.Implementation.SecureAttachments;
 using SecMsg.ClientLib;
+using SecureMessaging.Messaging.API.ServiceModel.Entities;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using SecureMessagingServer;
 using Xunit;
@@ -52,6 +56,83 @@ namespace Security.Tests
                 message.Attachments.Add(attachment.Guid);
                 service.State.Messages[message.Guid] = message;
                 return attachment;
+            }
+        }
+
+        /// <summary>The pane's fetch of a message, with the client RetrieveMessage gives it.</summary>
+        static Task<SecureMessagingClientResult<GetMessageResponse>> Read(SecureMessagingClient client, Guid messageGuid)
+        {
+            var retriever = new MessageRetriever();
+            typeof(MessageRetriever).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(retriever, client);
+            return retriever.GetMessageFromBindingAsync(null, messageGuid, null);
+        }
+
+        [Fact]
+        public async Task A15_A20_ARecalledMessageReachesThePaneAsItsServiceError()
+        {
+            var sender = service.NewAccount();
+            var reader = service.NewAccount();
+            var guid = SentFile(sender.PortalUser, reader.PortalUser, "a.txt", "a").MessageGuid;
+            lock (service.State)
+                service.State.Messages[guid].Status = "Recalled";
+
+            var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(async () => await Read(await LoggedIn(reader), guid));
+            Assert.Equal("942", error.Response.ErrorCode);
+        }
+
+        [Fact]
+        public async Task A16_AConfidentialMessageAnswers38WithTheSummaryThePaneReads()
+        {
+            var sender = service.NewAccount();
+            var reader = service.NewAccount();
+            var guid = SentFile(sender.PortalUser, reader.PortalUser, "a.txt", "a").MessageGuid;
+            lock (service.State)
+                service.State.Messages[guid].Saved.MessageOptions = new MessageOptions { FYEOType = "AccountPassword" };
+
+            var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(async () => await Read(await LoggedIn(reader), guid));
+            Assert.Equal("38", error.Response.ErrorCode);
+            Assert.Equal("AccountPassword", ((GetMessageResponse)error.Data).MessageOptions.FYEOType);
+        }
+
+        [Fact]
+        public async Task A17_AReceivedFolderIsListedAsAFolderAndDownloadsAsAZipOfItsFiles()
+        {
+            var sender = service.NewAccount();
+            var reader = service.NewAccount();
+            var folder = SentFile(sender.PortalUser, reader.PortalUser, "Reports", "");
+            lock (service.State)
+            {
+                folder.FolderGuid = folder.Guid;
+                var file = new StoredAttachment { MessageGuid = folder.MessageGuid, FolderGuid = folder.Guid, Owner = folder.Owner, FileName = "q1.txt", Data = Encoding.UTF8.GetBytes("q1") };
+                service.State.Attachments[file.Guid] = file;
+                service.State.Messages[folder.MessageGuid].Attachments.Add(file.Guid);
+            }
+            var client = await LoggedIn(reader);
+
+            var listed = (await client.ExecuteTaskAsync(new GetMessage { MessageGuid = folder.MessageGuid })).Response.Attachments.Single();
+            Assert.Equal("Folder Ready", listed.Type + " " + listed.Status);
+            var token = (await client.ExecuteTaskAsync(new GetDownloadFolderToken { FolderGuid = listed.Guid })).Response.Token;
+            var zip = new MemoryStream();
+            await client.ExecuteTaskStream(new DownloadFolder { Token = token }, zip);
+            Assert.Equal("q1.txt", new ZipArchive(new MemoryStream(zip.ToArray())).Entries.Single().FullName);
+        }
+
+        [Fact]
+        public async Task A25_WithSharedSentItemsAUserOfThePortalReadsAColleaguesSentMessage()
+        {
+            var sender = service.NewAccount();
+            var colleague = service.NewAccount();
+            var guid = SentFile(sender.PortalUser, "someone@example.org", "a.txt", "a").MessageGuid;
+            lock (service.State)
+                service.State.SetServiceSetting("ShareDS", "true");
+            try
+            {
+                Assert.Equal(guid, (await (await LoggedIn(colleague)).ExecuteTaskAsync(new GetMessage { MessageGuid = guid })).Response.Guid);
+            }
+            finally
+            {
+                lock (service.State)
+                    service.State.SetServiceSetting("ShareDS", "false");
             }
         }
 

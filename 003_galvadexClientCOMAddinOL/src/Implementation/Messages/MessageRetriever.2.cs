@@ -244,11 +244,6 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             var tracking = Task.Run(() => refreshTracking(transaction, msgGuid, session, message, trkr, participantsLoaded, token));
             try {
                 gmr = (await GetMessageFromBindingAsync(message.Binding as SecureAccountBinding, msgGuid, message, password, true, token)).Response;
-                // The fetch ignores API errors, so a locked, recalled or unknown message comes back
-                // as its ResponseStatus alone; it goes on to the error handlers. A deleted message
-                // (79) is rendered by UpdateBody.
-                if (!string.IsNullOrEmpty(gmr.ResponseStatus?.ErrorCode) && gmr.ResponseStatus.ErrorCode != "79")
-                    throw new SecureMessagingServicesException(gmr.ResponseStatus, gmr);
                 PopulateParticipants(message, gmr, detailsAction);
             } finally {
                 // Tracking waits on this, so it completes when the fetch fails too.

@@ -241,6 +241,12 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                     sw.Stop();
                     logger.Info("GetMessage returned in {0} ms.", sw.ElapsedMilliseconds);
 
+                    // API errors are ignored in the call, so a locked, recalled or unknown message
+                    // comes back as its ResponseStatus alone; it goes on to the error handlers. A
+                    // deleted message (79) is rendered by UpdateBody.
+                    if (!string.IsNullOrEmpty(result?.Response?.ResponseStatus?.ErrorCode) && result.Response.ResponseStatus.ErrorCode != "79")
+                        throw new SecureMessagingServicesException(result.Response.ResponseStatus, result.Response);
+
                     MessageSummary ems = result?.Response;
                     // A missing expiry date means the message is never expired. ToLocalTime treats
                     // an Unspecified kind as UTC. For example, an expiry of 10:00 UTC is 12:00 at
