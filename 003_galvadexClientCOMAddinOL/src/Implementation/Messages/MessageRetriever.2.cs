@@ -253,9 +253,17 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages {
             ReplyToNotificationDetection.TestMessage(AddressResolver.CreateInstance(AddinModule.CurrentInstance.HostMajorVersion).Resolve(mailItem.SenderEmailAddress),
                 gmr, message, message.Binding as SecureAccountBinding);
             message.ConversationGuid = gmr.ConversationGuid;
-            if (gmr.Status.EnumTryParse(out MessageStatusEnum status) && status == MessageStatusEnum.Recalled) {
+            gmr.BodyFormat.EnumTryParse(out MessageBodyFormatEnum bodyFormat);
+            message.Details.BodyFormat = bodyFormat;
+            message.TrackingInfo.DateCreated = gmr.Date.ToLocalTime();
+            message.TrackingInfo.ExpiryDate = gmr.ExpiryDate?.ToLocalTime();
+            message.TrackingInfo.ArchiveDate = gmr.LastArchiveDate?.ToLocalTime();
+            message.TrackingInfo.RetentionDate = gmr.RetentionDate?.ToLocalTime();
+            message.TrackingInfo.MessageId = gmr.Guid.ToString();
+            gmr.Status.EnumTryParse(out MessageStatusEnum status);
+            message.TrackingInfo.StatusEnum = status;
+            if (status == MessageStatusEnum.Recalled) {
                 message.IsRecalled = true;
-                message.TrackingInfo.StatusEnum = status;
             }
 
             await AddinModule.CurrentInstance.Runner.RunInUIThread(() => PopulateAttachments(message, gmr, settings?.Response?.WebAppLink));
