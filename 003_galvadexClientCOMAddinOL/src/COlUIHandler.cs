@@ -259,6 +259,11 @@ namespace galvadex.Client.COMAddin.OL
 						if (!ForceSendSecure.CheckForceSendSecure(vm, ref flag3))
 						{
 							e.Cancel = true;
+							performanceLogging.WriteLog(new MethodsPerformanceLogModel()
+							{
+								MethodName = MethodBase.GetCurrentMethod().Name,
+								MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName
+							});
 							return;
 						}
 						if (!vm.IsSecure)

@@ -38,7 +38,8 @@ namespace SecureMessagingServer
                 lock (state)
                 {
                     var message = Draft(state, r.Session, request.MessageGuid);
-                    state.OwnAttachment(r.Session, request.AttachmentGuid);
+                    // Any attachment the user may read, e.g. a forwarded message's, may be linked.
+                    state.VisibleAttachment(r.Session, request.AttachmentGuid);
                     if (!message.Attachments.Contains(request.AttachmentGuid))
                         message.Attachments.Add(request.AttachmentGuid);
                     return new LinkAttachmentResponse();

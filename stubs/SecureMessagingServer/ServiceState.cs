@@ -210,12 +210,19 @@ namespace SecureMessagingServer
             throw new ServiceError(ErrorCodes.InvalidGuid, "No message " + messageGuid + ".");
         }
 
-        /// <summary>An attachment its owner, or a recipient of its sent message, may read.</summary>
+        /// <summary>An attachment its owner, or a reader of any unrecalled message that lists it, may read.</summary>
         public StoredAttachment VisibleAttachment(Session session, Guid attachmentGuid)
         {
-            if (Attachments.TryGetValue(attachmentGuid, out var attachment) && (attachment.Owner == session.User || CanReadAttachments(session.User, attachment.MessageGuid)))
+            if (Attachments.TryGetValue(attachmentGuid, out var attachment) && (attachment.Owner == session.User
+                || Messages.Values.Any(m => m.Attachments.Contains(attachmentGuid) && m.Status != "Recalled" && MayRead(session, m.Guid))))
                 return attachment;
             throw new ServiceError(ErrorCodes.InvalidGuid, "No attachment " + attachmentGuid + ".");
+        }
+
+        bool MayRead(Session session, Guid messageGuid)
+        {
+            try { return ReadableMessage(session, messageGuid) != null; }
+            catch (ServiceError) { return false; }
         }
 
         /// <summary>An attachment of the session's own user, the only one who may change it.</summary>

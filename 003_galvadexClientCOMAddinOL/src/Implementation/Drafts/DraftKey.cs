@@ -418,6 +418,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 			m.CanUserModifyOptions = this.CanUserModifyOptions;
 			m.Options.AllowForward = this.AllowForward;
 			m.Options.ExpiryDate = this.Expiry;
+			m.Options.IsExpirySet = this.Expiry.HasValue;
 			m.Options.AllowReply = this.AllowReply;
 			m.Options.AllowReplyAll = this.AllowReplyAll;
 			m.Options.AllowMessageRecall = this.AllowMessageRecall;
@@ -515,6 +516,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Drafts
 		public void Extract(SecureMessageViewModel m)
 		{
 			this.AllowForward = m.Options.AllowForward;
+			this.Expiry = m.Options.IsExpirySet ? m.Options.ExpiryDate : null;
 			this.AllowReply = m.Options.AllowReply;
 			this.AllowReplyAll = m.Options.AllowReplyAll;
 			this.AllowMessageRecall = m.Options.AllowMessageRecall;

@@ -191,6 +191,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
             try
             {
                 await handler.UploadAttachments(client, message.Binding, message.NewMessageDetails.MessageGuid, newAttachments, null, true, false);
+                // The upload sends name and length only; the deadline makes each one an e-signature document.
+                foreach (var na in newAttachments)
+                    await client.ExecuteTaskAsync(new SecureMessaging.Messaging.API.ServiceModel.Services.SetESignatureDeadline { AttachmentGuid = na.AttachmentGuid, ESignatureDeadline = na.Deadline }, RestSharp.Method.PUT);
             }
             catch(Exception ex)
             {

@@ -35,7 +35,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.New
                 // The account key is pushed before DoAction runs, so the compose action has it
                 // when it starts.
                 ComposeActionRegistry.Push(ComposeAction.NewSecure, description);
-                Composing.DoAction(ComposeAction.NewSecure);
+                Composing.DoAction(ComposeAction.NewSecure, description);
             }
         }
     }

@@ -55,7 +55,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
             var viableAttachments = attachments.ToList();
 
-            // Each New attachment becomes one SecMsgAttachment. Its FileLength is read from the
+            // Each attachment becomes one SecMsgAttachment. Its FileLength is read from the
             // file on disk at this point, so a missing file throws before any upload begins.
             var uploads = viableAttachments
                 .Select(a => new

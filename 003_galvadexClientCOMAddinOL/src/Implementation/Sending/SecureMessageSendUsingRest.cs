@@ -521,7 +521,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             SecureMessagingRestClient.ThrowIfErrors(preCreateResponse?.ResponseStatus);
             // An empty GUID from PreCreate means no message exists on the service, so the send is
             // cancelled instead of saving into it.
-            if (preCreateResponse?.MessageGuid == default(Guid))
+            if ((preCreateResponse?.MessageGuid ?? default(Guid)) == default(Guid))
             {
                 logger.Info("PreCreateMessage returned an empty message guid.");
                 wrapper.Cancel = true;
@@ -1436,7 +1436,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
 
 
             var preMessageTask = newMessageDetails.PreCreateTask;
-            if (preMessageTask == null)
+            // A pre-create that ended without a message is not reused: the message is created again.
+            if (preMessageTask == null || (preMessageTask.IsCompleted && newMessageDetails.MessageGuid == default(Guid)))
             {
                 // An existing GUID is returned as is, without a service call and without a
                 // password.

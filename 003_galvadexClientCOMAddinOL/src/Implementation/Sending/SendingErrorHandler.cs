@@ -248,6 +248,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
                         {
                             var model = new torvelia.Client.ToolbarUi.Message()
                             {
+                                Title = SecMsgResources.Instance[ SecMsgResourceKey.WhatsNew.NewButtonTips.Invite_New_User.headerText_guest],
+                                Body = SecMsgResources.Instance[ SecMsgResourceKey.WhatsNew.NewButtonTips.Invite_New_User.desc_guest],
                                 IsConfirmVisible = true,
                                 ConfirmButtonText = SecMsgResources.Instance[ SecMsgResourceKey.WhatsNew.NewButtonTips.Invite_New_User.desc_guest],
                                 ConfirmCommand = new SimpleCommand(() => evt.Set())
