@@ -1,6 +1,6 @@
 // Stand-in for the secure messaging service and its directory service. Start:
 //   mono SecureMessagingServer.exe PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--session-minutes N]
-//                                       [--setting NAME=VALUE]... [--feature-flag NAME]...
+//                                       [--setting NAME=VALUE]... [--feature-flag NAME]... [--sends-notifications BOOL]
 using System;
 using System.Threading;
 
@@ -24,7 +24,7 @@ namespace SecureMessagingServer
         {
             if (args.Length < 1 || !int.TryParse(args[0], out var port))
             {
-                Console.Error.WriteLine("Usage: SecureMessagingServer PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--session-minutes N] [--setting NAME=VALUE]... [--feature-flag NAME]...");
+                Console.Error.WriteLine("Usage: SecureMessagingServer PORT [--portal GUID] [--user EMAIL:PASSWORD]... [--session-minutes N] [--setting NAME=VALUE]... [--feature-flag NAME]... [--sends-notifications BOOL]");
                 return 2;
             }
 
@@ -54,6 +54,9 @@ namespace SecureMessagingServer
                         break;
                     case "--feature-flag":
                         state.FeatureFlags.Add(value);
+                        break;
+                    case "--sends-notifications":
+                        state.SendsNotifications = bool.Parse(value);
                         break;
                     default:
                         Console.Error.WriteLine("Unknown option " + args[i]);

@@ -204,10 +204,13 @@ namespace SecureMessagingServer
                 {
                     var attachment = state.VisibleAttachment(r.Session, ((GetSignatures)r.Dto).AttachmentGuid);
                     var message = state.Messages[attachment.MessageGuid];
-                    // One entry per signer: every recipient; signing happens in the web app.
+                    // One entry per signer: every recipient; signing happens in the web app. Each
+                    // signature keeps the guid it was first given.
+                    foreach (var e in Recipients(message).Where(e => !message.SignatureGuids.ContainsKey(Tuple.Create(attachment.Guid, e))).ToList())
+                        message.SignatureGuids[Tuple.Create(attachment.Guid, e)] = Guid.NewGuid();
                     return new GetSignaturesResponse
                     {
-                        Signatures = Recipients(message).Select(e => new Signature { Guid = Guid.NewGuid(), User = ToUser(state, e) }).ToList()
+                        Signatures = Recipients(message).Select(e => new Signature { Guid = message.SignatureGuids[Tuple.Create(attachment.Guid, e)], User = ToUser(state, e) }).ToList()
                     };
                 }
             });

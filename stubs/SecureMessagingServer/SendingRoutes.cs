@@ -1,4 +1,4 @@
-// Part of the stand-in for the secure messaging service: message sending: saving, linking attachments, sending, extensions, invites and challenge-response codes.
+// Part of the stand-in for the secure messaging service: message sending: saving, linking attachments, sending, extensions, invites, challenge-response codes and notifications.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,6 +10,23 @@ using ServiceStack;
 
 namespace SecureMessagingServer
 {
+    /// <summary>A message notification the service mailed itself.</summary>
+    public class NotificationMail
+    {
+        public string EmailAddress;
+        public Guid MessageGuid;
+        public string Text;
+    }
+
+    public partial class ServiceState
+    {
+        /// <summary>Portal setting: the service mails the notifications itself instead of answering their body.</summary>
+        public bool SendsNotifications { get; set; }
+
+        /// <summary>The notifications the service mailed, oldest first.</summary>
+        public List<NotificationMail> NotificationMails { get; } = new List<NotificationMail>();
+    }
+
     public static class SendingRoutes
     {
         public static void Register(ServiceHost host)
@@ -145,12 +162,14 @@ namespace SecureMessagingServer
                     message.SentOn = DateTime.UtcNow;
                     message.SentFromClient = r.Header("x-sm-client-name");
 
-                    var response = new SendMessageResponse { NotificationSent = request.SendNotification };
-                    if (!request.SendNotification)
+                    var response = new SendMessageResponse { NotificationSent = request.SendNotification || state.SendsNotifications };
+                    var link = state.BaseUrl + "messages/" + message.Guid.ToString("D");
+                    var sender = r.Session.User.Email;
+                    if (response.NotificationSent)
+                        state.NotificationMails.AddRange(recipients.Select(a => new NotificationMail { EmailAddress = a, MessageGuid = message.Guid, Text = $"{sender} has sent you a secure message: {saved.Subject}\r\n{link}" }));
+                    else
                     {
                         var formats = request.NotificationFormats ?? new List<string> { "TEXT" };
-                        var link = state.BaseUrl + "messages/" + message.Guid.ToString("D");
-                        var sender = r.Session.User.Email;
                         if (formats.Any(f => string.Equals(f, "HTML", StringComparison.OrdinalIgnoreCase)))
                             response.NotificationBodyHtml = $"<html><body><p>{WebUtility.HtmlEncode(sender)} has sent you a secure message: {WebUtility.HtmlEncode(saved.Subject)}</p><p><a href=\"{link}\">{link}</a></p></body></html>";
                         if (formats.Any(f => string.Equals(f, "TEXT", StringComparison.OrdinalIgnoreCase)))

@@ -94,6 +94,8 @@ namespace SecureMessagingServer
         public Dictionary<Guid, DateTime?> ESignatureDeadlines = new Dictionary<Guid, DateTime?>();
         /// <summary>Signature fields placed on each e-signature document in the design step.</summary>
         public Dictionary<Guid, List<SignatureDraft>> DraftSignatures = new Dictionary<Guid, List<SignatureDraft>>();
+        /// <summary>The guid of each signer's signature on each e-signature document: (attachment guid, signer) to guid.</summary>
+        public Dictionary<Tuple<Guid, string>, Guid> SignatureGuids = new Dictionary<Tuple<Guid, string>, Guid>();
     }
 
     /// <summary>
