@@ -3,13 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using AddinExpress.MSO;
+using galvadex.Client.COMAddin.OL;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Drafts;
 using galvadex.Client.COMAddin.OL.Implementation.HideEmailAddresses;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
+using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Office.Interop.Outlook;
 using Redemption;
 using RestSharp;
@@ -214,6 +219,28 @@ namespace Security.Tests
             mail.Subject = "Question";
             Composing.DoAction(ComposeAction.ForwardSecure, null, mail);
             Assert.Equal("FW: Question", ((_MailItem)outlook.ActiveInspector().CurrentItem).Subject);
+        }
+
+        [Fact]
+        public void A5_NewSecureMessageFromTheNewMenuIsSentFromTheChosenAccount()
+        {
+            var outlook = new OutlookApplication();
+            var chosen = new SecureAccountBinding { PortalGuid = service.State.PortalGuid, PortalUser = service.NewAccount().PortalUser };
+            outlook.AddAccount("default@example.com");
+            outlook.AddAccount(chosen.PortalUser);
+            SecureAccountBinding.Add(chosen);
+            var current = typeof(ADXAddinModule).GetField("currentInstance", BindingFlags.NonPublic | BindingFlags.Static);
+            var before = current.GetValue(null);
+            var module = FormatterServices.GetUninitializedObject(typeof(AddinModule));
+            typeof(ADXAddinModule).GetProperty("HostApplication").SetValue(module, outlook);
+            current.SetValue(null, module);
+            try
+            {
+                var command = (BasicCommand)Activator.CreateInstance(typeof(Composing).Assembly.GetType("galvadex.Client.COMAddin.OL.Implementation.New.NewSecureCommand"), chosen);
+                command.OnExecute(null);
+                Assert.Equal(chosen.PortalUser, ((_MailItem)outlook.ActiveInspector().CurrentItem).SendUsingAccount?.SmtpAddress);
+            }
+            finally { current.SetValue(null, before); }
         }
     }
 }
