@@ -149,9 +149,9 @@ namespace SecureMessagingServer
                 lock (state)
                 {
                     state.RequireActive(r.Session);
-                    // The contacts are the users the caller has sent messages to.
-                    var contacts = state.Messages.Values.Where(m => m.Owner == r.Session.User && m.SentOn.HasValue)
-                        .SelectMany(m => m.Saved.To.Concat(m.Saved.Cc).Concat(m.Saved.Bcc)).Select(state.FindUser).Where(u => u != null).Distinct()
+                    // The caller, then the users the caller has sent messages to.
+                    var contacts = new[] { r.Session.User }.Concat(state.Messages.Values.Where(m => m.Owner == r.Session.User && m.SentOn.HasValue)
+                        .SelectMany(m => m.Saved.To.Concat(m.Saved.Cc).Concat(m.Saved.Bcc)).Select(state.FindUser).Where(u => u != null)).Distinct()
                         .Select(u => new Contact { EmailAddress = u.Email, UserServiceGuid = u.Guid, EmailAliases = u.Aliases.Select(a => new EmailAlias { EmailAddress = a }).ToList() })
                         .ToList();
                     var totalPages = Math.Max(1, (contacts.Count + ContactsPageSize - 1) / ContactsPageSize);

@@ -11,6 +11,7 @@ using AddinExpress.MSO;
 using galvadex.Client.COMAddin.OL;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Drafts;
+using galvadex.Client.COMAddin.OL.Implementation.ESignature;
 using galvadex.Client.COMAddin.OL.Implementation.HideEmailAddresses;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
@@ -108,6 +109,29 @@ namespace Security.Tests
             Assert.True(stored.Saved.MessageOptions.AllowReply && stored.SentOn.HasValue);
             Assert.Equal(sender.PortalUser, stored.Extensions.Single().Value);
             Assert.Equal("70", Error(() => client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid }, Method.PUT)));
+        }
+
+        [Fact]
+        public async Task A3_ContactsAreTheUserAndTheRecipientsWrittenTo()
+        {
+            var sender = service.NewAccount();
+            var bob = service.NewAccount().PortalUser;
+            var client = await LoggedIn(sender);
+            await Send(client, await Draft(client, "Disabled", bob));
+            var contacts = await service.Sessions.GetSessionFromBinding(() => sender).GetContacts(CancellationToken.None, true);
+            Assert.Equal(new[] { sender.PortalUser, bob }, contacts.Select(c => c.EmailAddress));
+        }
+
+        [Fact]
+        public async Task A11_DocumentSignaturesKeepTheirGuidsAcrossFetches()
+        {
+            var client = await LoggedIn(service.NewAccount());
+            var guid = await Draft(client, "Disabled", service.NewAccount().PortalUser);
+            var doc = await Upload(client, guid, "sign me");
+            await Send(client, guid);
+            var signatures = new SignatureUpdater();
+            var first = (await signatures.UpdateSignatures(client, doc.AttachmentGuid, CancellationToken.None)).Response.Signatures.Single().Guid;
+            Assert.Equal(first, (await signatures.UpdateSignatures(client, doc.AttachmentGuid, CancellationToken.None)).Response.Signatures.Single().Guid);
         }
 
         [Fact]
