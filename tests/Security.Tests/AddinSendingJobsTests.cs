@@ -3,13 +3,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
+using AddinExpress.MSO;
+using galvadex.Client.COMAddin.OL;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Drafts;
+using galvadex.Client.COMAddin.OL.Implementation.ESignature;
 using galvadex.Client.COMAddin.OL.Implementation.HideEmailAddresses;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
+using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Office.Interop.Outlook;
 using Redemption;
 using RestSharp;
@@ -103,6 +109,29 @@ namespace Security.Tests
             Assert.True(stored.Saved.MessageOptions.AllowReply && stored.SentOn.HasValue);
             Assert.Equal(sender.PortalUser, stored.Extensions.Single().Value);
             Assert.Equal("70", Error(() => client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid }, Method.PUT)));
+        }
+
+        [Fact]
+        public async Task A3_ContactsAreTheUserAndTheRecipientsWrittenTo()
+        {
+            var sender = service.NewAccount();
+            var bob = service.NewAccount().PortalUser;
+            var client = await LoggedIn(sender);
+            await Send(client, await Draft(client, "Disabled", bob));
+            var contacts = await service.Sessions.GetSessionFromBinding(() => sender).GetContacts(CancellationToken.None, true);
+            Assert.Equal(new[] { sender.PortalUser, bob }, contacts.Select(c => c.EmailAddress));
+        }
+
+        [Fact]
+        public async Task A11_DocumentSignaturesKeepTheirGuidsAcrossFetches()
+        {
+            var client = await LoggedIn(service.NewAccount());
+            var guid = await Draft(client, "Disabled", service.NewAccount().PortalUser);
+            var doc = await Upload(client, guid, "sign me");
+            await Send(client, guid);
+            var signatures = new SignatureUpdater();
+            var first = (await signatures.UpdateSignatures(client, doc.AttachmentGuid, CancellationToken.None)).Response.Signatures.Single().Guid;
+            Assert.Equal(first, (await signatures.UpdateSignatures(client, doc.AttachmentGuid, CancellationToken.None)).Response.Signatures.Single().Guid);
         }
 
         [Fact]
@@ -214,6 +243,28 @@ namespace Security.Tests
             mail.Subject = "Question";
             Composing.DoAction(ComposeAction.ForwardSecure, null, mail);
             Assert.Equal("FW: Question", ((_MailItem)outlook.ActiveInspector().CurrentItem).Subject);
+        }
+
+        [Fact]
+        public void A5_NewSecureMessageFromTheNewMenuIsSentFromTheChosenAccount()
+        {
+            var outlook = new OutlookApplication();
+            var chosen = new SecureAccountBinding { PortalGuid = service.State.PortalGuid, PortalUser = service.NewAccount().PortalUser };
+            outlook.AddAccount("default@example.com");
+            outlook.AddAccount(chosen.PortalUser);
+            SecureAccountBinding.Add(chosen);
+            var current = typeof(ADXAddinModule).GetField("currentInstance", BindingFlags.NonPublic | BindingFlags.Static);
+            var before = current.GetValue(null);
+            var module = FormatterServices.GetUninitializedObject(typeof(AddinModule));
+            typeof(ADXAddinModule).GetProperty("HostApplication").SetValue(module, outlook);
+            current.SetValue(null, module);
+            try
+            {
+                var command = (BasicCommand)Activator.CreateInstance(typeof(Composing).Assembly.GetType("galvadex.Client.COMAddin.OL.Implementation.New.NewSecureCommand"), chosen);
+                command.OnExecute(null);
+                Assert.Equal(chosen.PortalUser, ((_MailItem)outlook.ActiveInspector().CurrentItem).SendUsingAccount?.SmtpAddress);
+            }
+            finally { current.SetValue(null, before); }
         }
     }
 }
