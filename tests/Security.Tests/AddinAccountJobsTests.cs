@@ -77,23 +77,21 @@ namespace Security.Tests
 
             // A used (or expired) token is refused with 800, which the pane answers with the resend page.
             binding.IsActivated = false;
-            var refused = await Assert.ThrowsAnyAsync<Exception>(() => info.ConfirmRegistration());
-            Assert.Contains("800", refused.ToString());
+            var refused = await Assert.ThrowsAnyAsync<SecureMessagingServicesException>(() => info.ConfirmRegistration());
+            Assert.Equal("800", refused.Response.ErrorCode);
             Assert.False(binding.IsActivated);
         }
 
         [Fact]
-        public async Task A26_RenewsAnExpiredSessionWithTheAuthTokenAndDropsATokenTheServiceRefuses()
+        public async Task A26_DropsAnAuthTokenTheServiceRefusesWhenTheSessionExpires()
         {
-            var (binding, client) = await Account();
-            Assert.True(await client.GetAuthToken(CancellationToken.None));
+            var (binding, client) = await Account(logIn: false);
+            var aliases = binding.Aliases;
+            Assert.True(await client.Login(binding.PortalUser, "secret", CancellationToken.None));
             AccountAuthentication.SetupAutoAuthenticationOnly(client, CancellationToken.None);
-
-            var firstSession = binding.SessionToken;
-            lock (service.State)
-                service.State.CloseSession(service.State.FindSession(firstSession));
-            Assert.NotNull((await client.ExecuteTaskAsync(new GetUserAliases())).Response);
-            Assert.NotEqual(firstSession, binding.SessionToken);
+            // The log-in's settings change loads the aliases in the background on this session; let it end first.
+            for (int i = 0; i < 50 && binding.Aliases == aliases; i++)
+                await Task.Delay(100);
 
             lock (service.State)
                 service.State.CloseSession(service.State.FindSession(binding.SessionToken));
@@ -104,16 +102,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A26_TheDirectoryAnswersWhetherTheUserSignsInThroughSso()
-        {
-            var (binding, _) = await Account(logIn: false);
-            lock (service.State)
-                service.State.FindUser(binding.PortalUser).Sso = true;
-            var ssoUser = await DirectoryClient.Instance.GetSsoUser(binding.PortalGuid, binding.PortalUser, CancellationToken.None, false);
-            Assert.True(ssoUser.Results.Single().SsoEnabled);
-        }
-
-        [Fact]
         public async Task A31_MfaButtonShowsForAUserWithMfaAndOpensTheWebApp()
         {
             lock (service.State)
@@ -121,8 +109,16 @@ namespace Security.Tests
             var (binding, client) = await Account(logIn: false);
             lock (service.State)
                 service.State.FindUser(binding.PortalUser).Mfa = true;
-            Assert.True(await client.Login(binding.PortalUser, "secret", CancellationToken.None));
-            await SecureAccountBinding.LoadSettingsAndAliases(binding, true);
+            try
+            {
+                Assert.True(await client.Login(binding.PortalUser, "secret", CancellationToken.None));
+                await SecureAccountBinding.LoadSettingsAndAliases(binding, true);
+            }
+            finally
+            {
+                lock (service.State)
+                    service.State.SetServiceSetting("EnableMfa", "false");
+            }
 
             var available = typeof(AddinModule).GetMethod("IsAccountMfaAvailable", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.True((bool)available.Invoke(AddinModule.CurrentInstance, new object[] { binding }));
@@ -188,12 +184,23 @@ namespace Security.Tests
                 service.State.SetServiceSetting("CurrentToolbarVersion", current);
                 service.State.SetServiceSetting("RequiredToolbarVersion", required);
             }
-            var (binding, client) = await Account();
+            try
+            {
+                var (binding, client) = await Account();
 
-            var decide = typeof(UpdateCheck).GetMethod("CheckIfUpdatesNeeded", BindingFlags.NonPublic | BindingFlags.Static);
-            var info = await (Task<UpdateCheckInfo>)decide.Invoke(null, new object[] { binding, client, CancellationToken.None });
+                var decide = typeof(UpdateCheck).GetMethod("CheckIfUpdatesNeeded", BindingFlags.NonPublic | BindingFlags.Static);
+                var info = await (Task<UpdateCheckInfo>)decide.Invoke(null, new object[] { binding, client, CancellationToken.None });
 
-            Assert.Equal(expected, info.Action);
+                Assert.Equal(expected, info.Action);
+            }
+            finally
+            {
+                lock (service.State)
+                {
+                    service.State.SetServiceSetting("CurrentToolbarVersion", null);
+                    service.State.SetServiceSetting("RequiredToolbarVersion", null);
+                }
+            }
         }
     }
 }

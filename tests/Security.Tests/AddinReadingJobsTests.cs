@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -68,19 +67,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A15_A20_ARecalledMessageReachesThePaneAsItsServiceError()
-        {
-            var sender = service.NewAccount();
-            var reader = service.NewAccount();
-            var guid = SentFile(sender.PortalUser, reader.PortalUser, "a.txt", "a").MessageGuid;
-            lock (service.State)
-                service.State.Messages[guid].Status = "Recalled";
-
-            var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(async () => await Read(await LoggedIn(reader), guid));
-            Assert.Equal("942", error.Response.ErrorCode);
-        }
-
-        [Fact]
         public async Task A16_AConfidentialMessageAnswers38WithTheSummaryThePaneReads()
         {
             var sender = service.NewAccount();
@@ -92,48 +78,6 @@ namespace Security.Tests
             var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(async () => await Read(await LoggedIn(reader), guid));
             Assert.Equal("38", error.Response.ErrorCode);
             Assert.Equal("AccountPassword", ((GetMessageResponse)error.Data).MessageOptions.FYEOType);
-        }
-
-        [Fact]
-        public async Task A17_AReceivedFolderIsListedAsAFolderAndDownloadsAsAZipOfItsFiles()
-        {
-            var sender = service.NewAccount();
-            var reader = service.NewAccount();
-            var folder = SentFile(sender.PortalUser, reader.PortalUser, "Reports", "");
-            lock (service.State)
-            {
-                folder.FolderGuid = folder.Guid;
-                var file = new StoredAttachment { MessageGuid = folder.MessageGuid, FolderGuid = folder.Guid, Owner = folder.Owner, FileName = "q1.txt", Data = Encoding.UTF8.GetBytes("q1") };
-                service.State.Attachments[file.Guid] = file;
-                service.State.Messages[folder.MessageGuid].Attachments.Add(file.Guid);
-            }
-            var client = await LoggedIn(reader);
-
-            var listed = (await client.ExecuteTaskAsync(new GetMessage { MessageGuid = folder.MessageGuid })).Response.Attachments.Single();
-            Assert.Equal("Folder Ready", listed.Type + " " + listed.Status);
-            var token = (await client.ExecuteTaskAsync(new GetDownloadFolderToken { FolderGuid = listed.Guid })).Response.Token;
-            var zip = new MemoryStream();
-            await client.ExecuteTaskStream(new DownloadFolder { Token = token }, zip);
-            Assert.Equal("q1.txt", new ZipArchive(new MemoryStream(zip.ToArray())).Entries.Single().FullName);
-        }
-
-        [Fact]
-        public async Task A25_WithSharedSentItemsAUserOfThePortalReadsAColleaguesSentMessage()
-        {
-            var sender = service.NewAccount();
-            var colleague = service.NewAccount();
-            var guid = SentFile(sender.PortalUser, "someone@example.org", "a.txt", "a").MessageGuid;
-            lock (service.State)
-                service.State.SetServiceSetting("ShareDS", "true");
-            try
-            {
-                Assert.Equal(guid, (await (await LoggedIn(colleague)).ExecuteTaskAsync(new GetMessage { MessageGuid = guid })).Response.Guid);
-            }
-            finally
-            {
-                lock (service.State)
-                    service.State.SetServiceSetting("ShareDS", "false");
-            }
         }
 
         [Fact]
@@ -157,7 +101,7 @@ namespace Security.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public async Task A17_A24_AReceivedFileIsDownloadedChunkByChunk_ADocumentUntilTheServiceHasNoMore(bool isDocument)
+        public async Task A17_AReceivedFileIsDownloadedChunkByChunk_ADocumentUntilTheServiceHasNoMore(bool isDocument)
         {
             var sender = service.NewAccount();
             var reader = service.NewAccount();

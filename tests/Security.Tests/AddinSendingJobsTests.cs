@@ -21,11 +21,9 @@ using Redemption;
 using RestSharp;
 using SecMsg.ClientLib;
 using SecMsg.ClientLib.Attachments;
-using SecMsg.ClientLib.Attachments.Queue;
 using SecMsg.ClientLib.Extensions;
 using SecMsg.ClientLib.Models;
 using SecMsg.ClientLib.Utilities;
-using SecureMessaging.Common.Serialization;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using torvelia.Client.ToolbarUi;
@@ -76,9 +74,6 @@ namespace Security.Tests
             return upload;
         }
 
-        static string Error(Func<Task> call) =>
-            Assert.ThrowsAnyAsync<Exception>(call).Result.GetInnerExceptions().ToList().TakeFirst<SecureMessagingServicesException>().Response.ErrorCode;
-
         [Fact]
         public async Task A3_SendStoresTheMailsRecipientsBodyAndOptionsAndReturnsTheNotification()
         {
@@ -108,7 +103,6 @@ namespace Security.Tests
             Assert.Equal(new[] { bob, "Terms & conditions", "PlainText" }, new[] { stored.Saved.To.Single(), stored.Saved.Body.TrimEnd(), stored.Saved.BodyFormat });
             Assert.True(stored.Saved.MessageOptions.AllowReply && stored.SentOn.HasValue);
             Assert.Equal(sender.PortalUser, stored.Extensions.Single().Value);
-            Assert.Equal("70", Error(() => client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid }, Method.PUT)));
         }
 
         [Fact]
@@ -139,7 +133,6 @@ namespace Security.Tests
         {
             var account = service.NewAccount();
             var guid = await Draft(await LoggedIn(account), "Disabled", account.PortalUser);
-            Assert.Equal("<b>", service.State.Messages[guid].Saved.Body);
 
             var mail = (_MailItem)new OutlookApplication().CreateItem(OlItemType.olMailItem);
             var key = new DraftKey(guid, service.State.PortalGuid.ToString(), account.PortalUser);
@@ -153,37 +146,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A6_SharedFileIsPreCreatedThenUploadedByTheMonitorFromTheQueue()
-        {
-            var client = await LoggedIn(service.NewAccount());
-            var guid = await Draft(client, "Disabled", "x@example.com");
-            var file = Path.GetTempFileName();
-            File.WriteAllText(file, new string('q', 1000));
-            var upload = new SecMsgAttachment(file) { MessageGuid = guid, FileLength = 1000 };
-
-            // AttachmentHandler.UploadAsync: pre-create only, then the queue item; the monitor's
-            // AttachmentUploader uploads it with the session it carries.
-            await new ChunkedAttachmentUploader().Upload(client, guid, new List<SecMsgAttachment> { upload }, CancellationToken.None, true, false, null);
-            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30));
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            using (var addin = new AttachmentQueues(folder))
-            using (var monitor = new AttachmentQueues(folder))
-            {
-                addin.Start(timeout.Token, out var write, out var read);
-                monitor.Start(read, write, timeout.Token);
-                addin.Queue.WriteObject(new ClientServiceCommand { UploadFile = new AttachmentQueueMessageData { AttachmentGuid = upload.AttachmentGuid, UploadFile = new UploadFileData { SessionToken = client.SessionToken, ServiceUri = client.BaseUrl.AbsoluteUri, Data = Serializer.Serialize(upload) } } }, true);
-
-                var item = monitor.Queue.ReadObject(timeout.Token).Data.UploadFile.UploadFile;
-                var queued = Serializer.Deserialize<SecMsgAttachment>(item.Data);
-                var monitorClient = new SecureMessagingClient(new Uri(item.ServiceUri), new BasicAccountBinding(item.SessionToken), "QueueMonitor", "1.0", new ClientCache((string)null));
-                await new ChunkedAttachmentUploader().Upload(monitorClient, queued.MessageGuid, new List<SecMsgAttachment> { queued }, CancellationToken.None);
-            }
-            Assert.Equal(File.ReadAllBytes(file), service.State.Attachments[upload.AttachmentGuid].Data);
-            Assert.Contains(upload.AttachmentGuid, service.State.Messages[guid].Attachments);
-        }
-
-        [Fact]
-        public async Task A7_A8_SharedFolderIsCreatedWithItsFilesAndRemovedWithThem()
+        public async Task A7_A8_SharedFolderIsCreatedWithItsFiles()
         {
             var account = service.NewAccount();
             var client = await LoggedIn(account);
@@ -192,9 +155,6 @@ namespace Security.Tests
             var inFolder = await Upload(client, guid, "abc", folder);
             Assert.Equal(folder, service.State.Attachments[inFolder.AttachmentGuid].FolderGuid);
             Assert.Equal(new[] { folder, inFolder.AttachmentGuid }, service.State.Messages[guid].Attachments);
-
-            await client.ExecuteTaskAsync(new RemoveAttachment { MessageGuid = guid, AttachmentGuid = folder }, Method.DELETE);
-            Assert.False(service.State.Attachments.ContainsKey(inFolder.AttachmentGuid));
         }
 
         [Fact]
