@@ -80,7 +80,6 @@ namespace AddinExpress.MSO
 
         internal void RaiseExplorerInlineResponse(object item, object explorer) => ExplorerInlineResponseEx?.Invoke(this, item, explorer);
 
-        internal void RaiseExplorerInlineResponseClose(object explorer) => ExplorerInlineResponseCloseEx?.Invoke(this, explorer);
     }
 
     /// <summary>

@@ -41,7 +41,6 @@ namespace AddinExpress.MSO
 
     public enum ADXRibbonXControlSize
     {
-        RibbonControlSizeRegular,
         RibbonControlSizeLarge
     }
 

@@ -70,11 +70,6 @@ namespace Hardcodet.Wpf.TaskbarNotification
             }
         }
 
-        /// <summary>Hides the shell's own balloon tip; custom balloons stay (CloseBalloon closes them).</summary>
-        public void HideBalloonTip()
-        {
-        }
-
         public void Dispose()
         {
             CloseBalloon();

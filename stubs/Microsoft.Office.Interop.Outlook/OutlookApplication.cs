@@ -127,14 +127,6 @@ namespace Microsoft.Office.Interop.Outlook
             return explorer;
         }
 
-        /// <summary>Closes a main window.</summary>
-        public void CloseExplorer(OutlookExplorer explorer)
-        {
-            explorers.List.Remove(explorer);
-            if (activeWindow == explorer)
-                activeWindow = null;
-        }
-
         /// <summary>Opens the item in its inspector (NewInspector, then Activate) and returns the inspector.</summary>
         public OutlookInspector OpenInspector(MailItem item)
         {

@@ -33,10 +33,6 @@ namespace SecureMessagingServer
             message.SentOn != null && message.Saved != null &&
             new[] { message.Saved.To, message.Saved.Cc, message.Saved.Bcc }.Where(l => l != null).SelectMany(l => l).Any(user.Owns);
 
-        /// <summary>Recipients read the attachments of a sent message until it is recalled.</summary>
-        public bool CanReadAttachments(User user, Guid messageGuid) =>
-            Messages.TryGetValue(messageGuid, out var message) && message.Status != "Recalled" && IsRecipient(user, message);
-
         /// <summary>The owner and recipients read a message; with ShareDS on, any user of the portal reads a sent one.</summary>
         public StoredMessage ReadableMessage(Session session, Guid messageGuid)
         {

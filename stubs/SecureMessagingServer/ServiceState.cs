@@ -14,7 +14,6 @@ namespace SecureMessagingServer
     {
         public const int InvalidCredentials = 1;
         public const int EmailNotFound = 920;
-        public const int FolderEmpty = 53;
         public const int InvalidGuid = 61;
         public const int InvalidRequest = 70;
         public const int AuthDataExpired = 800;
