@@ -88,8 +88,16 @@ namespace Security.Tests
 
             lock (service.State)
                 service.State.SetServiceSetting("FYEO", "true");
-            await client.PingAsync();
-            await Eventually(() => account.ServiceSettings.FYEO?.Enabled == true);
+            try
+            {
+                await client.PingAsync();
+                await Eventually(() => account.ServiceSettings.FYEO?.Enabled == true);
+            }
+            finally
+            {
+                lock (service.State)
+                    service.State.SetServiceSetting("FYEO", "false");
+            }
         }
 
         [Fact]
