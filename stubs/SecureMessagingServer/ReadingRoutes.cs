@@ -34,10 +34,12 @@ namespace SecureMessagingServer
             new[] { message.Saved.To, message.Saved.Cc, message.Saved.Bcc }.Where(l => l != null).SelectMany(l => l).Any(user.Owns);
 
         /// <summary>The owner and recipients read a message; with ShareDS on, any user of the portal reads a sent one.</summary>
+        public bool CanRead(User user, StoredMessage message) =>
+            message.Owner == user || IsRecipient(user, message) || (ServiceSettings.ShareDS?.Enabled == true && message.SentOn != null);
+
         public StoredMessage ReadableMessage(Session session, Guid messageGuid)
         {
-            if (Messages.TryGetValue(messageGuid, out var message) && (message.Owner == session.User || IsRecipient(session.User, message)
-                || (ServiceSettings.ShareDS?.Enabled == true && message.SentOn != null)))
+            if (Messages.TryGetValue(messageGuid, out var message) && CanRead(session.User, message))
                 return message;
             throw new ServiceError(ErrorCodes.InvalidGuid, "No message " + messageGuid + ".");
         }

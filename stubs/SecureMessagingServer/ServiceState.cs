@@ -221,15 +221,9 @@ namespace SecureMessagingServer
         public StoredAttachment VisibleAttachment(Session session, Guid attachmentGuid)
         {
             if (Attachments.TryGetValue(attachmentGuid, out var attachment) && (attachment.Owner == session.User
-                || Messages.Values.Any(m => m.Attachments.Contains(attachmentGuid) && m.Status != "Recalled" && MayRead(session, m.Guid))))
+                || Messages.Values.Any(m => m.Attachments.Contains(attachmentGuid) && m.Status != "Recalled" && CanRead(session.User, m))))
                 return attachment;
             throw new ServiceError(ErrorCodes.InvalidGuid, "No attachment " + attachmentGuid + ".");
-        }
-
-        bool MayRead(Session session, Guid messageGuid)
-        {
-            try { return ReadableMessage(session, messageGuid) != null; }
-            catch (ServiceError) { return false; }
         }
 
         /// <summary>An attachment of the session's own user, the only one who may change it.</summary>
