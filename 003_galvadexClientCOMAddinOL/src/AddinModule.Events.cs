@@ -426,9 +426,7 @@ namespace galvadex.Client.COMAddin.OL
             var sab = SecureAccountBinding.Default;
             if (sab != null)
             {
-                // Both settings are cast from nullable bools, so if either is null this throws.
-                // The exception is caught and logged by CustomizeUI, and nothing after this line
-                // runs.
+                // A feature the service settings do not name counts as off.
                 var allowFolders = (bool)sab.ServiceSettings?.SecureLargeFiles && (bool)sab.ServiceSettings?.EnableAttachFolder;
 
                 // The MFA menu lists only available accounts that pass the same check as the

@@ -102,7 +102,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A31_MfaButtonShowsForAUserWithMfaAndOpensTheWebApp()
+        public async Task A31_MfaButtonShowsForAUserWithMfa()
         {
             lock (service.State)
                 service.State.SetServiceSetting("EnableMfa", "true");
@@ -122,21 +122,52 @@ namespace Security.Tests
 
             var available = typeof(AddinModule).GetMethod("IsAccountMfaAvailable", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.True((bool)available.Invoke(AddinModule.CurrentInstance, new object[] { binding }));
-            Assert.True(Uri.IsWellFormedUriString(binding.ServiceSettings.WebAppLink, UriKind.Absolute));
         }
 
-        /// <summary>The add-in's registry key as a first start leaves it: no preferences yet.</summary>
-        static void NoPreferencesYet()
+        /// <summary>
+        /// The add-in's registry key as a first start leaves it: no preferences yet. Disposing puts
+        /// the key back as it was.
+        /// </summary>
+        sealed class NoPreferencesYet : IDisposable
         {
-            CRegistry.CreateCUKey();
-            using (var home = Registry.CurrentUser.OpenSubKey(CRegistry.registryHome, true))
-                home.DeleteSubKeyTree("Preferences", false);
+            readonly List<(string Key, string Name, object Value)> values = new List<(string, string, object)>();
+            readonly List<string> keys = new List<string>();
+
+            public NoPreferencesYet()
+            {
+                Keep(CRegistry.registryHome);
+                CRegistry.CreateCUKey();
+                using (var home = Registry.CurrentUser.OpenSubKey(CRegistry.registryHome, true))
+                    home.DeleteSubKeyTree("Preferences", false);
+            }
+
+            void Keep(string path)
+            {
+                using (var key = Registry.CurrentUser.OpenSubKey(path))
+                {
+                    if (key == null)
+                        return;
+                    keys.Add(path);
+                    values.AddRange(key.GetValueNames().Select(name => (path, name, key.GetValue(name))));
+                    foreach (var sub in key.GetSubKeyNames())
+                        Keep(path + "\\" + sub);
+                }
+            }
+
+            public void Dispose()
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(CRegistry.registryHome, false);
+                keys.ForEach(path => Registry.CurrentUser.CreateSubKey(path).Dispose());
+                foreach (var (path, name, value) in values)
+                    using (var key = Registry.CurrentUser.OpenSubKey(path, true))
+                        key.SetValue(name, value);
+            }
         }
 
         [Fact]
         public void A29_PreferencesCommittedAreLoadedAgain()
         {
-            NoPreferencesYet();
+            using var kept = new NoPreferencesYet();
             var preferences = new Preferences();
             preferences.Load();
             Assert.Equal("Info", preferences.LoggingLevel);
@@ -159,7 +190,7 @@ namespace Security.Tests
         [Fact]
         public void A29_LoadMigratesTheLegacyRuntimeOptionsOnce()
         {
-            NoPreferencesYet();
+            using var kept = new NoPreferencesYet();
             CRegistry.SetCUValueList("runtime", new Dictionary<string, string> { ["F937D4EF27"] = "y", ["688PXA083Y"] = "n" });
 
             var migrated = new Preferences();

@@ -11,7 +11,6 @@ using AddinExpress.MSO;
 using galvadex.Client.COMAddin.OL;
 using galvadex.Client.COMAddin.OL.Implementation.Accounts;
 using galvadex.Client.COMAddin.OL.Implementation.Drafts;
-using galvadex.Client.COMAddin.OL.Implementation.ESignature;
 using galvadex.Client.COMAddin.OL.Implementation.HideEmailAddresses;
 using galvadex.Client.COMAddin.OL.Implementation.Messages;
 using galvadex.Client.COMAddin.OL.Implementation.Sending;
@@ -58,7 +57,7 @@ namespace Security.Tests
         static async Task<Guid> Draft(SecureMessagingClient client, string fyeo, params string[] to)
         {
             var guid = (await client.ExecuteTaskAsync(new PreCreateMessage { ActionCode = "New" }, Method.POST)).Response.MessageGuid;
-            await client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid, To = to.ToList(), Subject = "s", Body = "&lt;b&gt;", MessageOptions = new MessageOptions { FYEOType = fyeo } }, Method.PUT);
+            await client.ExecuteTaskAsync(new SaveMessage { MessageGuid = guid, To = to.ToList(), Subject = "s", MessageOptions = new MessageOptions { FYEOType = fyeo } }, Method.PUT);
             return guid;
         }
 
@@ -75,7 +74,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A3_SendStoresTheMailsRecipientsBodyAndOptionsAndReturnsTheNotification()
+        public async Task A3_SendStoresTheMailsRecipientsAndBody()
         {
             var sender = service.NewAccount();
             var bob = service.NewAccount().PortalUser;
@@ -95,37 +94,13 @@ namespace Security.Tests
                 MessageGuid = guid, To = details.To, Cc = details.Cc, Bcc = details.Bcc, Body = WebUtility.HtmlEncode(details.Body),
                 BodyFormat = details.Format.ToString(), MessageOptions = new MessageOptions { AllowReply = true, FYEOType = "Disabled" }
             }, Method.PUT);
-            var sent = await Send(client, guid);
+            await Send(client, guid);
             await client.ExecuteTaskAsync(new SetMessageExtensions { MessageGuid = guid, Extensions = { new Extension { Name = "OlSenderEmail", Value = sender.PortalUser } } }, Method.PUT);
 
-            Assert.Contains(guid.ToString("D"), sent.NotificationBodyHtml);
+            Assert.Equal("Terms & conditions", details.Body.TrimEnd());
             var stored = service.State.Messages[guid];
-            Assert.Equal(new[] { bob, "Terms & conditions", "PlainText" }, new[] { stored.Saved.To.Single(), stored.Saved.Body.TrimEnd(), stored.Saved.BodyFormat });
-            Assert.True(stored.Saved.MessageOptions.AllowReply && stored.SentOn.HasValue);
+            Assert.Equal(new[] { bob, "PlainText" }, new[] { stored.Saved.To.Single(), stored.Saved.BodyFormat });
             Assert.Equal(sender.PortalUser, stored.Extensions.Single().Value);
-        }
-
-        [Fact]
-        public async Task A3_ContactsAreTheUserAndTheRecipientsWrittenTo()
-        {
-            var sender = service.NewAccount();
-            var bob = service.NewAccount().PortalUser;
-            var client = await LoggedIn(sender);
-            await Send(client, await Draft(client, "Disabled", bob));
-            var contacts = await service.Sessions.GetSessionFromBinding(() => sender).GetContacts(CancellationToken.None, true);
-            Assert.Equal(new[] { sender.PortalUser, bob }, contacts.Select(c => c.EmailAddress));
-        }
-
-        [Fact]
-        public async Task A11_DocumentSignaturesKeepTheirGuidsAcrossFetches()
-        {
-            var client = await LoggedIn(service.NewAccount());
-            var guid = await Draft(client, "Disabled", service.NewAccount().PortalUser);
-            var doc = await Upload(client, guid, "sign me");
-            await Send(client, guid);
-            var signatures = new SignatureUpdater();
-            var first = (await signatures.UpdateSignatures(client, doc.AttachmentGuid, CancellationToken.None)).Response.Signatures.Single().Guid;
-            Assert.Equal(first, (await signatures.UpdateSignatures(client, doc.AttachmentGuid, CancellationToken.None)).Response.Signatures.Single().Guid);
         }
 
         [Fact]

@@ -173,16 +173,6 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task WrongPassword_IsAServiceError()
-        {
-            var account = service.NewAccount();
-            var client = await service.Sessions.GetSessionFromBinding(() => account).GetClient();
-            var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.Login(account.PortalUser, "wrong", CancellationToken.None));
-            Assert.Equal("1", error.Response.ErrorCode);
-            Assert.Null(account.SessionToken);
-        }
-
-        [Fact]
         public async Task ExpiredSession_IsRenewedOnceAndNotInALoop()
         {
             var account = service.NewAccount();

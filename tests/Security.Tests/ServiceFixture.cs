@@ -41,11 +41,11 @@ namespace Security.Tests
         public SessionManager Sessions { get; }
 
         /// <summary>A new user of the portal, and the account binding the add-in would hold for it.</summary>
-        public BasicAccountBinding NewAccount(string password = "secret")
+        public BasicAccountBinding NewAccount()
         {
             var email = "user-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
             lock (State)
-                State.AddUser(email, password);
+                State.AddUser(email, "secret");
             return new BasicAccountBinding(null) { PortalGuid = State.PortalGuid, PortalUser = email };
         }
 

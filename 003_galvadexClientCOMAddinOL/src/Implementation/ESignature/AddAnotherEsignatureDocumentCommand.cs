@@ -18,8 +18,10 @@ using galvadex.Client.COMAddin.OL.ViewModels;
 using galvadex.client.OL.OutlookToolbar.Wpf;
 using Microsoft.Win32;
 using NLog;
+using RestSharp;
 using SecMsg.ClientLib;
 using SecMsg.ClientLib.Utilities;
+using SecureMessaging.Messaging.API.ServiceModel.Services;
 using ServiceStack;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
@@ -193,7 +195,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                 await handler.UploadAttachments(client, message.Binding, message.NewMessageDetails.MessageGuid, newAttachments, null, true, false);
                 // The upload sends name and length only; the deadline makes each one an e-signature document.
                 foreach (var na in newAttachments)
-                    await client.ExecuteTaskAsync(new SecureMessaging.Messaging.API.ServiceModel.Services.SetESignatureDeadline { AttachmentGuid = na.AttachmentGuid, ESignatureDeadline = na.Deadline }, RestSharp.Method.PUT);
+                    await client.ExecuteTaskAsync(new SetESignatureDeadline { AttachmentGuid = na.AttachmentGuid, ESignatureDeadline = na.Deadline }, Method.PUT);
             }
             catch(Exception ex)
             {

@@ -242,8 +242,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                     logger.Info("GetMessage returned in {0} ms.", sw.ElapsedMilliseconds);
 
                     // API errors are ignored in the call, so a locked, recalled or unknown message
-                    // comes back as its ResponseStatus alone; it goes on to the error handlers. A
-                    // deleted message (79) is rendered by UpdateBody.
+                    // comes back with its ResponseStatus set (a locked one with its summary); it
+                    // goes on to the error handlers. A deleted message (79) is rendered by UpdateBody.
                     if (!string.IsNullOrEmpty(result?.Response?.ResponseStatus?.ErrorCode) && result.Response.ResponseStatus.ErrorCode != "79")
                         throw new SecureMessagingServicesException(result.Response.ResponseStatus, result.Response);
 
