@@ -12,6 +12,7 @@ using galvadex.Client.COMAddin.OL.Implementation.Reading;
 using galvadex.Client.COMAddin.OL.Implementation.SecureAttachments;
 using SecMsg.ClientLib;
 using SecureMessaging.Messaging.API.ServiceModel.Entities;
+using SecureMessaging.Messaging.API.ServiceModel.Enumerations;
 using SecureMessaging.Messaging.API.ServiceModel.Services;
 using SecureMessagingServer;
 using Xunit;
@@ -98,10 +99,9 @@ namespace Security.Tests
             Assert.Null(session.GetNotificationByMessageGuid(Guid.NewGuid()));
         }
 
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public async Task A17_AReceivedFileIsDownloadedChunkByChunk_ADocumentUntilTheServiceHasNoMore(bool isDocument)
+        /// <summary>SentItemSynchronizer's download of a sent message's file into the Sent Items copy.</summary>
+        [Fact]
+        public async Task A24_ASentFileIsDownloadedChunkByChunkForTheSentItemsCopy()
         {
             var sender = service.NewAccount();
             var reader = service.NewAccount();
@@ -112,7 +112,7 @@ namespace Security.Tests
             var retriever = new AttachmentRetriever();
             retriever.Progress += (s, e) => progress.Add(e);
 
-            await retriever.DownloadAttachment(attachment.Guid, client, path, isEsig: isDocument);
+            await retriever.DownloadAttachment(attachment.Guid, client, path, AttachmentDownloadType.Main, false);
 
             Assert.Equal("contents of report.txt", File.ReadAllText(path));
             Assert.Equal(path, progress.Last(e => e.IsComplete).OutputPath);
