@@ -196,6 +196,7 @@ namespace galvadex.Client.COMAddin.OL.Dialogs
                                  {
                                      Body = sMsg,
                                      Title = sTitle,
+                                     ReportAnErrorCommand = new Implementation.PelleMex.ReportAnErrorCommand(),
                                  };
                         var view = new MessageForm();
 
