@@ -68,6 +68,9 @@ namespace torvelia.Client.ToolbarUi
 
         private bool? autoBasicToSecureEnabled = false;
 
+        /// <summary>The last Id given to an item added to Attachments, ESignatureDocuments or Folders.</summary>
+        private int lastItemId;
+
         [JsonIgnore] public SecMsg.ClientLib.SecureMessagingClient Client { get; set; }
         public Utilities.ICopyObjects<T> GetItem<T>()
         {
@@ -139,18 +142,22 @@ namespace torvelia.Client.ToolbarUi
             this.Attachments.CollectionChanged += (s, e) =>
              {
                  this.HasAttachments = this.Attachments.Count > 0;
+                 // Each added item gets an Id of its own: the pane's item menus find their item by it.
+                 foreach (var item in e.NewItems?.OfType<MailAttachment>() ?? new MailAttachment[0]) item.Id = ++lastItemId;
                  AttachmentsChanged.RaiseEvent(this, e);
              };
 
             this.ESignatureDocuments.CollectionChanged += (s, e) =>
             {
                 this.HasEsigDocuments = this.ESignatureDocuments.Count > 0;
+                foreach (var item in e.NewItems?.OfType<MailAttachment>() ?? new MailAttachment[0]) item.Id = ++lastItemId;
                 EsigDocumentsChanged.RaiseEvent(this, e);
             };
 
             this.Folders.CollectionChanged += (s, e) =>
             {
                 this.HasFolders = this.Folders.Count > 0;
+                foreach (var item in e.NewItems?.OfType<MailAttachment>() ?? new MailAttachment[0]) item.Id = ++lastItemId;
                 FoldersChanged.RaiseEvent(this, e);
             };
 
