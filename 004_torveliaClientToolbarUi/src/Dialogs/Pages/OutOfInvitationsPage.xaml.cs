@@ -18,11 +18,14 @@ namespace torvelia.Client.ToolbarUi.Dialogs.Pages
             this.InitializeComponent();
         }
 
+        public static readonly DependencyProperty InvitesRemainingProperty = DependencyProperty.Register("InvitesRemaining", typeof(int), typeof(OutOfInvitationsPage));
+        public static readonly DependencyProperty InvitesRequestedProperty = DependencyProperty.Register("InvitesRequested", typeof(int), typeof(OutOfInvitationsPage));
+
         /// <summary>Invitations the sender has left.</summary>
-        public int InvitesRemaining { get; set; }
+        public int InvitesRemaining { get => (int)GetValue(InvitesRemainingProperty); set => SetValue(InvitesRemainingProperty, value); }
 
         /// <summary>New recipients the message would invite.</summary>
-        public int InvitesRequested { get; set; }
+        public int InvitesRequested { get => (int)GetValue(InvitesRequestedProperty); set => SetValue(InvitesRequestedProperty, value); }
 
         private void CloseButton_OnClick(object sender, RoutedEventArgs e)
         {
