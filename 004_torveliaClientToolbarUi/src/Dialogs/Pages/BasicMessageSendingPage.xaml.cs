@@ -3,9 +3,9 @@ using System.Windows.Controls;
 namespace torvelia.Client.ToolbarUi.Dialogs.Pages
 {
     /// <summary>
-    /// Page showing the TLS check of a basic message's recipients, over a
-    /// <see cref="ViewModels.BasicMessageSendViewModel"/>; its buttons run the model's
-    /// ConfirmSendSecureCommand, SendAnywaysCommand and CloseCommand.
+    /// Page of the TLS check of a basic message's recipients, over a
+    /// <see cref="ViewModels.BasicMessageSendViewModel"/>; it shows only buttons, which run the
+    /// model's ConfirmSendSecureCommand, SendAnywaysCommand and CloseCommand.
     /// </summary>
     public partial class BasicMessageSendingPage : UserControl
     {

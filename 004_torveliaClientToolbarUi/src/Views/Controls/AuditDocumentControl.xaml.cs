@@ -4,7 +4,9 @@ namespace torvelia.Client.ToolbarUi.Views.Controls
 {
     /// <summary>
     /// Document audit page over an <see cref="ViewModels.AuditDocumentViewModel"/>; its buttons run
-    /// the model's AuditFileCommand and AuditHashCodeCommand.
+    /// the model's AuditFileCommand, ShowAdvancedModeCommand, AuditHashCodeCommand and
+    /// BackToFileAuditCommand, and each audited item's ViewDocumentCommand and
+    /// AuditAnotherDocumentCommand.
     /// </summary>
     public partial class AuditDocumentControl : UserControl
     {
