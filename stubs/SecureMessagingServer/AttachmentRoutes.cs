@@ -114,7 +114,11 @@ namespace SecureMessagingServer
             {
                 lock (state)
                 {
-                    var attachment = Complete(state.VisibleAttachment(r.Session, ((GetAttachment)r.Dto).AttachmentGuid));
+                    var attachment = state.VisibleAttachment(r.Session, ((GetAttachment)r.Dto).AttachmentGuid);
+                    // A folder has no data of its own: its size is its files'.
+                    if (attachment.IsFolder)
+                        return new GetAttachmentResponse { FileSize = state.FolderFiles(attachment).Sum(f => f.TotalBytes) };
+                    Complete(attachment);
                     return new GetAttachmentResponse
                     {
                         FileSize = attachment.Data.Length,
