@@ -67,6 +67,7 @@ namespace SecureMessagingServer
             Url = $"http://127.0.0.1:{port}/";
             state.BaseUrl = Url;
             state.ServiceSettings.WebAppLink = state.ServiceSettings.WebAppLink ?? Url;
+            state.ServiceSettings.WebmailLink = state.ServiceSettings.WebmailLink ?? Url;
             listener.Prefixes.Add(Url);
         }
 
