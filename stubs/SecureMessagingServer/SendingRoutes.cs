@@ -20,7 +20,7 @@ namespace SecureMessagingServer
 
     public partial class ServiceState
     {
-        /// <summary>Portal setting: the service mails the notifications itself instead of answering their body.</summary>
+        /// <summary>Portal setting: the service mails the notifications itself, and still answers the body asked for.</summary>
         public bool SendsNotifications { get; set; }
 
         /// <summary>The notifications the service mailed, oldest first.</summary>
@@ -167,14 +167,11 @@ namespace SecureMessagingServer
                     var sender = r.Session.User.Email;
                     if (response.NotificationSent)
                         state.NotificationMails.AddRange(recipients.Select(a => new NotificationMail { EmailAddress = a, MessageGuid = message.Guid, Text = $"{sender} has sent you a secure message: {saved.Subject}\r\n{link}" }));
-                    else
-                    {
-                        var formats = request.NotificationFormats ?? new List<string> { "TEXT" };
-                        if (formats.Any(f => string.Equals(f, "HTML", StringComparison.OrdinalIgnoreCase)))
-                            response.NotificationBodyHtml = $"<html><body><p>{WebUtility.HtmlEncode(sender)} has sent you a secure message: {WebUtility.HtmlEncode(saved.Subject)}</p><p><a href=\"{link}\">{link}</a></p></body></html>";
-                        if (formats.Any(f => string.Equals(f, "TEXT", StringComparison.OrdinalIgnoreCase)))
-                            response.NotificationBodyText = $"{sender} has sent you a secure message: {saved.Subject}\r\n{link}";
-                    }
+                    var formats = request.NotificationFormats ?? new List<string> { "TEXT" };
+                    if (formats.Any(f => string.Equals(f, "HTML", StringComparison.OrdinalIgnoreCase)))
+                        response.NotificationBodyHtml = $"<html><body><p>{WebUtility.HtmlEncode(sender)} has sent you a secure message: {WebUtility.HtmlEncode(saved.Subject)}</p><p><a href=\"{link}\">{link}</a></p></body></html>";
+                    if (formats.Any(f => string.Equals(f, "TEXT", StringComparison.OrdinalIgnoreCase)))
+                        response.NotificationBodyText = $"{sender} has sent you a secure message: {saved.Subject}\r\n{link}";
                     return response;
                 }
             });
