@@ -178,7 +178,7 @@ namespace SecureMessagingServer
                         response.MessageSummaries = messages.Select(m => (MessageSummary)Summarize<MessageSummary>(state, m)).ToList();
                     if (request.ReturnAttachmentSummaries)
                         response.AttachmentSummaries = messages.SelectMany(m => Attachments(state, m))
-                            .Select(a => { a.Type = a.Type == "ESignature" ? "EsignDoc" : "AttachedFile"; return a; }).ToList();
+                            .Select(a => { a.Type = a.Type == "ESignature" ? "EsignDoc" : a.Type == "Folder" ? "AttachedFolder" : "AttachedFile"; return a; }).ToList();
                     return response;
                 }
             });
