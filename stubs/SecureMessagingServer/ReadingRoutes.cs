@@ -320,7 +320,7 @@ namespace SecureMessagingServer
                     // The request names Files/Documents, the message lists SecureMessage/ESignature.
                     var type = request.Type == "Documents" || request.Type == "ESignature" ? "ESignature" : "SecureMessage";
                     var files = message.Attachments.Where(state.Attachments.ContainsKey).Select(g => state.VisibleAttachment(r.Session, g))
-                        .Where(a => type == AttachmentType(message, a)).ToList();
+                        .Where(a => a.FolderGuid == null && type == AttachmentType(message, a)).ToList();
                     var guid = Guid.NewGuid();
                     state.Zips[guid] = Zip(files);
                     state.DownloadAlls[Tuple.Create(message.Guid, type)] = guid;
