@@ -44,7 +44,8 @@ namespace SecMsg.QueueMonitor.Queue
 
         /// <summary>
         /// Cancelled GUIDs are never removed, so a later upload request for the same attachment is
-        /// always dropped. It is touched only from the RunQueue loop thread.
+        /// always dropped. It is written only from the RunQueue loop thread, under its lock, and
+        /// the upload continuations read it under that lock.
         /// </summary>
         static HashSet<Guid> cancelledItems = new HashSet<Guid>();
 
@@ -161,24 +162,28 @@ namespace SecMsg.QueueMonitor.Queue
                                     {
                                         var e = t?.Exception.GetInner<SecureMessagingServicesException>();
                                         // On cancellation the message is acked and the row removed
-                                        // only if the upload's row is still marked UploadCanceled.
-                                        // That status is set by CancelFile; a folder's files share
-                                        // its row.
+                                        // if the upload's row is still marked UploadCanceled (set by
+                                        // CancelFile; a folder's files share its row) or the add-in
+                                        // cancelled its GUID or its folder, which also ends an upload
+                                        // whose row did not exist yet or was already removed.
                                         if (t.Status == TaskStatus.Canceled)
                                         {
                                             tokenSources.TryRemove(sma.AttachmentGuid, out tokSrc);
+                                            bool cancelled;
+                                            lock (cancelledItems)
+                                                cancelled = cancelledItems.Contains(sma.AttachmentGuid) || (sma.FolderGuid != null && cancelledItems.Contains(sma.FolderGuid.Value));
 
                                             App.CurrentApp.Dispatcher.Invoke(() =>
                                             {
                                                 lock (App.CurrentApp.ViewModel.Files)
                                                 {
                                                     var item = uploader.Row;
-                                                    if (item != null && item.AttachmentStatus == SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled)
+                                                    if (cancelled || item != null && item.AttachmentStatus == SecureMessaging.Messaging.API.ServiceModel.Enumerations.AttachmentStatusEnum.UploadCanceled)
                                                     {
                                                         var fileData = Serializer.Deserialize<SecMsgAttachment>(uf.UploadFile.Data);
 
-                                                        var name = item.DisplayName ?? fileData?.FileName;
-                                                        var key = item.AttachmentGuid;
+                                                        var name = item?.DisplayName ?? fileData?.FileName;
+                                                        var key = item?.AttachmentGuid ?? sma.AttachmentGuid;
                                                         logger.Info($"File {name} [{key} msg: {fileData.MessageGuid}] cancelled.");
                                                         message.Ack();
                                                         RemoveInProgAttachment(sma.AttachmentGuid);
@@ -255,7 +260,8 @@ namespace SecMsg.QueueMonitor.Queue
                                 // upload is cancelled as the tray's cancel does it, so its
                                 // continuation ends it.
                                 var cancelGuid = uf.UploadFile != null ? SecureMessaging.Common.Serialization.Serializer.Deserialize<SecMsgAttachment>(s).AttachmentGuid : uf.AttachmentGuid;
-                                cancelledItems.Add(cancelGuid);
+                                lock (cancelledItems)
+                                    cancelledItems.Add(cancelGuid);
                                 RemoveInProgAttachment(cancelGuid);
                                 CancelFile(cancelGuid);
                                 message.Ack();
