@@ -249,7 +249,7 @@ namespace AddinExpress.MSO
 
         internal void RaiseAddinBeginShutdown() => Raise(AddinBeginShutdown);
 
-        internal string RaiseRibbonBeforeLoad(string ribbonId, string xml)
+        internal void RaiseRibbonBeforeLoad(string ribbonId, string xml)
         {
             var args = new ADXRibbonBeforeLoadEventArgs(ribbonId, xml);
             var handler = OnRibbonBeforeLoad;
@@ -257,7 +257,6 @@ namespace AddinExpress.MSO
             {
                 Run(() => handler(this, args));
             }
-            return args.Xml;
         }
 
         internal void RaiseRibbonLoaded(IRibbonUI ribbon)

@@ -2,8 +2,7 @@
 // explorer toolbar and main menu with their buttons and pop-ups, and the built-in control
 // interceptor, with the properties the add-in's designer code sets. Outlook 2010 and later show
 // no command bars of add-ins, and the stand-in draws none: ADXHost raises a button's Click when
-// the host clicks it (ADXHost.ClickCommandBarControl) and a built-in control's ActionEx when the
-// host runs that Outlook command (ADXHost.RunBuiltInControl).
+// the host clicks it (ADXHost.ClickCommandBarControl).
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -23,11 +22,6 @@ namespace AddinExpress.MSO
 
     public class ADXCancelEventArgs : EventArgs
     {
-        public ADXCancelEventArgs(object control)
-        {
-            Control = control;
-        }
-
         /// <summary>The Office control the action comes from (a CommandBarButton), or null.</summary>
         public object Control { get; }
 
@@ -173,15 +167,6 @@ namespace AddinExpress.MSO
         public string ControlTag { get; set; }
 
         public int Id { get; set; }
-
-        /// <summary>Raises ActionEx for the command run from that Office control; true if a handler cancelled it.</summary>
-        internal bool RaiseAction(object control)
-        {
-            ControlObj = control;
-            var args = new ADXCancelEventArgs(control);
-            ActionEx?.Invoke(this, args);
-            return args.Cancel;
-        }
     }
 }
 

@@ -215,14 +215,6 @@ namespace AddinExpress.OL
             }
         }
 
-        internal void ExplorerClosed(Explorer explorer)
-        {
-            foreach (var form in FormsOf(explorer))
-            {
-                Run(() => CloseForm(form));
-            }
-        }
-
         internal void ReadingPaneChanged(Explorer explorer)
         {
             if (explorer.IsPaneVisible(OlPane.olPreview))

@@ -3,8 +3,8 @@
 // (Application ItemSend and Quit, Inspectors NewInspector, each explorer's FolderSwitch and
 // SelectionChange, each inspector's Activate and Close) and passes them on, on the module's UI
 // thread, to the module's ADXOutlookAppEvents components and forms managers, in that order. The
-// in-memory Outlook raises no event when an explorer opens or closes; the host reports that through
-// ADXHost.ExplorersChanged.
+// in-memory Outlook raises no event when an explorer opens or closes; the explorers open when the
+// module connects are the ones watched.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +20,6 @@ namespace AddinExpress.MSO
         private readonly Dictionary<Explorer, Action> explorers = new Dictionary<Explorer, Action>();
         private readonly Dictionary<Inspector, Action> inspectors = new Dictionary<Inspector, Action>();
         private readonly HashSet<string> loadedRibbons = new HashSet<string>();
-        private readonly Dictionary<string, string> ribbonXml = new Dictionary<string, string>();
 
         internal OutlookConnection(ADXAddinModule module, Application application)
         {
@@ -37,13 +36,6 @@ namespace AddinExpress.MSO
 
         internal IEnumerable<ADXOlFormsManager> FormsManagers => module.GetContainer().Components.OfType<ADXOlFormsManager>().Where(m => m.Owner == module).ToList();
 
-        /// <summary>The ribbon XML the module ended up with for that ribbon, or null if it was not loaded.</summary>
-        internal string GetRibbonXml(string ribbonId)
-        {
-            ribbonXml.TryGetValue(ribbonId, out var xml);
-            return xml;
-        }
-
         /// <summary>Loads a ribbon the first time a window that shows it is there (OnRibbonBeforeLoad, OnRibbonLoaded).</summary>
         internal void LoadRibbon(string ribbonId)
         {
@@ -52,23 +44,14 @@ namespace AddinExpress.MSO
                 return;
             }
             var xml = RibbonXml.Build(module, ribbonId);
-            ribbonXml[ribbonId] = module.RaiseRibbonBeforeLoad(ribbonId, xml);
+            module.RaiseRibbonBeforeLoad(ribbonId, xml);
             module.RaiseRibbonLoaded(new RibbonUI(ribbonId));
         }
 
-        /// <summary>Starts watching the explorers Outlook has now, and stops watching those it no longer has.</summary>
+        /// <summary>Starts watching the explorers Outlook has now.</summary>
         internal void SyncExplorers()
         {
             var open = application.Explorers.Cast<Explorer>().ToList();
-            foreach (var gone in explorers.Keys.Where(e => !open.Contains(e)).ToList())
-            {
-                explorers[gone]();
-                explorers.Remove(gone);
-                foreach (var manager in FormsManagers)
-                {
-                    manager.ExplorerClosed(gone);
-                }
-            }
             foreach (var explorer in open.Where(e => !explorers.ContainsKey(e)))
             {
                 LoadRibbon(RibbonXml.ExplorerRibbon);

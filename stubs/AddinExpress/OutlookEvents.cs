@@ -76,10 +76,6 @@ namespace AddinExpress.MSO
 
         internal void RaiseExplorerFolderSwitch(object explorer) => ExplorerFolderSwitch?.Invoke(this, explorer);
 
-        internal void RaiseItemContextMenuDisplay(object commandBar, object target) => ItemContextMenuDisplay?.Invoke(this, commandBar, target);
-
-        internal void RaiseExplorerInlineResponse(object item, object explorer) => ExplorerInlineResponseEx?.Invoke(this, item, explorer);
-
     }
 
     /// <summary>

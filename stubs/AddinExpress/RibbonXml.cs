@@ -1,9 +1,8 @@
 // Part of the Add-in Express stand-in (not served): builds the Office ribbon XML (customUI) for one
 // ribbon from the module's ribbon and backstage components whose Ribbons include that ribbon, as
 // Add-in Express hands it to OnRibbonBeforeLoad. Labels, visibility and enabled state are asked
-// through callbacks, as in Add-in Express; the stand-in keeps the XML the module ends up with
-// (ADXHost.GetRibbonXml) and reads from it only the item context menu's getVisible callbacks
-// (ADXHost.ItemContextMenuDisplay).
+// through callbacks, as in Add-in Express; the stand-in reads nothing back from the XML the module
+// ends up with.
 using System.Linq;
 using System.Xml.Linq;
 

@@ -34,7 +34,7 @@ namespace Microsoft.Office.Interop.Outlook
             remove { quit -= value; }
         }
 
-        /// <summary>The registered COM add-ins; the host adds its add-in with COMAddIns.Add.</summary>
+        /// <summary>The registered COM add-ins; the host registers none, so the list is empty.</summary>
         public OfficeCOMAddIns COMAddIns
         {
             get { return comAddIns; }
@@ -53,12 +53,6 @@ namespace Microsoft.Office.Interop.Outlook
         public Inspectors Inspectors
         {
             get { return inspectors; }
-        }
-
-        /// <summary>The session with its concrete type, for the host.</summary>
-        public OutlookNameSpace NameSpace
-        {
-            get { return nameSpace; }
         }
 
         public string ProductCode { get; private set; }

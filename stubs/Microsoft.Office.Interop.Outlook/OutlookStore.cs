@@ -208,12 +208,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         internal List<OutlookMailItem> Contents { get; private set; }
 
-        /// <summary>Adds a subfolder (for a host that needs folders of its own).</summary>
-        public OutlookFolder AddFolder(string name)
-        {
-            return new OutlookFolder(Store, this, name);
-        }
-
         internal void Add(OutlookMailItem item)
         {
             Contents.Add(item);

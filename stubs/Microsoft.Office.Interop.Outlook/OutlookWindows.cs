@@ -1,6 +1,6 @@
 // Stand-in for the Outlook object model (Microsoft.Office.Interop.Outlook): the windows of the
 // in-memory Outlook. An explorer shows a folder and a selection of its items; an inspector shows
-// one item. The host drives them (Activate, Select, CurrentFolder, Display, ShowInlineResponse)
+// one item. The host drives them (Activate, Select, CurrentFolder, Display)
 // and they raise Outlook's events: Activate, SelectionChange and FolderSwitch on the explorer,
 // Activate and Close on the inspector, NewInspector on the Inspectors collection.
 using System;
@@ -139,12 +139,6 @@ namespace Microsoft.Office.Interop.Outlook
             selected.Clear();
             selected.AddRange(list);
             RaiseSelectionChange();
-        }
-
-        /// <summary>Starts writing a reply in the reading pane: ActiveInlineResponse is that item until closed.</summary>
-        public void ShowInlineResponse(MailItem response)
-        {
-            ActiveInlineResponse = response;
         }
 
         /// <summary>Ends the inline response (after it is sent or discarded).</summary>
