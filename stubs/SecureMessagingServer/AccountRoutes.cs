@@ -52,13 +52,6 @@ namespace SecureMessagingServer
                     return new GetNewAuthenticationTokenResponse { AuthenticationToken = state.IssueAuthToken(r.Session.User, ((GetNewAuthenticationToken)r.Dto).AuthenticationTokenMaxDays) };
             });
 
-            host.Handle<Logout>(r =>
-            {
-                lock (state)
-                    state.CloseSession(r.Session);
-                return new LogoutResponse();
-            });
-
             host.Handle<RegisterUser>(r =>
             {
                 var register = (RegisterUser)r.Dto;
@@ -116,32 +109,6 @@ namespace SecureMessagingServer
                 {
                     state.RequireActive(r.Session);
                     return new GetUserAliasesResponse { Results = r.Session.User.Aliases.Select(a => new EmailAlias { EmailAddress = a }).ToList() };
-                }
-            });
-
-            host.Handle<PromoteUserAlias>(r =>
-            {
-                var alias = ((PromoteUserAlias)r.Dto).EmailAlias?.ToLowerInvariant();
-                lock (state)
-                {
-                    state.RequireActive(r.Session);
-                    if (string.IsNullOrEmpty(alias) || state.FindUser(alias) != null)
-                        throw new ServiceError(ErrorCodes.InvalidRequest, "The alias is empty or taken.");
-                    r.Session.User.Aliases.Add(alias);
-                    r.Session.User.SettingsVersion++;
-                    return new PromoteUserAliasResponse();
-                }
-            });
-
-            host.Handle<RemoveUserAlias>(r =>
-            {
-                var alias = ((RemoveUserAlias)r.Dto).EmailAlias;
-                lock (state)
-                {
-                    if (r.Session.User.Aliases.RemoveAll(a => string.Equals(a, alias, StringComparison.OrdinalIgnoreCase)) == 0)
-                        throw new ServiceError(ErrorCodes.InvalidRequest, "No such alias.");
-                    r.Session.User.SettingsVersion++;
-                    return new RemoveUserAliasResponse();
                 }
             });
 

@@ -243,16 +243,6 @@ namespace SecureMessagingServer
                 }
             });
 
-            host.Handle<DownloadAttachmentWithToken>(r =>
-            {
-                lock (state)
-                {
-                    if (!state.DownloadTokens.TryGetValue(((DownloadAttachmentWithToken)r.Dto).DownloadToken, out var guid) || !state.Attachments.TryGetValue(guid, out var attachment) || attachment.Data == null)
-                        throw new ServiceError(ErrorCodes.InvalidGuid, "No such download token.");
-                    return attachment.Data;
-                }
-            }, isPublic: true);
-
             host.Handle<GetDownloadFolderToken>(r =>
             {
                 var request = (GetDownloadFolderToken)r.Dto;

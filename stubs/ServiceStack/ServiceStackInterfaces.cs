@@ -29,10 +29,6 @@ namespace ServiceStack
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public class RouteAttribute : Attribute
     {
-        public RouteAttribute(string path) : this(path, null)
-        {
-        }
-
         public RouteAttribute(string path, string verbs)
         {
             Path = path;
@@ -76,8 +72,6 @@ namespace ServiceStack
         public string ErrorCode { get; set; }
         [DataMember]
         public string Message { get; set; }
-        [DataMember]
-        public string StackTrace { get; set; }
         [DataMember]
         public List<ResponseError> Errors { get; set; }
     }

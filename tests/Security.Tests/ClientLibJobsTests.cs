@@ -107,7 +107,7 @@ namespace Security.Tests
             Assert.False((await client.ExecuteTaskAsync(new GetUserSettings(), bypassCache: true)).FromCache);
             Assert.True((await client.ExecuteTaskAsync(new GetUserSettings())).FromCache);
 
-            var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new RemoveUserAlias { EmailAlias = "none@example.com" }));
+            var error = await Assert.ThrowsAsync<SecureMessagingServicesException>(() => client.ExecuteTaskAsync(new RegisterUser()));
             Assert.Equal("70", error.Response.ErrorCode);
         }
 

@@ -19,12 +19,9 @@ namespace SecMsg.ClientLib.Attachments.Queue
 
         public AttachmentQueues(string folder)
         {
-            Folder = folder;
             Queue = new PipeQueue<ClientServiceCommand>(folder);
             Queue.Intercept = TakeResetSessionResponse;
         }
-
-        public string Folder { get; private set; }
 
         public PipeQueue<ClientServiceCommand> Queue { get; private set; }
 
