@@ -178,7 +178,7 @@ namespace SecureMessagingServer
                         response.MessageSummaries = messages.Select(m => (MessageSummary)Summarize<MessageSummary>(state, m)).ToList();
                     if (request.ReturnAttachmentSummaries)
                         response.AttachmentSummaries = messages.SelectMany(m => Attachments(state, m))
-                            .Select(a => { a.Type = a.Type == "ESignature" ? "EsignDoc" : "AttachedFile"; return a; }).ToList();
+                            .Select(a => { a.Type = a.Type == "ESignature" ? "EsignDoc" : a.Type == "Folder" ? "AttachedFolder" : "AttachedFile"; return a; }).ToList();
                     return response;
                 }
             });
@@ -242,16 +242,6 @@ namespace SecureMessagingServer
                     return new CreateAttachmentDownloadTokenResponse { DownloadToken = token };
                 }
             });
-
-            host.Handle<DownloadAttachmentWithToken>(r =>
-            {
-                lock (state)
-                {
-                    if (!state.DownloadTokens.TryGetValue(((DownloadAttachmentWithToken)r.Dto).DownloadToken, out var guid) || !state.Attachments.TryGetValue(guid, out var attachment) || attachment.Data == null)
-                        throw new ServiceError(ErrorCodes.InvalidGuid, "No such download token.");
-                    return attachment.Data;
-                }
-            }, isPublic: true);
 
             host.Handle<GetDownloadFolderToken>(r =>
             {
@@ -320,7 +310,7 @@ namespace SecureMessagingServer
                     // The request names Files/Documents, the message lists SecureMessage/ESignature.
                     var type = request.Type == "Documents" || request.Type == "ESignature" ? "ESignature" : "SecureMessage";
                     var files = message.Attachments.Where(state.Attachments.ContainsKey).Select(g => state.VisibleAttachment(r.Session, g))
-                        .Where(a => type == AttachmentType(message, a)).ToList();
+                        .Where(a => a.FolderGuid == null && type == AttachmentType(message, a)).ToList();
                     var guid = Guid.NewGuid();
                     state.Zips[guid] = Zip(files);
                     state.DownloadAlls[Tuple.Create(message.Guid, type)] = guid;
