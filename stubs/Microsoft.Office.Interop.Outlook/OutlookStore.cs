@@ -81,17 +81,6 @@ namespace Microsoft.Office.Interop.Outlook
             return folder;
         }
 
-        /// <summary>The default folder kind of a folder, or null for any other folder.</summary>
-        internal OlDefaultFolders? DefaultFolderType(OutlookFolder folder)
-        {
-            foreach (var pair in defaultFolders)
-            {
-                if (pair.Value == folder)
-                    return pair.Key;
-            }
-            return null;
-        }
-
         /// <summary>Every folder below the root, depth first.</summary>
         internal IEnumerable<OutlookFolder> AllFolders()
         {

@@ -153,11 +153,6 @@ namespace SecureMessagingServer
             return session;
         }
 
-        public void CloseSession(Session session)
-        {
-            sessions.Remove(session.Token);
-        }
-
         /// <summary>The live session with this token; null when there is none or it expired.</summary>
         public Session FindSession(string token)
         {

@@ -94,7 +94,7 @@ namespace Security.Tests
                 await Task.Delay(100);
 
             lock (service.State)
-                service.State.CloseSession(service.State.FindSession(binding.SessionToken));
+                service.State.FindSession(binding.SessionToken).Expires = DateTime.UtcNow;
             binding.AuthToken = "refused";
             // With no UI to log in again, the request is answered from the cache.
             Assert.Equal(binding.PortalUser, (await client.ExecuteTaskAsync(new GetUserSettings(), CancellationToken.None, bypassCache: true)).Response.EmailAddress);
