@@ -22,7 +22,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The add-in's account jobs (A26, A29, A30) entered below their WPF windows, against the
+    /// The add-in's account jobs (A26, A29, A30, A31) entered below their WPF windows, against the
     /// service stand-in. Under Mono, Outlook's creation of AddinModule stops in a field initializer
     /// (NewCommand names WPF), so the module is made without its constructor and given what the
     /// constructor and AddinStartupComplete give these paths: the sessions and the general cache.

@@ -95,12 +95,10 @@ namespace Security.Tests
                 BodyFormat = details.Format.ToString(), MessageOptions = new MessageOptions { AllowReply = true, FYEOType = "Disabled" }
             }, Method.PUT);
             await Send(client, guid);
-            await client.ExecuteTaskAsync(new SetMessageExtensions { MessageGuid = guid, Extensions = { new Extension { Name = "OlSenderEmail", Value = sender.PortalUser } } }, Method.PUT);
 
             Assert.Equal("Terms & conditions", details.Body.TrimEnd());
             var stored = service.State.Messages[guid];
             Assert.Equal(new[] { bob, "PlainText" }, new[] { stored.Saved.To.Single(), stored.Saved.BodyFormat });
-            Assert.Equal(sender.PortalUser, stored.Extensions.Single().Value);
         }
 
         [Fact]

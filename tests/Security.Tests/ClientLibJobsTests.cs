@@ -85,6 +85,8 @@ namespace Security.Tests
             var client = await LoggedIn(account);
             await Eventually(() => account.UserSettings?.EmailAddress == account.PortalUser);
             Assert.Equal("Secure Messaging", account.ServiceSettings.ServiceName);
+            lock (service.State)
+                Assert.Equal(service.State.ServiceSettingsVersion, client.Status.SettingsVersion);
 
             lock (service.State)
                 service.State.SetServiceSetting("FYEO", "true");

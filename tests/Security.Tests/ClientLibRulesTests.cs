@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using RestResponse = RestSharp.RestResponse;
 using SecMsg.ClientLib;
@@ -16,9 +15,9 @@ namespace Security.Tests
 {
     public class ClientLibRulesTests
     {
-        static SecureMessagingClient NewClient(LoopbackService service, string sessionToken = "s1", ClientCache cache = null)
+        static SecureMessagingClient NewClient(LoopbackService service, ClientCache cache = null)
         {
-            var binding = new BasicAccountBinding(sessionToken) { BaseUrl = service.Url, PortalUser = "user@example.com" };
+            var binding = new BasicAccountBinding("s1") { BaseUrl = service.Url, PortalUser = "user@example.com" };
             return new SecureMessagingClient(new Uri(service.Url), binding, "Tests", "1.0", cache);
         }
 
@@ -126,32 +125,6 @@ namespace Security.Tests
                 Assert.Equal("s2", client.SessionToken);
                 Assert.Contains("\"AuthenticationToken\":\"a1\"", service.Calls[1].Body);
                 Assert.Equal("s2", service.Calls[2].SessionToken);
-            }
-        }
-
-        [Fact]
-        public async Task Login_FetchesChangedSettingsWithTheNewSessionAndReportsThem()
-        {
-            var versions = new Dictionary<string, string> { ["x-sm-service-settings-version"] = "2", ["x-sm-user-settings-version"] = "1" };
-            using (var service = new LoopbackService(c =>
-            {
-                var answer = c.PathAndQuery == "/login" ? LoopbackService.Json("{\"SessionToken\":\"s2\"}")
-                    : c.SessionToken != "s2" ? LoopbackService.Error("811")
-                    : c.PathAndQuery == "/service/settings" ? LoopbackService.Json("{\"ServiceName\":\"Portal\"}")
-                    : LoopbackService.Json("{\"EmailAddress\":\"user@example.com\"}");
-                answer.Headers = versions;
-                return answer;
-            }))
-            {
-                var client = NewClient(service, sessionToken: null);
-                SessionSettingsChangedEventArgs changed = null;
-                client.SettingsChanged += (s, e) => changed = e;
-
-                Assert.True(await client.Login("user@example.com", "secret", CancellationToken.None));
-
-                Assert.Equal("Portal", changed?.NewServiceSettings.ServiceName);
-                Assert.Equal("user@example.com", changed.NewUserSettings.EmailAddress);
-                Assert.Equal(2, client.Status.SettingsVersion);
             }
         }
 

@@ -25,7 +25,6 @@ namespace Security.Tests
         public class Answer
         {
             public string Body = "{}";
-            public Dictionary<string, string> Headers = new Dictionary<string, string>();
         }
 
         private readonly HttpListener listener = new HttpListener();
@@ -63,8 +62,6 @@ namespace Security.Tests
                 };
                 lock (Calls) Calls.Add(call);
                 var answer = handler(call);
-                foreach (var h in answer.Headers)
-                    context.Response.Headers[h.Key] = h.Value;
                 var bytes = Encoding.UTF8.GetBytes(answer.Body);
                 context.Response.ContentType = "application/json";
                 context.Response.ContentLength64 = bytes.Length;

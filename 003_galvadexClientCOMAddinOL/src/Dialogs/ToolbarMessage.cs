@@ -1,4 +1,5 @@
 using galvadex.Client.COMAddin.OL.Dialogs.WPF;
+using galvadex.Client.COMAddin.OL.Implementation.PelleMex;
 using galvadex.Client.COMAddin.OL.Implementation.Utilities;
 using galvadex.Client.COMAddin.OL.Legacy;
 using galvadex.Client.COMAddin.OL.Panes;
@@ -196,7 +197,7 @@ namespace galvadex.Client.COMAddin.OL.Dialogs
                                  {
                                      Body = sMsg,
                                      Title = sTitle,
-                                     ReportAnErrorCommand = new Implementation.PelleMex.ReportAnErrorCommand(),
+                                     ReportAnErrorCommand = new ReportAnErrorCommand(),
                                  };
                         var view = new MessageForm();
 
