@@ -161,8 +161,8 @@ namespace AddinExpress.MSO
         /// <summary>The add-in command bar the control is watched on; null for everywhere.</summary>
         public ADXCommandBar CommandBar { get; set; }
 
-        /// <summary>The Office control the command was last run from (a CommandBarButton), or null.</summary>
-        public object ControlObj { get; private set; }
+        /// <summary>The Office control the command was last run from (a CommandBarButton); null, as the stand-in runs no built-in command.</summary>
+        public object ControlObj { get; }
 
         public string ControlTag { get; set; }
 

@@ -54,8 +54,8 @@ namespace AddinExpress.OL
         }
 
         /// <summary>
-        /// The form is being shown: when made, and again whenever its explorer shows another folder.
-        /// The stand-in makes the form visible first, so a handler that hides it keeps it hidden.
+        /// The form is being shown, when it is made. The stand-in makes the form visible first, so a
+        /// handler that hides it keeps it hidden.
         /// </summary>
         public event BeforeFormShow_EventHandler ADXBeforeFormShow;
 
@@ -70,7 +70,7 @@ namespace AddinExpress.OL
         /// <summary>The form's inspector was activated.</summary>
         public event ADXInspectorActivateEventHandler ADXInspectorActivate;
 
-        /// <summary>The form's explorer shows another folder (FolderObj is already the new one).</summary>
+        /// <summary>The form's explorer shows another folder; the in-memory Outlook's explorers keep theirs, so it is never raised.</summary>
         public event ADXFolderSwitchEventHandler ADXFolderSwitch;
 
         /// <summary>Raised for a message posted to the form; the add-in posts none, so it is never raised.</summary>
@@ -106,8 +106,6 @@ namespace AddinExpress.OL
         internal void RaiseAfterFormHide() => ADXAfterFormHide?.Invoke(this, new ADXAfterFormHideEventArgs());
 
         internal void RaiseInspectorActivate() => ADXInspectorActivate?.Invoke(this, new ADXInspectorActivateEventArgs());
-
-        internal void RaiseFolderSwitch() => ADXFolderSwitch?.Invoke(this, new ADXFolderSwitchEventArgs());
 
         internal void RaiseBeforeInspectorSubpaneClose() => ADXBeforeInspectorSubpaneClose?.Invoke();
     }

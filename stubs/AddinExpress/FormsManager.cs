@@ -164,6 +164,7 @@ namespace AddinExpress.OL
 
         public event ReadingPaneShow_EventHandler ADXReadingPaneShow;
 
+        /// <summary>Never raised: the in-memory Outlook's explorers always show the reading pane.</summary>
         public event ReadingPaneHide_EventHandler ADXReadingPaneHide;
 
         public event Error_EventHandler OnError;
@@ -193,17 +194,6 @@ namespace AddinExpress.OL
             ReadingPaneChanged(explorer);
         }
 
-        internal void ExplorerFolderSwitched(Explorer explorer)
-        {
-            foreach (var form in FormsOf(explorer))
-            {
-                form.FolderObj = explorer.CurrentFolder;
-                Log.Write(form.GetType().Name + ": folder switch");
-                Run(form.RaiseFolderSwitch);
-                Run(() => ShowForm(form));
-            }
-        }
-
         internal void ExplorerSelectionChanged(Explorer explorer)
         {
             foreach (var form in FormsOf(explorer))
@@ -220,10 +210,6 @@ namespace AddinExpress.OL
             if (explorer.IsPaneVisible(OlPane.olPreview))
             {
                 Run(() => ADXReadingPaneShow?.Invoke(this, new ReadingPaneShowEventArgs(ADXOlReadingPaneLayout.Right)));
-            }
-            else
-            {
-                Run(() => ADXReadingPaneHide?.Invoke(this, new ReadingPaneHideEventArgs()));
             }
         }
 

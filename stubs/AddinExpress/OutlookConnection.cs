@@ -1,7 +1,7 @@
 // Part of the Add-in Express stand-in (not served): the glue between a connected module and the
 // in-memory Outlook of stubs/Microsoft.Office.Interop.Outlook. It listens to Outlook's events
-// (Application ItemSend and Quit, Inspectors NewInspector, each explorer's FolderSwitch and
-// SelectionChange, each inspector's Activate and Close) and passes them on, on the module's UI
+// (Application ItemSend and Quit, Inspectors NewInspector, each explorer's SelectionChange, each
+// inspector's Activate and Close) and passes them on, on the module's UI
 // thread, to the module's ADXOutlookAppEvents components and forms managers, in that order. The
 // in-memory Outlook raises no event when an explorer opens or closes; the explorers open when the
 // module connects are the ones watched.
@@ -45,7 +45,7 @@ namespace AddinExpress.MSO
             }
             var xml = RibbonXml.Build(module, ribbonId);
             module.RaiseRibbonBeforeLoad(ribbonId, xml);
-            module.RaiseRibbonLoaded(new RibbonUI(ribbonId));
+            module.RaiseRibbonLoaded(new RibbonUI());
         }
 
         /// <summary>Starts watching the explorers Outlook has now.</summary>
@@ -55,16 +55,10 @@ namespace AddinExpress.MSO
             foreach (var explorer in open.Where(e => !explorers.ContainsKey(e)))
             {
                 LoadRibbon(RibbonXml.ExplorerRibbon);
-                ExplorerEvents_10_FolderSwitchEventHandler folderSwitch = () => module.OnUiThread(() => OnFolderSwitch(explorer));
                 ExplorerEvents_10_SelectionChangeEventHandler selectionChange = () => module.OnUiThread(() => OnSelectionChange(explorer));
                 var events = (ExplorerEvents_10_Event)explorer;
-                events.FolderSwitch += folderSwitch;
                 events.SelectionChange += selectionChange;
-                explorers[explorer] = () =>
-                {
-                    events.FolderSwitch -= folderSwitch;
-                    events.SelectionChange -= selectionChange;
-                };
+                explorers[explorer] = () => events.SelectionChange -= selectionChange;
                 foreach (var manager in FormsManagers)
                 {
                     manager.ExplorerOpened(explorer);
@@ -162,18 +156,6 @@ namespace AddinExpress.MSO
             }
         }
 
-        private void OnFolderSwitch(Explorer explorer)
-        {
-            foreach (var events in AppEvents)
-            {
-                module.Run(() => events.RaiseExplorerFolderSwitch(explorer));
-            }
-            foreach (var manager in FormsManagers)
-            {
-                manager.ExplorerFolderSwitched(explorer);
-            }
-        }
-
         private void OnSelectionChange(Explorer explorer)
         {
             foreach (var manager in FormsManagers)
@@ -197,12 +179,6 @@ namespace AddinExpress.MSO
 
         private sealed class RibbonUI : IRibbonUI
         {
-            internal RibbonUI(string ribbonId)
-            {
-                RibbonId = ribbonId;
-            }
-
-            internal string RibbonId { get; }
         }
     }
 

@@ -51,7 +51,7 @@ namespace AddinExpress.MSO
         /// <summary>An inspector closed; folderName is the name of its item's folder.</summary>
         public event ADXOlInspector_EventHandler InspectorClose;
 
-        /// <summary>An explorer shows another folder.</summary>
+        /// <summary>An explorer shows another folder; the in-memory Outlook's explorers keep theirs, so it is never raised.</summary>
         public event ADXOlExplorer_EventHandler ExplorerFolderSwitch;
 
         /// <summary>The context menu of the explorer's selected items opens.</summary>
@@ -73,8 +73,6 @@ namespace AddinExpress.MSO
         internal void RaiseQuit() => Quit?.Invoke(this, EventArgs.Empty);
 
         internal void RaiseInspectorClose(object inspector, string folderName) => InspectorClose?.Invoke(this, inspector, folderName);
-
-        internal void RaiseExplorerFolderSwitch(object explorer) => ExplorerFolderSwitch?.Invoke(this, explorer);
 
     }
 

@@ -41,12 +41,6 @@ namespace EO.Base
 
     public class CrashDataEventArgs : EventArgs
     {
-        public CrashDataEventArgs(string message, byte[] data)
-        {
-            Message = message;
-            Data = data;
-        }
-
         public string Message { get; }
 
         public byte[] Data { get; }
@@ -54,11 +48,6 @@ namespace EO.Base
 
     public class ExceptionEventArgs : EventArgs
     {
-        public ExceptionEventArgs(Exception errorException)
-        {
-            ErrorException = errorException;
-        }
-
         public Exception ErrorException { get; }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the EO browser's event arguments and script values (EO.WebBrowser), which no
 // registry here serves. Only the members the add-in and the UI library read. The stand-in view
-// raises none of these events; the constructors take what a raiser would know.
+// raises none of these events and runs no script, so none of these is made: they have no
+// constructors, and what they hold keeps its default.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,24 +11,11 @@ namespace EO.WebBrowser
 {
     public class LoadCompletedEventArgs : EventArgs
     {
-        public LoadCompletedEventArgs(int httpStatusCode)
-        {
-            HttpStatusCode = httpStatusCode;
-        }
-
         public int HttpStatusCode { get; }
     }
 
     public class LoadFailedEventArgs : EventArgs
     {
-        public LoadFailedEventArgs(string url, int errorCode, string errorMessage, int httpStatusCode)
-        {
-            Url = url;
-            ErrorCode = errorCode;
-            ErrorMessage = errorMessage;
-            HttpStatusCode = httpStatusCode;
-        }
-
         public string Url { get; }
 
         public int ErrorCode { get; }
@@ -47,15 +35,6 @@ namespace EO.WebBrowser
 
     public class ConsoleMessageEventArgs : EventArgs
     {
-        public ConsoleMessageEventArgs(string source, int lineNumber, string type, ConsoleMessageSeverity severity, string message)
-        {
-            Source = source;
-            LineNumber = lineNumber;
-            Type = type;
-            Severity = severity;
-            Message = message;
-        }
-
         public string Source { get; }
 
         public int LineNumber { get; }
@@ -69,34 +48,17 @@ namespace EO.WebBrowser
 
     public class CertificateErrorEventArgs : EventArgs
     {
-        public CertificateErrorEventArgs(string url, int errorCode)
-        {
-            Url = url;
-            ErrorCode = errorCode;
-        }
-
         public string Url { get; }
 
         public int ErrorCode { get; }
 
-        /// <summary>
-        /// Set by Continue: the raiser goes on loading despite the error.
-        /// </summary>
-        internal bool Continued { get; private set; }
-
         public void Continue()
         {
-            Continued = true;
         }
     }
 
     public class NewWindowEventArgs : EventArgs
     {
-        public NewWindowEventArgs(string targetUrl)
-        {
-            TargetUrl = targetUrl;
-        }
-
         public string TargetUrl { get; }
 
         public bool Accepted { get; set; }
@@ -104,11 +66,6 @@ namespace EO.WebBrowser
 
     public class WebViewClosedEventArgs : EventArgs
     {
-        public WebViewClosedEventArgs(string reason)
-        {
-            Reason = reason;
-        }
-
         public string Reason { get; }
     }
 
@@ -125,52 +82,25 @@ namespace EO.WebBrowser
 
     public class RequestPermissionEventArgs : EventArgs
     {
-        public RequestPermissionEventArgs(WebPermissionFlags permissions)
-        {
-            Permissions = permissions;
-        }
-
         public WebPermissionFlags Permissions { get; }
-
-        /// <summary>
-        /// Set by Allow: the raiser grants the permissions.
-        /// </summary>
-        internal bool Allowed { get; private set; }
 
         public void Allow()
         {
-            Allowed = true;
         }
     }
 
     public class Request
     {
-        public Request(string url)
-        {
-            Url = url;
-        }
-
         public string Url { get; }
     }
 
     public class Response
     {
-        public Response(CookieCollection cookies)
-        {
-            Cookies = cookies;
-        }
-
         public CookieCollection Cookies { get; }
     }
 
     public class ResponseEventArgs : EventArgs
     {
-        public ResponseEventArgs(Request request, Response response)
-        {
-            Request = request;
-            Response = response;
-        }
-
         public Request Request { get; }
 
         public Response Response { get; }
@@ -181,17 +111,11 @@ namespace EO.WebBrowser
     /// </summary>
     public class JSExtInvokeArgs : EventArgs
     {
-        public JSExtInvokeArgs(string functionName, object[] arguments)
-        {
-            FunctionName = functionName;
-            Arguments = arguments;
-        }
-
         public string FunctionName { get; }
 
         public object[] Arguments { get; }
 
-        public object ReturnValue { get; set; }
+        public object ReturnValue { get; }
     }
 
     /// <summary>
@@ -199,12 +123,7 @@ namespace EO.WebBrowser
     /// </summary>
     public class JSRealObject
     {
-        private readonly Dictionary<string, object> properties;
-
-        public JSRealObject(IDictionary<string, object> properties)
-        {
-            this.properties = new Dictionary<string, object>(properties);
-        }
+        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public object this[string name]
         {

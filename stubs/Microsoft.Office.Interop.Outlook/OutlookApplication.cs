@@ -64,9 +64,6 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string Version { get; private set; }
 
-        /// <summary>True once Quit has run.</summary>
-        public bool HasQuit { get; private set; }
-
         /// <summary>The most recently activated explorer that is still open, or null.</summary>
         public Explorer ActiveExplorer()
         {
@@ -159,7 +156,6 @@ namespace Microsoft.Office.Interop.Outlook
         /// <summary>Outlook quits: Quit fires.</summary>
         public void Quit()
         {
-            HasQuit = true;
             var handler = quit;
             if (handler != null)
                 handler();

@@ -1,8 +1,8 @@
 // Stand-in for the Outlook object model (Microsoft.Office.Interop.Outlook): the windows of the
 // in-memory Outlook. An explorer shows a folder and a selection of its items; an inspector shows
-// one item. The host drives them (Activate, Select, CurrentFolder, Display)
-// and they raise Outlook's events: Activate, SelectionChange and FolderSwitch on the explorer,
-// Activate and Close on the inspector, NewInspector on the Inspectors collection.
+// one item. The host drives them (Activate, Select, Display) and they raise Outlook's events:
+// Activate and SelectionChange on the explorer, Activate and Close on the inspector, NewInspector
+// on the Inspectors collection. An explorer keeps its folder and shows the reading pane.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,7 +43,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         private readonly OutlookApplication application;
         private readonly List<OutlookMailItem> selected = new List<OutlookMailItem>();
-        private OutlookFolder currentFolder;
+        private readonly OutlookFolder currentFolder;
         private ExplorerEvents_10_ActivateEventHandler activate;
 
         internal OutlookExplorer(OutlookApplication application, OutlookFolder folder)
@@ -55,7 +55,6 @@ namespace Microsoft.Office.Interop.Outlook
             Width = 1280;
             Height = 800;
             WindowState = OlWindowState.olNormalWindow;
-            ReadingPaneVisible = true;
         }
 
         event ExplorerEvents_10_ActivateEventHandler ExplorerEvents_10_Event.Activate
@@ -68,36 +67,17 @@ namespace Microsoft.Office.Interop.Outlook
 
         public event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
 
-        /// <summary>The reply being written in the reading pane, or null.</summary>
-        public object ActiveInlineResponse { get; private set; }
+        /// <summary>The reply being written in the reading pane: null, as none is written there.</summary>
+        public object ActiveInlineResponse { get; }
 
-        /// <summary>Setting it shows another folder: the selection empties, FolderSwitch and SelectionChange fire.</summary>
         public MAPIFolder CurrentFolder
         {
-            get
-            {
-                return currentFolder;
-            }
-            set
-            {
-                var folder = (OutlookFolder)value;
-                if (folder == currentFolder)
-                    return;
-                currentFolder = folder;
-                selected.Clear();
-                var switched = FolderSwitch;
-                if (switched != null)
-                    switched();
-                RaiseSelectionChange();
-            }
+            get { return currentFolder; }
         }
 
         public int Height { get; set; }
 
         public int Left { get; set; }
-
-        /// <summary>Whether the reading pane (olPreview) shows; the host may turn it off.</summary>
-        public bool ReadingPaneVisible { get; set; }
 
         public Selection Selection
         {
@@ -117,7 +97,7 @@ namespace Microsoft.Office.Interop.Outlook
 
         public bool IsPaneVisible(OlPane Pane)
         {
-            return Pane == OlPane.olPreview && ReadingPaneVisible;
+            return Pane == OlPane.olPreview;
         }
 
         /// <summary>Makes this the active window and raises Activate.</summary>
@@ -139,12 +119,6 @@ namespace Microsoft.Office.Interop.Outlook
             selected.Clear();
             selected.AddRange(list);
             RaiseSelectionChange();
-        }
-
-        /// <summary>Ends the inline response (after it is sent or discarded).</summary>
-        public void CloseInlineResponse()
-        {
-            ActiveInlineResponse = null;
         }
 
         internal void Deselect(OutlookMailItem item)

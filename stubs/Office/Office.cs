@@ -1,9 +1,8 @@
 // Stand-in for the Office core type library (office.dll, namespace Microsoft.Office.Core): the
 // COM add-in list, the command bar button and command bar, and MsoButtonState, as the add-in uses
-// them, plus the host's in-memory COM add-in list, in which no host registers an add-in. Plain
+// them, plus the host's COM add-in list, which is empty: no host registers an add-in. Plain
 // managed objects, not COM objects.
 using System;
-using System.Collections.Generic;
 
 namespace Microsoft.Office.Core
 {
@@ -44,24 +43,19 @@ namespace Microsoft.Office.Core
     }
 
     /// <summary>
-    /// The host's list of COM add-ins. Item takes a 1-based position and throws, as Office does,
-    /// when nothing matches.
+    /// The host's list of COM add-ins, which is empty. Item throws, as Office does when nothing
+    /// matches.
     /// </summary>
     public class OfficeCOMAddIns : COMAddIns
     {
-        private readonly List<COMAddIn> addIns = new List<COMAddIn>();
-
         public int Count
         {
-            get { return addIns.Count; }
+            get { return 0; }
         }
 
         public COMAddIn Item(ref object Index)
         {
-            int position = Convert.ToInt32(Index);
-            if (position < 1 || position > addIns.Count)
-                throw new IndexOutOfRangeException("COM add-in index " + position + " is out of range.");
-            return addIns[position - 1];
+            throw new IndexOutOfRangeException("COM add-in index " + Convert.ToInt32(Index) + " is out of range.");
         }
     }
 }

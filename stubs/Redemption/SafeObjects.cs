@@ -182,15 +182,11 @@ namespace Redemption
             }
         }
 
-        /// <summary>Throws the explorer's inline response away: it ends, and a saved draft of it is erased.</summary>
+        /// <summary>Throws the explorer's inline response away; the in-memory Outlook's explorers have none.</summary>
         public void ActiveInlineResponseDiscard()
         {
             if (explorer == null)
                 throw new COMException("Item is not set.", unchecked((int)0x80004003));
-            var response = explorer.ActiveInlineResponse as OutlookMailItem;
-            explorer.CloseInlineResponse();
-            if (response != null)
-                response.Erase();
         }
     }
 }

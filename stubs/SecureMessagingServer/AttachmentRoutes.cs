@@ -18,7 +18,7 @@ namespace SecureMessagingServer
                 var request = (PreCreateMessage)r.Dto;
                 lock (state)
                 {
-                    var message = new StoredMessage { Owner = r.Session.User, ActionCode = request.ActionCode, FyeoPassword = request.Password };
+                    var message = new StoredMessage { Owner = r.Session.User, FyeoPassword = request.Password };
                     message.ConversationGuid = request.ParentGuid.HasValue && state.Messages.TryGetValue(request.ParentGuid.Value, out var parent)
                         ? parent.ConversationGuid : Guid.NewGuid();
                     state.Messages[message.Guid] = message;

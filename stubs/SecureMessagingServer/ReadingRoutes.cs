@@ -26,7 +26,7 @@ namespace SecureMessagingServer
         public Dictionary<Guid, byte[]> Zips { get; } = new Dictionary<Guid, byte[]>();
         /// <summary>Download-all zips of a message: (message, type) to zip guid.</summary>
         public Dictionary<Tuple<Guid, string>, Guid> DownloadAlls { get; } = new Dictionary<Tuple<Guid, string>, Guid>();
-        /// <summary>Download tokens of a preview: token to attachment guid.</summary>
+        /// <summary>Download tokens of a folder: token to folder guid.</summary>
         public Dictionary<Guid, Guid> DownloadTokens { get; } = new Dictionary<Guid, Guid>();
 
         public static bool IsRecipient(User user, StoredMessage message) =>
@@ -237,9 +237,7 @@ namespace SecureMessagingServer
                     var message = state.Messages[attachment.MessageGuid];
                     if (message.Owner != r.Session.User)
                         CheckPassword(message, r.Session.User, request.Password == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(request.Password)));
-                    var token = Guid.NewGuid();
-                    state.DownloadTokens[token] = attachment.Guid;
-                    return new CreateAttachmentDownloadTokenResponse { DownloadToken = token };
+                    return new CreateAttachmentDownloadTokenResponse { DownloadToken = Guid.NewGuid() };
                 }
             });
 

@@ -81,7 +81,6 @@ namespace SecureMessagingServer
         public Guid Guid = Guid.NewGuid();
         public Guid ConversationGuid;
         public User Owner;
-        public string ActionCode;
         public string Status = "Draft";
         public List<Guid> Attachments = new List<Guid>();
         /// <summary>The message as last saved (recipients, subject, body, options); null until SaveMessage.</summary>

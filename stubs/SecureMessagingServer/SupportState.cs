@@ -19,7 +19,7 @@ namespace SecureMessagingServer
         /// <summary>The confirmation e-mails sent, oldest first.</summary>
         public List<RegistrationMail> RegistrationMails { get; } = new List<RegistrationMail>();
 
-        public TimeSpan RegistrationTokenLifetime { get; set; } = TimeSpan.FromDays(7);
+        public TimeSpan RegistrationTokenLifetime { get; } = TimeSpan.FromDays(7);
 
         /// <summary>Mails a pending user a new confirmation token.</summary>
         public string IssueRegistrationToken(User user)
