@@ -191,7 +191,7 @@ namespace AddinExpress.OL
                     Run(() => CreateForm(item, explorer, null, explorer.CurrentFolder));
                 }
             }
-            ReadingPaneChanged(explorer);
+            Run(() => ADXReadingPaneShow?.Invoke(this, new ReadingPaneShowEventArgs(ADXOlReadingPaneLayout.Right)));
         }
 
         internal void ExplorerSelectionChanged(Explorer explorer)
@@ -202,14 +202,6 @@ namespace AddinExpress.OL
                 {
                     Run(form.RaiseSelectionChange);
                 }
-            }
-        }
-
-        internal void ReadingPaneChanged(Explorer explorer)
-        {
-            if (explorer.IsPaneVisible(OlPane.olPreview))
-            {
-                Run(() => ADXReadingPaneShow?.Invoke(this, new ReadingPaneShowEventArgs(ADXOlReadingPaneLayout.Right)));
             }
         }
 

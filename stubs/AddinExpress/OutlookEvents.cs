@@ -57,10 +57,10 @@ namespace AddinExpress.MSO
         /// <summary>The context menu of the explorer's selected items opens.</summary>
         public event ADXOlContextMenu_EventHandler ItemContextMenuDisplay;
 
-        /// <summary>A reply starts in an explorer's reading pane (Explorer.ActiveInlineResponse is the item).</summary>
+        /// <summary>A reply starts in an explorer's reading pane; the in-memory Outlook starts none, so it is never raised.</summary>
         public event ADXOlExplorerInlineResponse_EventHandler ExplorerInlineResponseEx;
 
-        /// <summary>The reply in an explorer's reading pane closed.</summary>
+        /// <summary>The reply in an explorer's reading pane closed; never raised, as none starts.</summary>
         public event ADXOlExplorer_EventHandler ExplorerInlineResponseCloseEx;
 
         internal bool RaiseItemSend(object item, bool cancel)

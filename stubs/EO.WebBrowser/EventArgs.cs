@@ -3,8 +3,6 @@
 // raises none of these events and runs no script, so none of these is made: they have no
 // constructors, and what they hold keeps its default.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 
 namespace EO.WebBrowser
@@ -119,20 +117,18 @@ namespace EO.WebBrowser
     }
 
     /// <summary>
-    /// A script object passed to C#, read by property name; a missing property reads as null.
+    /// A script object passed to C#, read by property name; as no script runs, it has none.
     /// </summary>
     public class JSRealObject
     {
-        private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-
         public object this[string name]
         {
-            get { return properties.TryGetValue(name, out var value) ? value : null; }
+            get { return null; }
         }
 
         public string[] GetPropertyNames()
         {
-            return properties.Keys.ToArray();
+            return new string[0];
         }
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for EO.WebBrowser.WebView (the EO browser's view of one page), which no registry here
 // serves. Only the members the add-in and the UI library call. A browser is not rebuilt here: the
-// view keeps its URL and the functions registered with it, but loads nothing, so it raises none
-// of its events, runs no script (EvalScript returns null) and has no page text or DOM elements.
+// view keeps its URL but loads nothing, so it raises none of its events, runs no script
+// (EvalScript returns null, a registered function is never called) and has no page text or DOM
+// elements.
 using System;
-using System.Collections.Generic;
 using EO.WebBrowser.DOM;
 using EO.WebEngine;
 
@@ -29,7 +29,6 @@ namespace EO.WebBrowser
 
     public class WebView
     {
-        private readonly Dictionary<string, JSExtInvokeHandler> extensionFunctions = new Dictionary<string, JSExtInvokeHandler>();
         private Engine engine;
 
         public event LoadCompletedEventHandler LoadCompleted;
@@ -86,7 +85,6 @@ namespace EO.WebBrowser
 
         public void RegisterJSExtensionFunction(string name, JSExtInvokeHandler handler)
         {
-            extensionFunctions[name] = handler;
         }
 
         public string GetText()
@@ -99,12 +97,8 @@ namespace EO.WebBrowser
             return new DOMWindow();
         }
 
-        /// <summary>
-        /// Drops the registered functions.
-        /// </summary>
         public void Destroy()
         {
-            extensionFunctions.Clear();
         }
     }
 
