@@ -54,7 +54,7 @@ namespace AddinExpress.MSO
         /// <summary>An explorer shows another folder; the in-memory Outlook's explorers keep theirs, so it is never raised.</summary>
         public event ADXOlExplorer_EventHandler ExplorerFolderSwitch;
 
-        /// <summary>The context menu of the explorer's selected items opens.</summary>
+        /// <summary>The context menu of the explorer's selected items opens; the in-memory Outlook shows no menu, so it is never raised.</summary>
         public event ADXOlContextMenu_EventHandler ItemContextMenuDisplay;
 
         /// <summary>A reply starts in an explorer's reading pane; the in-memory Outlook starts none, so it is never raised.</summary>

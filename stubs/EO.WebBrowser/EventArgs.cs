@@ -1,6 +1,6 @@
 // Stand-in for the EO browser's event arguments and script values (EO.WebBrowser), which no
 // registry here serves. Only the members the add-in and the UI library read. The stand-in view
-// raises none of these events and runs no script, so none of these is made: they have no
+// raises none of these events and runs no script, so none of these is made: they declare no
 // constructors, and what they hold keeps its default.
 using System;
 using System.Net;

@@ -63,6 +63,7 @@ namespace Microsoft.Office.Interop.Outlook
             remove { activate -= value; }
         }
 
+        /// <summary>The explorer shows another folder; it keeps its folder, so this is never raised.</summary>
         public event ExplorerEvents_10_FolderSwitchEventHandler FolderSwitch;
 
         public event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
