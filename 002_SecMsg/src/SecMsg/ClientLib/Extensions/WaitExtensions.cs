@@ -26,10 +26,10 @@ namespace SecMsg.ClientLib.Extensions
                 else
                     localTcs.TrySetResult(null);
             }, tcs, timeout, executeOnlyOnce: true);
-            // The registration is released once the wait completes or times out. The returned
-            // continuation itself always completes, so callers awaiting it never see the
-            // cancellation.
-            return tcs.Task.ContinueWith((_, state) => ((RegisteredWaitHandle)state).Unregister(null), registration);
+            // The registration is released once the wait completes or times out. Callers receive
+            // the original task, so awaiting it surfaces the cancellation.
+            tcs.Task.ContinueWith((_, state) => ((RegisteredWaitHandle)state).Unregister(null), registration);
+            return tcs.Task;
         }
     }
 }
