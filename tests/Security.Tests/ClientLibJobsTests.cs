@@ -54,6 +54,11 @@ namespace Security.Tests
             Assert.True(await client.ReAuthenticate(CancellationToken.None));
             Assert.NotEqual(firstSession, account.SessionToken);
             Assert.NotNull((await client.ExecuteTaskAsync(new GetUserAliases())).Response);
+
+            // A contact fetch that was cancelled is not handed to the next caller.
+            var session = service.Sessions.GetSessionFromBinding(() => account);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => session.GetContacts(new CancellationToken(true), false));
+            Assert.NotNull(await session.GetContacts(CancellationToken.None, false));
         }
 
         [Fact]

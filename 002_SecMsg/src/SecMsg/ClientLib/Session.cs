@@ -100,11 +100,11 @@ namespace SecMsg.ClientLib
         /// <summary>
         /// Concurrent callers share one running task, so the contact list is fetched once. Passing
         /// bypassCache replaces the shared task with a new fetch, and later callers then get that
-        /// one.
+        /// one; so does a fetch that failed or was cancelled.
         /// </summary>
         public Task<List<Contact>> GetContacts(CancellationToken token, bool bypassCache)
         {
-            if (_getContacts == null || bypassCache)
+            if (_getContacts == null || bypassCache || _getContacts.IsFaulted || _getContacts.IsCanceled)
             {
                 _getContacts = Task.Run<List<Contact>>(async () =>
                 {
