@@ -199,6 +199,9 @@ namespace galvadex.Client.COMAddin.OL
             });
         }
 
+        [ThreadStatic]
+        private static bool resolvingHtmlRenderer;
+
         public SubclassHwnd ExplorerOverrides => wndProcOverride;
 
         [SuppressMessage("Microsoft.Concurrency", "CA8001:AvoidCodeWithInitializationRaceAndNeedsLocking")]
@@ -211,15 +214,20 @@ namespace galvadex.Client.COMAddin.OL
             // normal resolution failure follows. Every other name returns null at once.
             AppDomain.CurrentDomain.AssemblyResolve += (s, args) =>
             {
-                if (args.Name.Contains("HtmlRenderer"))
+                if (args.Name.Contains("HtmlRenderer") && !resolvingHtmlRenderer)
                 {
                     try
                     {
+                        resolvingHtmlRenderer = true;
                         return AppDomain.CurrentDomain.Load(args.Name);
                     }
                     catch (Exception ex)
                     {
                         logger.Error(ex);
+                    }
+                    finally
+                    {
+                        resolvingHtmlRenderer = false;
                     }
                 }
                 return null;
