@@ -700,7 +700,7 @@ namespace galvadex.Client.COMAddin.OL
                     // Clear user data
                     //
                     Marshal.PtrToStringAnsi(e.WParam);
-                    Marshal.Release(e.WParam);
+                    Marshal.FreeHGlobal(e.WParam);
 
                     var command = ComposeActionRegistry.Push(1757, string.Empty);
                     Composing.DoAction(command, null, null, null);
