@@ -246,7 +246,7 @@ namespace galvadex.Client.COMAddin.OL
 					}
 					finally
 					{
-						if (hwnd != IntPtr.Zero) Marshal.Release(hwnd);
+						// The window handle is not a COM reference, so nothing is released here.
 					}
 				}
 			}
@@ -671,7 +671,7 @@ namespace galvadex.Client.COMAddin.OL
 				}
 				if (img != null)
 				{
-					imlDefaultPenIcons.Images.Add(key, img);
+					imlDefaultPenIcons.Images[account.ImageIndex] = img;
 				}
 				break;
 			}
