@@ -346,7 +346,10 @@ namespace galvadex.Client.COMAddin.OL
 			// before Clear and Add.
 			NewButtonIcons.ImageSize = new Size(bigIconSize, bigIconSize);
 			NewButtonIcons.Images.Clear();
-			NewButtonIcons.Images.Add(Image.FromStream(iconStream));
+			using (var loadedIcon = Image.FromStream(iconStream))
+			{
+				NewButtonIcons.Images.Add(new Bitmap(loadedIcon));
+			}
 
 			// The ribbon buttons cache their images, so they are invalidated to pick up the new
 			// icon.
