@@ -528,6 +528,7 @@ namespace galvadex.Client.COMAddin.OL
                                         progressForm.Dispatcher.Invoke(() => progressForm.Close());
                                         break;
                                     }
+                                    fyeoValue = confirmPasswordVm.ConfirmedPassword.ToCharArray();
 
                                     // The confirm command popped the password page, so the
                                     // progress page is pushed again. Its Loaded handler has
@@ -536,6 +537,11 @@ namespace galvadex.Client.COMAddin.OL
                                     {
                                         progressForm.ViewPanel.Push(progressPage, false);
                                     });
+                                }
+                                else
+                                {
+                                    progressForm.Dispatcher.Invoke(() => progressForm.Close());
+                                    break;
                                 }
                             }
                         }
@@ -996,7 +1002,11 @@ namespace galvadex.Client.COMAddin.OL
 
                 if (parentMsg != null)
                 {
-                    CheckCacheForRecallStatus(currentItem, parentMsg);
+                    var cachedMsg = CheckCacheForRecallStatus(currentItem, parentMsg);
+                    if (cachedMsg != null && cachedMsg.IsRecalled)
+                    {
+                        parentMsg.IsRecalled = true;
+                    }
                 }
 
                 if (parentMsg != null)
@@ -1340,6 +1350,7 @@ namespace galvadex.Client.COMAddin.OL
 
                                     Cancel = true;
                                     item.Close(OlInspectorClose.olDiscard);
+                                    return;
                                 }
                                 else
                                 {
@@ -1347,7 +1358,8 @@ namespace galvadex.Client.COMAddin.OL
                                 }
                             }
 
-                            SaveDraft(item, e2mmsg, ref Cancel);
+                            if (e2mmsg != null)
+                                SaveDraft(item, e2mmsg, ref Cancel);
                         }
                         catch (Exception ex)
                         {
