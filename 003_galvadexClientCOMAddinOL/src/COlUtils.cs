@@ -548,6 +548,7 @@ namespace galvadex.Client.COMAddin.OL
                             if (recipient != null)
                             {
                                 Marshal.ReleaseComObject(recipient);
+                                recipient = null;
                             }
                         }
                     }
@@ -584,9 +585,8 @@ namespace galvadex.Client.COMAddin.OL
                     recipients.ResolveAll();
                 }
 
-                // After the loop, recipient still refers to the last object released inside the
-                // loop unless Add replaced it. This second release is therefore a double release
-                // whenever Add was not reached.
+                // The loop clears recipient after each release, so only the object returned by
+                // Add is released here.
                 if (recipient != null)
                 {
                     Marshal.ReleaseComObject(recipient);
