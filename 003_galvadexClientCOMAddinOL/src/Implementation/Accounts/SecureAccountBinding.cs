@@ -591,7 +591,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
 
                 if (!string.IsNullOrEmpty(portalUser))
                 {
-                    var binding = All.Where(b => b.PortalUser == portalUser && b.PortalGuid == portalGuid)
+                    var binding = All.Where(b => b.PortalUser == portalUser.ToLower() && b.PortalGuid == portalGuid)
                         .FirstOrDefault();
                     if (binding != null)
                     {
