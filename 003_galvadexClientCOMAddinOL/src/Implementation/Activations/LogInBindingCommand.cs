@@ -91,9 +91,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
                     catch (SecureMessagingServicesException ex)
                     {
                         var contentPane = MessageContentPaneForm.ActiveContentPane();
-                        // int.Parse throws FormatException when ErrorCode is not numeric, and that
-                        // replaces the service exception.
-                        if (int.Parse(ex.Response.ErrorCode) == 804)
+                        // A missing or non-numeric ErrorCode is not treated as a pending account.
+                        if (int.TryParse(ex.Response?.ErrorCode, out var pendingCode) && pendingCode == 804)
                         {
                             var model = new SimpleHtmlPageViewModel();
                             model.Html = String.Format(SecMsgResources.Instance[SecMsgAddinResourceKey.Registration.RegistrationPending], registrationView.PortalName, registrationView.EmailAddress);
@@ -123,12 +122,12 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
                         // Must run before SetResult so that code awaiting AsTask sees the success
                         // action's effects.
                         sucessAction();
-                        taskSource.SetResult(true);
+                        taskSource.TrySetResult(true);
                         return;
                     }
                     else
                     {
-                        taskSource.SetResult(false);
+                        taskSource.TrySetResult(false);
                     }
                 }
 
@@ -139,7 +138,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
                         // Completes the task before the binding is updated on the UI thread below,
                         // so waiters may see it early.
                         await client.GetAuthToken(CancellationToken.None);
-                        taskSource.SetResult(true);
+                        taskSource.TrySetResult(true);
                     }
 
                     // The binding is saved on the UI thread even with no session token;
@@ -167,7 +166,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
                 else
                 {
                     registrationView.ErrorMessage = String.Format(SecMsgResources.Instance[SecMsgAddinResourceKey.Registration.ErrorMessageHtmlTemplate], $"{SecMsgResources.Instance[SecMsgAddinResourceKey.Registration.Failed]}");
-                    taskSource.SetResult(false);
+                    taskSource.TrySetResult(false);
                 }
             }
 
