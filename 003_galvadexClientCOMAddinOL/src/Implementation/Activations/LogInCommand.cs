@@ -53,9 +53,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
                     if(RefreshSsoOnly){
                         var portalSession = AddinModule.CurrentInstance.Sessions.GetSessionFromBinding(binding);
                         // The client is fetched only to renew the session, so binding.SessionToken
-                        // holds the renewed value in the log line.
+                        // holds the renewed value afterwards.
                         await portalSession.GetClient();
-                        logger.Info("Refreshed SSO account. Session Token is now " + binding.SessionToken + ".");
+                        logger.Info("Refreshed SSO account.");
                         // The indexer throws if either X-Secure-Message header is missing from the
                         // message.
                         await MessageRetriever.RetrieveAll(message.XHeaders["X-Secure-Message-PortalUser"], message.XHeaders["X-Secure-Message-PortalId"]);
