@@ -33,8 +33,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
             var binding = SecureAccountBinding.All.FirstOrDefault(b => b.PortalGuid == info.PortalGuid && b.PortalUser == info.PortalUser);
 
             // FirstOrDefault returns null when no binding matches, so an email for an unknown
-            // account fails here.
-            if (!binding.IsActivated)
+            // account returns null without sending a request.
+            if (binding != null && !binding.IsActivated)
             {
                 logger.Info("Binding isn't activated. User selected a registration confirmation email.");
                 var session = AddinModule.CurrentInstance.Sessions.GetSessionFromBinding(binding);
