@@ -72,7 +72,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
 
             // An account that is not blocked always returns false, so no sign-in happens and no
             // messages are fetched.
-            if (binding.IsBlocked)
+            if (binding != null && binding.IsBlocked)
             {
                 // Activate a blocked account.
 
