@@ -37,7 +37,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
                             // Both the entry and the Exchange user go into the container so they
                             // are released when the loop ends.
                             dynamic exUser = c.Add(((dynamic)c.Add(nameResolution.Entry)).GetExchangeUser());
-                            if (CUtils.IsSingleEmailAddressValid(exUser.PrimarySmtpAddress))
+                            if (exUser != null && CUtils.IsSingleEmailAddressValid(exUser.PrimarySmtpAddress))
                             {
                                 nameResolution.Resolution.PrimarySmtpAddress = exUser.PrimarySmtpAddress;
                                 LogResolution(nameResolution.Resolution.OriginalAddress, exUser.PrimarySmtpAddress);
@@ -48,7 +48,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
                                 // falls back to the typed address.
                                 logger.Info("Trying to resolve "
                                     + nameResolution.Resolution.OriginalAddress
-                                    + " with Outlook returned " + exUser.PrimarySmtpAddress);
+                                    + " with Outlook returned " + exUser?.PrimarySmtpAddress);
                             }
                         }
                         else if (nameResolution.Entry != null && CUtils.IsSingleEmailAddressValid(nameResolution.Entry.Address))
