@@ -33,13 +33,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Async
     {
       // The id is only used to tell callers apart in the log.
       var thisId = Interlocked.Add(ref nextId, 1);
+      var pending = Volatile.Read(ref callbackResult);
       // Unsynchronised read: a caller arriving just after the holder clears mutex gets true
       // without waiting.
-      if (mutex == 1)
+      if (Volatile.Read(ref mutex) == 1)
       {
         //Another task is inside the gate; wait for its result.
         logger.Info($"#{thisId} waiting for result.");
-        var x = await callbackResult.Task;
+        var x = await pending.Task;
         logger.Info($"#{thisId} done waiting. Result {x}.");
         return x;
       }
@@ -50,6 +51,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Async
     {
       var thisId = Interlocked.Add(ref nextId, 1);
       var result = false;
+      var pending = Volatile.Read(ref callbackResult);
       // Only the caller that moves mutex from 0 to 1 runs the callback; everyone else awaits its
       // result.
       if (Interlocked.CompareExchange(ref mutex, 1, 0) == 0)
@@ -81,7 +83,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Async
       else
       {
         logger.Info($"#{thisId} tried enter but another task got in first.");
-        var x = await callbackResult.Task;
+        var x = await pending.Task;
         result = x;
       }
       logger.Info($"#{thisId} mutex: {mutex}.");
