@@ -120,10 +120,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Bindings
                 }
 
                 // Every call adds another SettingsChanged handler to the session's client, so
-                // reloading the same account stacks handlers. This step reads session without a
-                // null check, even when client is null.
+                // reloading the same account stacks handlers. This step is skipped when there is
+                // no session.
                 await Task.Run(async () =>
                 {
+                    if (session == null)
+                    {
+                        return;
+                    }
                     SecureMessagingClient secureMessagingClient = await session.GetClient();
                     secureMessagingClient.SettingsChanged += (s, e) =>
                     {
@@ -219,6 +223,10 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Bindings
                 {
                     // The icons are read before the runner call so that the same branding entries
                     // are both shown and subscribed to.
+                    if (binding.Branding == null)
+                    {
+                        binding.Branding = new PortalBrandingSet(binding.PortalGuid);
+                    }
                     var b48 = binding.Branding[PortalBrandingSize.Icon48];
                     var b24 = binding.Branding[PortalBrandingSize.Icon24];
                     AddinModule.CurrentInstance.Runner.Run(() =>
