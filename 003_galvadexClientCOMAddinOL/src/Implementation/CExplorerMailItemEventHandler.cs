@@ -318,6 +318,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation
 					logger.Trace("CExplorerMailItemEventHandler :: Explorer_SelectionChange 8");
 					if (selection != null && selection.Count >= 1)
 					{
+						selItem = cc.Add(selection[1] as Microsoft.Office.Interop.Outlook.MailItem);
 						if (selItem != null)
 						{
 							logger.Info("Selected item is in Outbox. Reseting Submitted state by sending.");
@@ -326,14 +327,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation
 						try
 						{
 							logger.Trace("CExplorerMailItemEventHandler :: Explorer_SelectionChange 9");
-							// Both flags are set before Send, so the selection change and send
-							// event that Send raises are ignored once.
-							ignoreNextSelectionChange = true;
-							COlUIHandler.IgnoreNextSend = true;
 
 							// Send runs only for items that have no ReceivedByEntryID.
 							if (string.IsNullOrEmpty(selItem?.ReceivedByEntryID) && selItem != null)
 							{
+								// Both flags are set before Send, so the selection change and send
+								// event that Send raises are ignored once.
+								ignoreNextSelectionChange = true;
+								COlUIHandler.IgnoreNextSend = true;
 								//reset OutboxItem
 								selItem.Send();
 							}
@@ -472,7 +473,6 @@ namespace galvadex.Client.COMAddin.OL.Implementation
 
 			using (var cc = new CComContainer())
 			{
-				cc.Add(mi);
 				logger.Trace("CExplorerMailItemEventHandler :: ExplorerInlineResponseOpenEx 2");
 
 				var parentFolder = cc.Add(mi.Parent as Microsoft.Office.Interop.Outlook.MAPIFolder);
@@ -484,6 +484,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation
 
 				logger.Trace("CExplorerMailItemEventHandler :: ExplorerInlineResponseOpenEx 4");
 				olfrmExplorerDS form = AddinModule.CurrentInstance.paneExplorerDS.GetCurrentForm(AddinExpress.OL.EmbeddedFormStates.Folder) as olfrmExplorerDS;
+				if (form != null) cc.Add(mi);
 				logger.Trace("CExplorerMailItemEventHandler :: ExplorerInlineResponseOpenEx 5");
 				if (CMailItemEventHandlerCollection.Instance.ActiveExplorer.IsCurrentFolderDrafts())
 				{
