@@ -146,9 +146,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
                 // turns into the error message and a reset to Pending.
                 var Uri = new Uri(downloadLink);
                 webClient.DownloadProgressChanged += DownloadProgressCallback;
+                webClient.DownloadFileCompleted += DownloadCompletedCallback;
                 // DownloadFileAsync returns at once, so this catch only covers setup failures such
-                // as a malformed link; transfer errors surface later and do not reset the status
-                // here.
+                // as a malformed link; transfer errors reach DownloadCompletedCallback.
                 webClient.DownloadFileAsync(Uri, fileName);
             }
             catch (Exception e)
@@ -160,6 +160,28 @@ namespace galvadex.Client.COMAddin.OL.Implementation.DownloadAll
                 ToolbarMessage.ShowMessage(SecMsgResources.Instance[SecMsgAddinResourceKey.Dialogs.GeneralErrorMessage] ?? "",
                     SecMsgResources.Instance[SecMsgAddinResourceKey.Dialogs.GeneralErrorTitle],
                     EMail2MsgBoxType.e2mDismissReportError);
+            }
+        }
+        private async void DownloadCompletedCallback(Object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        {
+            if (e.Cancelled || e.Error != null)
+            {
+                _logger.Error($"{_name}: Error during downloading file. Cancelled: {e.Cancelled}, Error: + {e.Error}");
+
+                _logger.Info($"{_name}: Showing error toolbar message...");
+                DownloadAllUtils.UpdateStatus(_message,_name,GetDownloadAllAttachment(),DownloadAllStatusEnum.Downloading,DownloadAllStatusEnum.Pending);
+                ToolbarMessage.ShowMessage(SecMsgResources.Instance[SecMsgAddinResourceKey.Dialogs.GeneralErrorMessage] ?? "",
+                    SecMsgResources.Instance[SecMsgAddinResourceKey.Dialogs.GeneralErrorTitle],
+                    EMail2MsgBoxType.e2mDismissReportError);
+                return;
+            }
+            if (GetDownloadAllAttachment().DownloadAllDownloadingProgressValue != 100)
+            {
+                GetDownloadAllAttachment().DownloadAllDownloadingProgressValue = 100;
+                _logger.Info(_name + ": download finish succesfully.");
+                DownloadAllUtils.UpdateStatus(_message,_name,GetDownloadAllAttachment(),DownloadAllStatusEnum.Downloading,DownloadAllStatusEnum.ThankYou);
+                await Task.Delay(TimeSpan.FromSeconds(5));
+                DownloadAllUtils.UpdateStatus(_message,_name,GetDownloadAllAttachment(),DownloadAllStatusEnum.ThankYou,DownloadAllStatusEnum.Pending);
             }
         }
         /// <summary>
