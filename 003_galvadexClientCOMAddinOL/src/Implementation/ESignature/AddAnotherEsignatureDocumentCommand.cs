@@ -124,8 +124,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
 
             // Restriction applies only when the setting is explicitly true; a missing setting
             // means no extension is blocked.
-            var isRestrictedEnable = message.Binding?.ServiceSettings?.RestrictedExtensions.Enabled == true;
-            var restrictedExtensions = message.Binding?.ServiceSettings?.RestrictedExtensions?.Extensions;
+            var isRestrictedEnable = settings?.RestrictedExtensions?.Enabled == true;
+            var restrictedExtensions = settings?.RestrictedExtensions?.Extensions;
             var forbiddenFiles = RestrictAttachmentUtils.GetForbiddenFiles(isRestrictedEnable, restrictedExtensions, filenames.ToList());
             if (forbiddenFiles.Any())
             {
@@ -192,7 +192,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
 
             try
             {
-                await handler.UploadAttachments(client, message.Binding, message.NewMessageDetails.MessageGuid, newAttachments, null, true, false);
+                await handler.UploadAttachments(client, binding, message.NewMessageDetails.MessageGuid, newAttachments, null, true, false);
                 // The upload sends name and length only; the deadline makes each one an e-signature document.
                 foreach (var na in newAttachments)
                     await client.ExecuteTaskAsync(new SetESignatureDeadline { AttachmentGuid = na.AttachmentGuid, ESignatureDeadline = na.Deadline }, Method.PUT);
