@@ -71,8 +71,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                 // touch the message view model.
                 await AddinModule.CurrentInstance.Runner.Run(() =>
                 {
-                    initialState = msg.State;
-                    msg.State = PelleMexState.Obsolete;
+                    if (msg != null)
+                    {
+                        initialState = msg.State;
+                        msg.State = PelleMexState.Obsolete;
+                    }
                     contentPane = AddinModule.FindContentPane(msg, false);
                 });
                 var session = AddinModule.CurrentInstance.Sessions.GetSessionFromBinding(binding);
@@ -80,7 +83,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
 
                 // The client of the message is preferred. The session client is used only when
                 // there is no message.
-                var client = await msg?.GetClient() ?? await session.GetClient(true);
+                var client = (msg != null ? await msg.GetClient() : null) ?? await session.GetClient(true);
                 string uri;
                 if (client.Status.TestApiVersion(6, 5, 0))
                 {
@@ -166,7 +169,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
             finally
             {
                 // This restores the state saved before the preview, even when the preview failed.
-                await AddinModule.CurrentInstance.Runner.Run(() => msg.State = initialState);
+                if (msg != null)
+                    await AddinModule.CurrentInstance.Runner.Run(() => msg.State = initialState);
             }
         }
     }
