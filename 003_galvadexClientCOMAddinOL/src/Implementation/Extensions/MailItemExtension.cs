@@ -576,9 +576,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
         public static string[] Headers(this MailItem mailItem, string name)
         {
             var headers = mailItem.HeaderLookup();
-            // HeaderLookup returns null when the item has no transport headers, and this line then
-            // throws a NullReferenceException.
-            if (headers.Contains(name))
+            // HeaderLookup returns null when the item has no transport headers, and an empty
+            // array is returned then.
+            if (headers != null && headers.Contains(name))
                 return headers[name].ToArray();
 
             return new string[] { };
