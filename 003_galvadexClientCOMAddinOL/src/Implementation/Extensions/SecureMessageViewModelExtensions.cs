@@ -429,11 +429,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
         {
             // Parse out the previous sig to find if there was an E2K signature
             var startKey = msg.NotificationBody.IndexOf(MESSAGE_KEY_START);
-            // The end marker's length is added before the comparison, so a missing end (IndexOf of
-            // -1) gives a value smaller than any start at 0 or above plus the marker. The check
-            // then fails and a new block is generated instead.
-            var endKey = msg.NotificationBody.IndexOf(MESSAGE_KEY_END) + MESSAGE_KEY_END.Length;
-            if (startKey >= 0 && endKey > startKey)
+            // A missing end marker (IndexOf of -1) fails the check, and a new block is generated
+            // instead.
+            var endIndex = msg.NotificationBody.IndexOf(MESSAGE_KEY_END);
+            var endKey = endIndex + MESSAGE_KEY_END.Length;
+            if (startKey >= 0 && endIndex >= 0 && endKey > startKey)
             {
                 // Takes the block from the start of the begin marker through the end of the end
                 // marker, both markers included, so it can be returned as a whole signature.
@@ -508,14 +508,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                 try
                 {
                     // Closing with olSave before Send() is the alternate path for items that would
-                    // not send directly. A failure here is logged only, so the caller is never
-                    // told the send failed.
+                    // not send directly. A failure here is logged and then passed on to the caller.
                     mailItem.Close(OlInspectorClose.olSave);
                     mailItem.Send();
                 }
                 catch(Exception ex)
                 {
                     logger.Error(ex, $"Could not send.");
+                    throw;
                 }
             }
         });
