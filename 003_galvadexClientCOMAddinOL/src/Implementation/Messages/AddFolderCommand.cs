@@ -244,7 +244,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                     IsCompose = true,
                     IsUploaded = false,
                     IsUploading = true,
-                    ServiceUrl = settings.WebAppLink,
+                    ServiceUrl = settings?.WebAppLink,
                 };
 
                 // Waits for the message to be created in advance, so NewMessageDetails.MessageGuid
