@@ -251,7 +251,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                     // A missing expiry date means the message is never expired. ToLocalTime treats
                     // an Unspecified kind as UTC. For example, an expiry of 10:00 UTC is 12:00 at
                     // UTC+2 and counts as expired from local 12:00 onward.
-                    DateTime? localDateTime = ems.ExpiryDate?.ToLocalTime();
+                    DateTime? localDateTime = ems?.ExpiryDate?.ToLocalTime();
                     message.IsExpired = (localDateTime != null && localDateTime.Value < DateTime.Now);
                     // The status is only ever set to EXPIRED here. It is not reset when the
                     // message is not expired.
