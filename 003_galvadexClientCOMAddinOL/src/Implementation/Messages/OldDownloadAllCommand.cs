@@ -107,7 +107,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 				if (!zipFileGuid.HasValue)
 				{
 					logger.Error($"ZipFileGuid was null...");
-					return;
+					throw new InvalidOperationException("ZipFileGuid was null.");
 				}
 
 				// The 30-second deadline is linked with the message token; only the linked token
