@@ -21,7 +21,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
             logger.Info(string.Format("InspectorDS.ReplaceRecipients :: msg: '{0}'; toList: '{1}'; ccList: '{2}'; source: '{3}'",
                 sMsgGuid, sToList, sCcList, sSource));
 
-            // Null lists become empty so Contains never meets null, and lowering makes matching
+            // Null lists become empty so splitting never meets null, and lowering makes matching
             // case-insensitive.
             if (string.IsNullOrEmpty(sToList))
                 sToList = "";
@@ -60,7 +60,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
                         }
 
                         address = address.ToLower();
-                        if (sToList.Contains(address) || sCcList.Contains(address))
+                        if (IsListed(sToList, address) || IsListed(sCcList, address))
                         {
                             addressesChecked.Add(address);
                             continue;
@@ -92,7 +92,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
 
                 if (!string.IsNullOrEmpty(sToList))
                 {
-                    var addresses = sToList.Split(new[] {',', ';'});
+                    var addresses = Array.ConvertAll(sToList.Split(new[] {',', ';'}), a => a.Trim());
                     if (addresses != null && addresses.Length > 0)
                     {
                         foreach (var address in addresses)
@@ -111,7 +111,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
 
                 if (!string.IsNullOrEmpty(sCcList))
                 {
-                    var addresses = sCcList.Split(new[] {',', ';'});
+                    var addresses = Array.ConvertAll(sCcList.Split(new[] {',', ';'}), a => a.Trim());
                     if (addresses != null && addresses.Length > 0)
                     {
                         foreach (var address in addresses)
@@ -133,6 +133,15 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
                     Marshal.ReleaseComObject(recipient);
                 }
             }
+        }
+
+        private static bool IsListed(string sList, string address)
+        {
+            foreach (var entry in sList.Split(new[] {',', ';'}))
+            {
+                if (entry.Trim() == address) return true;
+            }
+            return false;
         }
 
         /// <summary>
