@@ -9,8 +9,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
     public class PreStartupLanguageSetter
     {
         /// <summary>
-        /// Walks versions down from the host's own, so a lower version's LastUILanguage overrides a
-        /// higher one's and the last match found wins.
+        /// Walks versions down from the host's own and stops at the first LastUILanguage found, so
+        /// the highest matching version wins.
         /// </summary>
         public void SetLanguage()
         {
@@ -34,6 +34,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.OutlookUtilities
                     // LastUILanguage is read as an LCID, e.g. 1033 gives en-US; the cast needs a
                     // DWORD value.
                     CultureManager.UICulture = new System.Globalization.CultureInfo((int) lastUiLanguage);
+                    break;
                 }
             }
         }
