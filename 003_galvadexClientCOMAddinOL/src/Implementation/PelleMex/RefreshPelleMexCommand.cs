@@ -52,7 +52,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.PelleMex
                 OutlookTransaction.Start("RETRY", "Refresh PelleMex").ViewModel = msg;
                 // Set before the load starts so that the load sees it.
                 msg.DisableSharedSentItemsReadRights = true;
-                var mi = message.GetMailItem(cCont);
+                var mi = msg.GetMailItem(cCont);
                 control.ContinueSelectionChangeWithoutTReset(mi, msg.Token);
             }
         }
