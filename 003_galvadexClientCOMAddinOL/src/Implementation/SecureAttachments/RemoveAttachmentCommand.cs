@@ -8,6 +8,7 @@ using SecureMessaging.Messaging.API.ServiceModel.Services;
 using System;
 using System.Threading.Tasks;
 using RestSharp;
+using NLog;
 using galvadex.Client.COMAddin.OL.Implementation.SecureMessagingRestClient;
 
 namespace galvadex.Client.COMAddin.OL.Implementation.SecureAttachments
@@ -18,6 +19,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SecureAttachments
     /// </summary>
     public class RemoveAttachmentCommand : AsyncCommand
     {
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+
         private SecureMessageViewModel message;
         private MailAttachment attachment;
 
@@ -85,8 +88,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SecureAttachments
                         }
                     });
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    logger.Error(ex, $"Removing attachment {attachment.AttachmentGuid} failed.");
                 }
             }
         }
