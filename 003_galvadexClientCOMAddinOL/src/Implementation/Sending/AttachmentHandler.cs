@@ -234,11 +234,15 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             catch (SecureMessagingServicesException exc)
             {
                 // Only error code 59 on a PreCreateAttachmentsResponse is shown to the user as a
-                // restricted-file warning; any other service exception is swallowed here, and
-                // queueing below still runs for every upload.
+                // restricted-file warning; any other service exception is passed to the caller,
+                // and nothing is queued.
                 if (exc.Data is PreCreateAttachmentsResponse && ((PreCreateAttachmentsResponse)exc.Data).ResponseStatus.ErrorCode == "59")
                 {
                     ToolbarMessage.ShowOk(exc.Response.Message, SecMsgResources.Instance[SecMsgResourceKey.Pellemex.RESTRICTED_FILE_TITLE]);
+                }
+                else
+                {
+                    throw;
                 }
             }
 
