@@ -40,6 +40,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
     internal static BasicRecipientTestResult VerifyRecipients(Microsoft.Office.Interop.Outlook._MailItem mailItem)
     {
       BasicRecipientTestResult result = BasicRecipientTestResult.AllPassed;
+      bool closedByUser = false;
       BasicMessageSendingPage page = null;
       BasicMessageSendViewModel vm = null;
       // The dialog's close command cancels this source, and it also cancels itself after 30
@@ -68,6 +69,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             {
               new SimpleCommand(() =>
               {
+                closedByUser = true;
+                if (result == BasicRecipientTestResult.AllPassed)
+                  result = BasicRecipientTestResult.DoNotSend;
                 tokenSource.Cancel();
               }),
               closeCmd,
@@ -218,6 +222,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
               {
                 // The header is added before the dialog closes, so it is already in the body when
                 // ShowDialog returns AllPassed.
+                if (closedByUser)
+                  return;
                 AddHeaderAndFooter(mailItem);
 
                 closeCmd.Automate(null);
@@ -245,6 +251,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
       catch (Exception e)
       {
         logger.Info(e, "Can't push a message to the progress page.");
+        result = BasicRecipientTestResult.DoNotSend;
       }
       return result;
     }
