@@ -272,6 +272,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             foreach (var esigDocument in message.ESignatureDocuments)
             {
                 logger.Info($"Esig document: {esigDocument.DisplayName}");
+                if (esigDocument.InPlaceSignatures == null) continue;
                 foreach (var signature in esigDocument.InPlaceSignatures)
                 {
                     logger.Info($"Recipient from esignature document: {signature.EmailAddress}");
@@ -1785,9 +1786,10 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
 
                     if (sx != null)
                     {
-                        // int.Parse throws on a non-numeric error code; that exception escapes to
-                        // the outer finally, which still closes the dialog.
-                        errorHandler.HandleError(int.Parse(sx.Response.ErrorCode),
+                        // A non-numeric error code is handled as code 0, like other unknown errors.
+                        int sxErrorCode;
+                        int.TryParse(sx.Response.ErrorCode, out sxErrorCode);
+                        errorHandler.HandleError(sxErrorCode,
                           new SendingErrorHandler.ErrorData
                           {
                               dialog = progressForm,
