@@ -25,10 +25,10 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Update
 
         public static bool PromptRequired(SecureAccountBinding binding)
         {
-            // With no recorded prompt this returns true, since today <= today. It stays true while
-            // the stored prompt date is today or in the future.
-            var lastUpdatePrompt = binding.LastUpdatePrompt ?? DateTime.Today;
-            return DateTime.Today <= lastUpdatePrompt;
+            // With no recorded prompt this returns true. It returns false while the stored prompt
+            // date is today or in the future.
+            var lastUpdatePrompt = binding.LastUpdatePrompt ?? DateTime.MinValue;
+            return lastUpdatePrompt < DateTime.Today;
         }
 
         private static int CompareVersions(string v1, string v2)
