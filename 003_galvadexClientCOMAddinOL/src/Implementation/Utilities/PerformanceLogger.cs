@@ -72,8 +72,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
                     // to the buffer and the local log until a later call succeeds.
                     return;
                 }
-                // This must be set before the replay below. LogPerformanceEventDetails then sends
-                // each buffered item straight to telemetry instead of adding it back to the same
+                // This must be set before the replay below. Each buffered item is sent straight to
+                // telemetry without re-applying its old settings or adding it back to the same
                 // list during the foreach.
                 this._initComplete = true;
 
@@ -81,7 +81,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
                 {
                     foreach (var detail in this._preInitLogDetails ?? Enumerable.Empty<FeaturePerformanceAbstractDataObject>())
                     {
-                        this.LogPerformanceEventDetails(detail);
+                        this.InternalLogPerformanceEventDetails(detail);
                     }
                     this._preInitLogDetails?.Clear();
                     this.LogPerformanceEventDetails(new FeatureOutlookSessionDetailsDataObject());
