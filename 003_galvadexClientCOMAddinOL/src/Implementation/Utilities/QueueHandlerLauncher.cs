@@ -112,6 +112,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
 						{
 							continue;
 						}
+						try
+						{
 						if (cmd.ResetSession != null)
 						{
 							var binding = SecureAccountBinding.FromKey(cmd.ResetSession.BindingKey);
@@ -206,6 +208,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
 						{
 							logger.Trace("MSG " + m.Id + " - Unknown msg " + m.Json + ".");
 						}
+						}
+						catch (Exception ex)
+						{
+							logger.Error(ex, "QHL ID: " + m?.Id + " - handling failed.");
+						}
 						// Every message is acknowledged once handled, including unknown ones; a
 						// null-data message skips the ack through continue.
 						m.Ack();
@@ -217,6 +224,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
 			}
 			catch (Exception e)
 			{
+				qmProcess = null;
 				logger.Error(e, "Async Upload failed: Couldn't start qm.");
 				return false;
 			}
