@@ -415,34 +415,43 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         .FirstOrDefault(b2 =>
                             b2.PortalGuid == confirmationKey.PortalGuid &&
                             b2.PortalUser == confirmationKey.PortalUser);
-                    if (b == null)
+                    try
                     {
-                        logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 12");
-                        logger.Info("Selected a registration confirmation message for a user that currently doesn't have a binding. Creating one.");
-                        b = SecureAccountBinding.FromMailItem(mailItem, confirmationKey.PortalGuid, true);
-                        b.PortalUser = confirmationKey.PortalUser;
-                        // The portal lookup blocks on .Result. The binding is saved only after its
-                        // base URL is filled, and it becomes the default only when no default
-                        // exists yet.
-                        var (_, portalInfo) = DirectoryClient.Instance.GetPortalInformation(confirmationKey.PortalGuid, CancellationToken.None, true).Result;
-                        b.BaseUrl = portalInfo.Urls[SecureMessaging.API.ServiceModel.Enumerations.ServiceUrlType.SecureMail];
-                        SecureAccountBinding.Add(b);
-                        if (SecureAccountBinding.Default == null)
+                        if (b == null)
                         {
-                            SecureAccountBinding.MakeDefault(b);
+                            logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 12");
+                            logger.Info("Selected a registration confirmation message for a user that currently doesn't have a binding. Creating one.");
+                            b = SecureAccountBinding.FromMailItem(mailItem, confirmationKey.PortalGuid, true);
+                            b.PortalUser = confirmationKey.PortalUser;
+                            // The portal lookup blocks without the UI context. The binding is saved only after its
+                            // base URL is filled, and it becomes the default only when no default
+                            // exists yet.
+                            var (_, portalInfo) = SecMsg.ClientLib.Extensions.TaskExtensions.Sync(() => DirectoryClient.Instance.GetPortalInformation(confirmationKey.PortalGuid, CancellationToken.None, true));
+                            b.BaseUrl = portalInfo.Urls[SecureMessaging.API.ServiceModel.Enumerations.ServiceUrlType.SecureMail];
+                            SecureAccountBinding.Add(b);
+                            if (SecureAccountBinding.Default == null)
+                            {
+                                SecureAccountBinding.MakeDefault(b);
+                            }
+                            logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 13");
+                            SecureAccountBinding.Save();
+                            AddinModule.CurrentInstance.LoadPenIconsAndActivateRibbonButtons();
                         }
-                        logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 13");
-                        SecureAccountBinding.Save();
-                        AddinModule.CurrentInstance.LoadPenIconsAndActivateRibbonButtons();
+                        // A binding found by the lookup above may have been stored without a base URL.
+                        // It gets one here before confirmation is attempted.
+                        if (b.BaseUrl == null)
+                        {
+                            logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 14");
+                            var (_, portalInfo) = SecMsg.ClientLib.Extensions.TaskExtensions.Sync(() => DirectoryClient.Instance.GetPortalInformation(confirmationKey.PortalGuid, CancellationToken.None, true));
+                            b.BaseUrl = portalInfo.Urls[SecureMessaging.API.ServiceModel.Enumerations.ServiceUrlType.SecureMail];
+                            SecureAccountBinding.Save();
+                        }
                     }
-                    // A binding found by the lookup above may have been stored without a base URL.
-                    // It gets one here before confirmation is attempted.
-                    if (b.BaseUrl == null)
+                    catch (Exception ex)
                     {
-                        logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 14");
-                        var (_, portalInfo) = DirectoryClient.Instance.GetPortalInformation(confirmationKey.PortalGuid, CancellationToken.None, true).Result;
-                        b.BaseUrl = portalInfo.Urls[SecureMessaging.API.ServiceModel.Enumerations.ServiceUrlType.SecureMail];
-                        SecureAccountBinding.Save();
+                        logger.Error(ex, "Cannot get portal information for registration confirmation.");
+                        ConfigureDS(ex);
+                        return;
                     }
                     if (!b.IsActivated)
                     {
@@ -451,9 +460,9 @@ namespace galvadex.Client.COMAddin.OL.Panes
                             logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 15");
                             // Confirmation replaces b with the returned binding, and that binding
                             // is the one saved and named in the completion notice.
-                            b = SecureAccountRegistration.ConfirmRegistration(confirmationKey).Result;
+                            b = SecMsg.ClientLib.Extensions.TaskExtensions.Sync(() => SecureAccountRegistration.ConfirmRegistration(confirmationKey));
                             SecureAccountBinding.Save();
-                            var (_, portal) = DirectoryClient.Instance.GetPortalInformation(b.PortalGuid, CancellationToken.None, false).Result;
+                            var (_, portal) = SecMsg.ClientLib.Extensions.TaskExtensions.Sync(() => DirectoryClient.Instance.GetPortalInformation(b.PortalGuid, CancellationToken.None, false));
                             SecureAccountRegistration.ShowRegistrationComplete(contentPane, portal.ServiceName, b.PortalUser);
                         }
                         catch (Exception ex)
@@ -589,7 +598,14 @@ namespace galvadex.Client.COMAddin.OL.Panes
                     CurrentViewModel.SetEditing(true);
                 }
 
-                ConfigureDS(mailItem, CurrentViewModel, null, null, composeAction.ToEAction(), token);
+                try
+                {
+                    ConfigureDS(mailItem, CurrentViewModel, null, null, composeAction.ToEAction(), token);
+                }
+                catch (OperationCanceledException)
+                {
+                    logger.Info("Cancelled: User switched messages.");
+                }
 
                 return;
             }
@@ -1164,7 +1180,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         e2mItem = e2mItem ?? COlState.GetE2MItem(mailItem, false);
                         if (e2mItem != null)
                         {
-                            AddinModule.CurrentInstance.Runner.RunBackgroundTask((Action<_MailItem>)(async mi =>
+                            AddinModule.CurrentInstance.Runner.RunBackgroundTask((Action<_MailItem>)(mi => SecMsg.ClientLib.Extensions.TaskExtensions.Sync<bool>(async () =>
                                                                                 {
                                                                                     try
                                                                                     {
@@ -1237,7 +1253,8 @@ namespace galvadex.Client.COMAddin.OL.Panes
                                                                                             ConfigureDS(firstNon);
                                                                                         }
                                                                                     }
-                                                                                }), mailItem)
+                                                                                    return true;
+                                                                                })), mailItem)
                                                                                 .ContinueWith(t =>
                                                                                 {
                                                                                     // Layout and security warnings are restored only
@@ -1261,7 +1278,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         {
                             try
                             {
-                                if (message.Details.Sender == null)
+                                if (message.Details.Sender == null && e2mItem != null)
                                 {
                                     message.Details.Sender = e2mItem.e2K.sender;
                                     // With no binding, the sender is still copied, but the slip
