@@ -435,7 +435,15 @@ namespace galvadex.Client.COMAddin.OL.Panes
 
             [(int)ToolbarErrorCodes.BindingNotRegistered] = async e =>
             {
-                await Register(e);
+                try
+                {
+                    await Register(e);
+                }
+                catch (Exception ex)
+                {
+                    logger.Error(ex, "WpfPelleMexControlErrorHandler: Failed handling error code {0}.", (int)ToolbarErrorCodes.BindingNotRegistered);
+                    logger.Error(e?.Error, "This was the exception the error handler was processing when it failed.");
+                }
             },
 
             [811] = e =>
@@ -492,7 +500,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         }
 
                         var session = AddinModule.CurrentInstance.Sessions.GetSessionFromBinding(binding);
-                        var registration = bindingException.RegistraionConfirmationKey;
+                        var registration = bindingException?.RegistraionConfirmationKey;
 
                         SecureAccountRegistration
                             .ShowRegistrationResend( contentPane, session, registration );
