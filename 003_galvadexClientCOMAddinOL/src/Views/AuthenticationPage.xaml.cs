@@ -64,6 +64,7 @@ namespace galvadex.Client.COMAddin.OL.Views
         /// </summary>
         public AuthenticationPage()
         {
+            Interlocked.Increment(ref InstanceCount);
             consoleLogger = LogManager.GetLogger("EoConsoleLogger");
             this.ViewModel = new AuthUiViewModel();
             BrowserUtil.AddLicenseAndInitialize();
