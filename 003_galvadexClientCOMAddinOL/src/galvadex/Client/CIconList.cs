@@ -24,6 +24,8 @@ namespace galvadex.Client
 		// Member functions
 		public void Load(string sDLLFileName)
 		{
+			if (this._icons == null) this._icons = new Dictionary<EPenIconId, CIcon>();
+			if (!this._icons.ContainsKey(EPenIconId.pinPenIcon24x)) this._icons[EPenIconId.pinPenIcon24x] = new CIcon();
 			this.icons[EPenIconId.pinPenIcon24x].name = "";
 
 			return;
