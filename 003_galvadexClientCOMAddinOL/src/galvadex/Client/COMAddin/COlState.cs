@@ -234,6 +234,7 @@ namespace galvadex.Client.COMAddin
                         olStateInstance._e1mRightClickSelectedItem = null;
                         Marshal.ReleaseComObject(eTmp);
                     }
+                    olStateInstance._e1mRightClickSelectedItem = value;
                 }
             }
         }
@@ -1100,7 +1101,7 @@ namespace galvadex.Client.COMAddin
                     return 0;
                 }
 
-                if (!(isSelfSigned & isNameMismatch & isRootOrAuthCorrupted))
+                if (isSelfSigned || isNameMismatch || isRootOrAuthCorrupted)
                 {
                     return -1;
                 }
@@ -1226,6 +1227,7 @@ namespace galvadex.Client.COMAddin
                                     toolbarAddIn.Connect);
                             }
                             Marshal.ReleaseComObject(toolbarAddIn);
+                            toolbarAddIn = null;
                         }
                     }
                 }
@@ -2033,6 +2035,7 @@ namespace galvadex.Client.COMAddin
                 eDefaultFolder = eNS.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
                 _sSentItemsFullFolderName = "\\\\" + MapiHelper.GetFullFolderName(eDefaultFolder).ToLower();
                 Marshal.ReleaseComObject(eDefaultFolder);
+                eDefaultFolder = null;
 
                 timedLog.WriteLog(new MethodsPerformanceLogModel
                 {
