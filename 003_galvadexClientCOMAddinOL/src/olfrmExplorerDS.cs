@@ -484,8 +484,8 @@ namespace galvadex.Client.COMAddin.OL
         private void olfrmExplorerDS_ADXBeforeFormShow()
         {
             PerformanceLogging log = new PerformanceLogging();
-            // Nothing is done until the email component has loaded. SuspendLayout is not balanced
-            // by ResumeLayout in this method.
+            // Nothing is done until the email component has loaded. SuspendLayout is balanced
+            // by ResumeLayout in the finally block below.
             if (!COlState.email2Loaded) return;
             SuspendLayout();
             logger.Info("olfrmExplorerDS_ADXBeforeFormShow :: Called");
@@ -531,6 +531,7 @@ namespace galvadex.Client.COMAddin.OL
             finally
             {
                 COlState.EnableSecWarning();
+                ResumeLayout();
             }
             log.WriteLog(new MethodsPerformanceLogModel()
             {
@@ -1159,6 +1160,7 @@ namespace galvadex.Client.COMAddin.OL
         private void ResetPreviousItem()
         {
             previousHash = null;
+            previousId = string.Empty;
             COlState.explorerSelectedItem = null;
         }
 
