@@ -150,7 +150,7 @@ namespace galvadex.Client.COMAddin.OL
                     {
                         Hide();
                     }
-                    else if (!Visible)
+                    else if (msg.State != PelleMexState.Disabled && !Visible)
                     {
                         Show();
                     }
