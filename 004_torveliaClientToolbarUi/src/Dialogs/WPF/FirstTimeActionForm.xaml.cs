@@ -45,8 +45,9 @@ namespace torvelia.Client.ToolbarUi.Dialogs.WPF
 
                 // Shutting this thread's dispatcher down makes Dispatcher.Run return, so the
                 // thread ends.
+                Dispatcher threadDispatcher = Dispatcher.CurrentDispatcher;
                 dialog.Closed += (s, e) =>
-                  Dispatcher.CurrentDispatcher.BeginInvokeShutdown(
+                  threadDispatcher.BeginInvokeShutdown(
                      DispatcherPriority.Background);
 
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
