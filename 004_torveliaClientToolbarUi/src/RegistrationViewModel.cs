@@ -144,13 +144,14 @@ namespace torvelia.Client.ToolbarUi
         {
             // Until set, the state reads as ShowRegistration.
             get { return Get(() => State, RegistrationState.ShowRegistration); }
-            // InfoMessage and ShowFooterMessage both depend on State; FooterMessage also does but
-            // is not raised here.
+            // InfoMessage, ShowFooterMessage and FooterMessage all depend on State, so each is
+            // raised here.
             set
             {
                 Set(value, () => State);
                 RaisePropertyChangedEvent(() => InfoMessage);
                 RaisePropertyChangedEvent(() => ShowFooterMessage);
+                RaisePropertyChangedEvent(() => FooterMessage);
             }
         }
 
