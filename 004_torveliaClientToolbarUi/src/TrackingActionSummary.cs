@@ -87,7 +87,7 @@ namespace torvelia.Client.ToolbarUi
             ActionedRatio = (Convert.ToDouble(completeCount)/Convert.ToDouble(totalCount));
             // Truncates rather than rounds, so 2 of 3 gives a ratio near 0.667 but 66, and the
             // percentage reaches 100 only when every item has occurred.
-            ActionedPercentage = Convert.ToInt32(Math.Floor(100*ActionedRatio));
+            ActionedPercentage = (int)(100L * completeCount / totalCount);
         }
     }
 }

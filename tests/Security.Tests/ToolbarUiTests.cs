@@ -65,6 +65,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TrackingSummary_CountsTheItemsThatOccurredAndTruncatesTheExactPercentage()
+        {
+            var items = new List<TrackingActionSummaryItem>();
+            for (int i = 0; i < 50; i++)
+                items.Add(new TrackingActionSummaryItem("Reader " + i, DateTime.Now, i < 29));
+            var summary = new TrackingActionSummary("Read", items);
+            Assert.Equal("Read 29/50", summary.Title);
+            Assert.Equal(58, summary.ActionedPercentage);
+        }
+
+        [Fact]
         public void IncrementCommand_WrapsWithinItsRange()
         {
             var vm = new ExpiryDateViewModel(new DateTime(2027, 3, 4, 12, 59, 0));
