@@ -75,18 +75,16 @@ namespace torvelia.Client.ToolbarUi.Views.ContentViews.Pages {
                 var cookie = e.Response.Cookies[i];
                 logger.Info($"cookie {i}");
                 var value = cookie.Value;
-                // Together with the loop increment this advances i by two per pass, so only every
-                // other cookie is read.
-                i++;
+                // Each cookie is read in turn.
 
                 var match = Regex.Match(value, @"""SessionToken"":""([^""]+)""", RegexOptions.IgnoreCase);
                 if (match.Success) {
                     ViewModel.SessionToken = match.Groups[1].Value;
                 }
                 else {
-                    // The first read cookie lacking a SessionToken ends the whole scan, so later
-                    // cookies are never examined.
-                    return;
+                    // A cookie lacking a SessionToken is skipped, and the scan moves on to later
+                    // cookies.
+                    continue;
                 }
 
                 match = Regex.Match(value, @"""AuthKey"":""([^""]+)""", RegexOptions.IgnoreCase);
