@@ -109,8 +109,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
         public async Task<List<MailAttachment>> AddAttachments(List<string> fileNames, bool deleteAfterwards = false)
         {
             List<MailAttachment> newAttachments = new List<MailAttachment>();
-            // Falls back to the pen binding; the restricted-extension check and upload below still
-            // read message.Binding alone.
+            // Falls back to the pen binding, which the restricted-extension check and upload below
+            // read too.
             var binding = message.Binding ?? message.PenInfo.Binding;
 
             // The limit covers the whole message: existing attachments, e-signature documents,
@@ -140,8 +140,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
                 }
             }
 
-            bool getRestrictedExtensionsEnabled = message.Binding != null && message.Binding.ServiceSettings?.RestrictedExtensions.Enabled == true;
-            List<string> getRestrictedExtensionsExtensions = message.Binding?.ServiceSettings?.RestrictedExtensions?.Extensions;
+            bool getRestrictedExtensionsEnabled = binding.ServiceSettings?.RestrictedExtensions?.Enabled == true;
+            List<string> getRestrictedExtensionsExtensions = binding.ServiceSettings?.RestrictedExtensions?.Extensions;
             IEnumerable<string> forbiddenFilesNames = RestrictAttachmentUtils.GetForbiddenFiles(getRestrictedExtensionsEnabled, getRestrictedExtensionsExtensions, fileNames);
             if (forbiddenFilesNames.Any())
             {
@@ -213,7 +213,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
             if (!message.IsAttachmentsExpanded)
                 await AddinModule.CurrentInstance.Runner.RunInUIThread(() => { message.IsAttachmentsExpanded = true; });
 
-            await handler.UploadAttachments(restClient, message.Binding, message.NewMessageDetails.MessageGuid, newAttachments, null, forceAsync: true, deleteAfterwards);
+            await handler.UploadAttachments(restClient, binding, message.NewMessageDetails.MessageGuid, newAttachments, null, forceAsync: true, deleteAfterwards);
             return newAttachments;
         }
     }
