@@ -672,8 +672,9 @@ namespace galvadex.Client.COMAddin.OL
                 catch (SecureMessagingServicesException ex)
                 {
                     // Codes 36, 37 and 38 mark the message as restricted and return false so that
-                    // the caller asks for a password. Any other code is rethrown to the caller.
-                    switch (int.Parse(ex.Response.ErrorCode))
+                    // the caller asks for a password. Any other code, numeric or not, is rethrown to
+                    // the caller.
+                    switch (int.TryParse(ex.Response.ErrorCode, out var errorCode) ? errorCode : 0)
                     {
                         case 38:
                             // A message already in FYEO status becomes RestrictedConfidential, and

@@ -1432,9 +1432,9 @@ namespace galvadex.Client.COMAddin.OL.Panes
                 {
                     using (new CComContainer())
                     {
-                        // The service error code is parsed with int.Parse. A non-numeric code
-                        // throws inside this UI callback instead of reaching the handler.
-                        errorHandler.HandleError(int.Parse(serviceEx.Response.ErrorCode), new WpfPelleMexControlErrorHandler.ErrorData
+                        // A non-numeric service error code is handled as code 0, like other
+                        // unknown errors.
+                        errorHandler.HandleError(int.TryParse(serviceEx.Response.ErrorCode, out var errorCode) ? errorCode : 0, new WpfPelleMexControlErrorHandler.ErrorData
                         {
                             Error = serviceEx,
                             Message = CurrentViewModel,

@@ -50,9 +50,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 					a = CConfig.GetActivationByGUID(g);
 				}
 
-                // ErrorCode must parse as an int, otherwise int.Parse throws from inside this
-                // catch block.
-                errorHandler.HandleError(int.Parse(firstSecMsgGuy.Response.ErrorCode), new Panes.WpfPelleMexControlErrorHandler.ErrorData()
+                // A non-numeric ErrorCode is handled as code 0, like other unknown errors.
+                errorHandler.HandleError(int.TryParse(firstSecMsgGuy.Response.ErrorCode, out var errorCode) ? errorCode : 0, new Panes.WpfPelleMexControlErrorHandler.ErrorData()
 				{
 					Error = firstSecMsgGuy,
 					Message = message,
