@@ -88,7 +88,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
 
         /// <summary>
         /// Shows the expired-confirmation page. Its only button asks the server to resend the
-        /// confirmation email.
+        /// confirmation email, to the session's user when no confirmation key is known.
         /// </summary>
         public static void ShowRegistrationResend(MessageContentPaneForm contentPane, SecMsg.ClientLib.Session session, RegistrationConfirmationInfo regInfo)
         {
@@ -107,8 +107,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Activations
                 // and the body text changes whether or not the request succeeded.
                 _ = session.GetClientSync().ExecuteTaskAsync(new SecureMessaging.Messaging.API.ServiceModel.Services.ResendRegistrationConfirmation
                 {
-                    EmailAddress = regInfo.PortalUser,
-                    RegistrationConfirmationToken = regInfo.ConfirmationKey
+                    EmailAddress = regInfo?.PortalUser ?? session.Email,
+                    RegistrationConfirmationToken = regInfo?.ConfirmationKey
                 }, Method.POST, System.Threading.CancellationToken.None, null).Result;
                 msg.Body = Resources.SecMsgResources.Instance[Resources.SecMsgAddinResourceKey.Registration.ConfirmationExpired.Body2];
                 // Hiding the button means the resend can be sent at most once from this page.
