@@ -181,8 +181,7 @@ namespace galvadex.Client.COMAddin.OL
                 }
                 catch (System.Exception)
                 {
-                    // MOAW-51379
-                    // MOAW-50895 - do nothing, it's okay if no e2DraftID property exists
+                    // do nothing, it's okay if no e2DraftID property exists
                 }
             }
 
@@ -296,7 +295,7 @@ namespace galvadex.Client.COMAddin.OL
             
             if (string.IsNullOrEmpty(sDraftID))
             {
-                // MOAW-50830 - in case MAPI key could not be read ( because of T497677 ), use version from UserProperty
+                // in case MAPI key could not be read, use version from UserProperty
                 sDraftID = COlUtils.GetDraftIDFromUserProp(e1mItem);
             }
 
@@ -326,7 +325,6 @@ namespace galvadex.Client.COMAddin.OL
                 // by the user-property copy.
                 MapiHelper.SetMapiProp(e1mItem, 0x680F001E, sDraftID);
                 var testTheSaveHere = MapiHelper.GetMapiProp(e1mItem, 0x680F001E);
-                // MOAW-50830
                 // sometimes MAPI tag cannot be retrieved from Item -> we use the UserProperty to do a workaround
                 SetDraftIDFromUserProp(e1mItem, sDraftID);
             }
@@ -612,7 +610,6 @@ namespace galvadex.Client.COMAddin.OL
             {
                 try
                 {
-                    // MOAW-48347
                     // get AddressEntryUserType like this, because older DLL's might not support the necessary enum
                     object oRetVal = addressEntry.GetType().InvokeMember(
                              @"AddressEntryUserType",
@@ -641,7 +638,7 @@ namespace galvadex.Client.COMAddin.OL
             {
                 // Exchange organization entries are treated as lists too, not only Exchange and
                 // Outlook distribution lists.
-                case (int)Microsoft.Office.Interop.Outlook.OlAddressEntryUserType.olExchangeDistributionListAddressEntry:           // MOAW-63630/MOAW-63666
+                case (int)Microsoft.Office.Interop.Outlook.OlAddressEntryUserType.olExchangeDistributionListAddressEntry:
                 case (int)Microsoft.Office.Interop.Outlook.OlAddressEntryUserType.olExchangeOrganizationAddressEntry:
                 case (int)Microsoft.Office.Interop.Outlook.OlAddressEntryUserType.olOutlookDistributionListAddressEntry:
                     return true;
@@ -794,13 +791,13 @@ namespace galvadex.Client.COMAddin.OL
                     // A value that is not a single valid SMTP address (for example an Exchange DN
                     // or a display name) is looked up in the SMTP cache first. A live conversion
                     // is attempted only in the listed connection modes.
-                    if (!CUtils.IsSingleEmailAddressValid(sRet))               // MOAW-34841: Toolbar EN uitsturen sender is SMTP, invalid address
+                    if (!CUtils.IsSingleEmailAddressValid(sRet))               // Toolbar EN uitsturen sender is SMTP, invalid address
                     {
                         sRet = MapiHelper.FindCachedSmtpAddress(new[] {sRet});
 
                         if (string.IsNullOrEmpty(sRet))
                         {
-                            // MOAW-29500, ICL German format address from exchange object, get SMTP:
+                            // ICL German format address from exchange object, get SMTP:
                             bool bExModeGiven = eExMode.HasValue;
                             // When no mode is passed in, the current live Exchange mode is used.
                             // Modes outside the list skip conversion, and the method then returns
@@ -921,7 +918,6 @@ namespace galvadex.Client.COMAddin.OL
                 recipientAddress = MapiHelper.FindCachedSmtpAddress(new[] {recipientAddress});
                 if (string.IsNullOrEmpty(recipientAddress))
                 {
-                    // MOAW-34326, MOAW-35132, MOAW-29500
                     if (!eExMode.HasValue)
                         eExMode = COlState.exchangeModeLive;
                     if (eExMode == OlExchangeConnectionMode.olCachedConnectedFull
@@ -969,7 +965,7 @@ namespace galvadex.Client.COMAddin.OL
         {
             var performanceLogging = new PerformanceLogging();
 
-            try // MOAW-31951 - debugging time increase plus risk reduction, search the Exception
+            try // debugging time increase plus risk reduction, search the Exception
             {
                 if (string.IsNullOrEmpty(sEmail))
                 {
@@ -989,7 +985,6 @@ namespace galvadex.Client.COMAddin.OL
                     sEmail = MapiHelper.FindCachedSmtpAddress(new[] {sEmail});
                     if (string.IsNullOrEmpty(sEmail))
                     {
-                        // MOAW-34326, MOAW-35132, MOAW-29500
                         if (!eExMode.HasValue)
                             eExMode = COlState.exchangeModeLive;
                         if (eExMode == OlExchangeConnectionMode.olCachedConnectedFull
@@ -1153,7 +1148,7 @@ namespace galvadex.Client.COMAddin.OL
                 Microsoft.Office.Interop.Outlook.MAPIFolder currentFolder = explorer.CurrentFolder;
                 COMReferences.Add(currentFolder);
 
-                // MOAW-36471 / MOAW-36580: Some map provider folder return null there 
+                // Some map provider folder return null there 
                 // get the "/" replaced folder name string
                 var currentFolderStr = @"\\" + (MapiHelper.GetFullFolderName(currentFolder)).ToLower();
 
@@ -1212,8 +1207,7 @@ namespace galvadex.Client.COMAddin.OL
                 }
                 catch 
                 {
-                    // MOAW-51379 
-                    // MOAW-50679: Under OL2007 participant was null inside, pellemex will fail
+                    // Under OL2007 participant was null inside, pellemex will fail
                     // fail silent here
                 }
             }
@@ -1432,7 +1426,7 @@ namespace galvadex.Client.COMAddin.OL
             return string.Empty;
         }
 
-        // MOAW-26873 - done to fix a lot of RPC crashes
+        // done to fix a lot of RPC crashes
 
         internal class CSmtpRecipient
         {
@@ -1607,17 +1601,17 @@ namespace galvadex.Client.COMAddin.OL
                         COMReferences.Add(safeItem);
                         // The wrapper is attached to the live item here and detached in the
                         // finally block, so the item is not referenced after return.
-                        safeItem.Item = e1mItem; // MOAW-32076
+                        safeItem.Item = e1mItem;
                         if (safeItem.IsDirty)
                             logger.Info("SafeMailItem isDirty is True");
                         logger.Info("Getting list of recipients");
 
                         SafeRecipients rcpList = safeItem.Recipients;
-                        COMReferences.Add(rcpList); // MOAW-33620: Mailbutler follow-up
+                        COMReferences.Add(rcpList); // Mailbutler follow-up
                         if (rcpList == null || rcpList.Count == 0)
                         {
-                            // MOAW-36759: Crash while creating a New Mail with new drafts - found where 
-                            // MOAW-39334: Crash with BCC drafts
+                            // Crash while creating a New Mail with new drafts - found where 
+                            // Crash with BCC drafts
 
                             performanceLogging.WriteLog(new MethodsPerformanceLogModel { MethodName = System.Reflection.MethodBase.GetCurrentMethod().Name,
                                 MethodClass = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName });
@@ -1665,7 +1659,7 @@ namespace galvadex.Client.COMAddin.OL
                                     break;
                                 }
                             }
-                            catch (Exception) { logger.Info("addressEntry.DisplayType throwing exceptions. Cannot determine if this is a distribution list or not."); } // MOAW-38920: Shutdown/Crash in Toolbar EN when typing "M" in Recipient Field
+                            catch (Exception) { logger.Info("addressEntry.DisplayType throwing exceptions. Cannot determine if this is a distribution list or not."); } // Shutdown/Crash in Toolbar EN when typing "M" in Recipient Field
 
                             // check 3: Fax addresses
                             try
@@ -1677,13 +1671,13 @@ namespace galvadex.Client.COMAddin.OL
                                 {
                                     if (String.IsNullOrEmpty(sAddressDebug) || String.IsNullOrEmpty(rcp.Name))
                                     {
-                                        // removed the error and message to work always (error is same) MOAW-57203 (60792)
+                                        // removed the error and message to work always (error is same)
                                         recipients.SetError(CSmtpRecipients.EErrorCondition.RecipientIsFax,
                                             SecureMessagingResources.Instance[SecureMessagingAddinResourceKey.PelleMex.Errors.SMTPRecipientsError.ResolveRecipientsRedemption.FaxWarning]);
                                     }
                                     else
                                     {
-                                        // removed the error and message to work always (error is same) MOAW-57203 (60792)
+                                        // removed the error and message to work always (error is same)
                                         recipients.SetError(CSmtpRecipients.EErrorCondition.RecipientIsFax,
                                             string.Format(SecureMessagingResources.Instance[SecureMessagingAddinResourceKey.PelleMex.Errors.SMTPRecipientsError.ResolveRecipientsRedemption.FaxWarningWithName], sAddressDebug, rcp.Name));
                                     }
@@ -1775,7 +1769,7 @@ namespace galvadex.Client.COMAddin.OL
                 }
             }
 
-            // MOAW-28083 - use safe methods like redemption to avoid AddressEntry not found exceptions e.g. Sender a Exchange user not external
+            // use safe methods like redemption to avoid AddressEntry not found exceptions e.g. Sender a Exchange user not external
             // wrapper code from http://www.dailydoseofexcel.com/archives/2004/05/05/4398/
             private static CSmtpRecipients ResolveRecipientsStandard(_MailItem e1mItem)
             {
@@ -1811,13 +1805,13 @@ namespace galvadex.Client.COMAddin.OL
                             {
                                 if (string.IsNullOrEmpty(recipient.Address))
                                 {
-                                    // removed the error and message to work always (error is same) MOAW-57203 (60792)
+                                    // removed the error and message to work always (error is same)
                                     result.SetError(CSmtpRecipients.EErrorCondition.RecipientIsFax, 
                                         SecureMessagingResources.Instance[SecureMessagingAddinResourceKey.PelleMex.Errors.SMTPRecipientsError.ResolveRecipientsRedemption.FaxWarning]);
                                 }
                                 else
                                 {
-                                    // removed the error and message to work always (error is same) MOAW-57203 (60792)
+                                    // removed the error and message to work always (error is same)
                                     result.SetError(CSmtpRecipients.EErrorCondition.RecipientIsFax, string.Format(SecureMessagingResources.Instance[SecureMessagingAddinResourceKey.PelleMex.Errors.SMTPRecipientsError.ResolveRecipientsStandard.RecipientFaxWarningWithEmail],
                                         recipient.Address));
                                 }
@@ -1848,7 +1842,7 @@ namespace galvadex.Client.COMAddin.OL
                                 }
                             }
                             catch (System.Reflection.TargetInvocationException ti)
-                            { // MOAW-36875, NORNFB-618
+                            {
                                 // Only TargetInvocationException from the late-bound user-type
                                 // read is tolerated. Other exceptions end the whole resolution.
                                 logger.Info(ti, $"{nameof(CSmtpRecipients)}.{nameof(ResolveRecipientsStandard)}", "IsDistributionList failed. Assuming it isn't a distribution list.");

@@ -105,7 +105,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
         progressForm.SetOwnerToMainWindow();
 
         // get the recipients from the message object model
-        var smtpRecipients = COlUtils.CSmtpRecipients.ResolveRecipients(mailItem, true); // pass true to get rid of BCC recipients (per SMID-7957)//
+        var smtpRecipients = COlUtils.CSmtpRecipients.ResolveRecipients(mailItem, true); // pass true to get rid of BCC recipients
         string sender;
         {
           // Generate a from e-mail for verification
