@@ -22,10 +22,11 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// The add-in's account jobs (A26, A29, A30, A31) entered below their WPF windows, against the
-    /// service stand-in. Under Mono, Outlook's creation of AddinModule stops in a field initializer
-    /// (NewCommand names WPF), so the module is made without its constructor and given what the
-    /// constructor and AddinStartupComplete give these paths: the sessions and the general cache.
+    /// The add-in's account jobs (log-in and registration, preferences, the update check, the
+    /// ribbon's buttons) entered below their WPF windows, against the service stand-in. Under Mono,
+    /// Outlook's creation of AddinModule stops in a field initializer (NewCommand names WPF), so
+    /// the module is made without its constructor and given what the constructor and
+    /// AddinStartupComplete give these paths: the sessions and the general cache.
     /// </summary>
     [Collection("service")]
     public class AddinAccountJobsTests
@@ -62,7 +63,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A26_ConfirmsTheRegistrationFromTheMailedTokenOnlyOnce()
+        public async Task ConfirmsTheRegistrationFromTheMailedTokenOnlyOnce()
         {
             var (binding, _) = await Account(pending: true, logIn: false);
             string token;
@@ -83,7 +84,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A26_DropsAnAuthTokenTheServiceRefusesWhenTheSessionExpires()
+        public async Task DropsAnAuthTokenTheServiceRefusesWhenTheSessionExpires()
         {
             var (binding, client) = await Account(logIn: false);
             var aliases = binding.Aliases;
@@ -102,7 +103,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A31_MfaButtonShowsForAUserWithMfa()
+        public async Task MfaButtonShowsForAUserWithMfa()
         {
             lock (service.State)
                 service.State.SetServiceSetting("EnableMfa", "true");
@@ -165,7 +166,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A29_PreferencesCommittedAreLoadedAgain()
+        public void PreferencesCommittedAreLoadedAgain()
         {
             using var kept = new NoPreferencesYet();
             var preferences = new Preferences();
@@ -188,7 +189,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A29_LoadMigratesTheLegacyRuntimeOptionsOnce()
+        public void LoadMigratesTheLegacyRuntimeOptionsOnce()
         {
             using var kept = new NoPreferencesYet();
             CRegistry.SetCUValueList("runtime", new Dictionary<string, string> { ["F937D4EF27"] = "y", ["688PXA083Y"] = "n" });
@@ -208,7 +209,7 @@ namespace Security.Tests
         [InlineData("99.1.0.0", "99.0.0.0", UpdateAction.Require)]
         [InlineData("99.1.0.0", "1.0.0.0", UpdateAction.Suggest)]
         [InlineData("1.0.0.0", "1.0.0.0", UpdateAction.None)]
-        public async Task A30_UpdateCheckDecidesOnTheVersionsTheServiceReports(string current, string required, UpdateAction expected)
+        public async Task UpdateCheckDecidesOnTheVersionsTheServiceReports(string current, string required, UpdateAction expected)
         {
             lock (service.State)
             {

@@ -20,10 +20,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Reading jobs A15-A25 of the add-in against the service stand-in, where their code names no
-    /// WPF type: SecureMessageViewModel holds a WPF field and cannot load under Mono, so only the
-    /// parts below it run here. A message to read is put in the service's state as the send
-    /// routes leave it.
+    /// The add-in's reading jobs against the service stand-in, where their code names no WPF type:
+    /// SecureMessageViewModel holds a WPF field and cannot load under Mono, so only the parts below
+    /// it run here. A message to read is put in the service's state as the send routes leave it.
     /// </summary>
     [Collection("service")]
     public class AddinReadingJobsTests
@@ -68,7 +67,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A16_AConfidentialMessageAnswers38WithTheSummaryThePaneReads()
+        public async Task AConfidentialMessageAnswers38WithTheSummaryThePaneReads()
         {
             var sender = service.NewAccount();
             var reader = service.NewAccount();
@@ -82,7 +81,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A15_TheFirstSecureNotificationOfAMessageIsKeptWithItsLatestParticipants()
+        public void TheFirstSecureNotificationOfAMessageIsKeptWithItsLatestParticipants()
         {
             var session = service.Sessions.GetSessionFromBinding(() => service.NewAccount());
             var messageGuid = Guid.NewGuid();
@@ -101,7 +100,7 @@ namespace Security.Tests
 
         /// <summary>SentItemSynchronizer's download of a sent message's file into the Sent Items copy.</summary>
         [Fact]
-        public async Task A24_ASentFileIsDownloadedChunkByChunkForTheSentItemsCopy()
+        public async Task ASentFileIsDownloadedChunkByChunkForTheSentItemsCopy()
         {
             var sender = service.NewAccount();
             var reader = service.NewAccount();

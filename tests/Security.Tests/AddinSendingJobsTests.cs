@@ -34,8 +34,9 @@ using static galvadex.Client.COMAddin.OL.Implementation.Features.DefaultSecure;
 namespace Security.Tests
 {
     /// <summary>
-    /// Jobs A3-A14 (sending). SecureMessageViewModel has a WPF field, so jobs enter where the add-in
-    /// names no WPF type: the mail item, the requests the send builds, what the service stored.
+    /// The add-in's sending jobs. SecureMessageViewModel has a WPF field, so jobs enter where the
+    /// add-in names no WPF type: the mail item, the requests the send builds, what the service
+    /// stored.
     /// </summary>
     [Collection("service")]
     public class AddinSendingJobsTests
@@ -74,7 +75,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A3_SendStoresTheMailsRecipientsAndBody()
+        public async Task SendStoresTheMailsRecipientsAndBody()
         {
             var sender = service.NewAccount();
             var bob = service.NewAccount().PortalUser;
@@ -102,7 +103,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A9_DraftIsSavedUnderItsKeyAndRestoredFromTheSession()
+        public async Task DraftIsSavedUnderItsKeyAndRestoredFromTheSession()
         {
             var account = service.NewAccount();
             var guid = await Draft(await LoggedIn(account), "Disabled", account.PortalUser);
@@ -119,7 +120,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task A7_A8_SharedFolderIsCreatedWithItsFiles()
+        public async Task SharedFolderIsCreatedWithItsFiles()
         {
             var account = service.NewAccount();
             var client = await LoggedIn(account);
@@ -131,7 +132,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A13_SentCopyGetsOnePlaceholderPerAttachmentNamingItsKind()
+        public void SentCopyGetsOnePlaceholderPerAttachmentNamingItsKind()
         {
             var outlook = new OutlookApplication();
             var mail = (_MailItem)outlook.CreateItem(OlItemType.olMailItem);
@@ -148,7 +149,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A4_DefaultSecureConvertsForPolicyAttachmentsButNotForImagesOtherDomainsOrWhenDisabled()
+        public void DefaultSecureConvertsForPolicyAttachmentsButNotForImagesOtherDomainsOrWhenDisabled()
         {
             var binding = new SecureAccountBinding { PortalUser = "me@example.com", ServiceSettings = new GetServiceSettingsResponse() };
             var policy = binding.ServiceSettings.DefaultSecureSettings = new DefaultSecureSettings { DefaultSecure = "Default", DefaultSecureListAttach = new BoolFeature { Enabled = true }, DefaultSecureAttachExcludeEmbedImg = new BoolFeature { Enabled = true }, DefaultSecureDomainList = new List<string> { "secure.example" } };
@@ -167,7 +168,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A5_SecureReplyButtonsMapToComposeActionsAndOpenTheForward()
+        public void SecureReplyButtonsMapToComposeActionsAndOpenTheForward()
         {
             Assert.Equal(new[] { ComposeAction.ReplySecure, ComposeAction.ReplyAllSecure, ComposeAction.ForwardSecure, ComposeAction.None },
                 new[] { 354, 355, 356, 4 }.Select(ComposeActionRegistry.ButtonIdToComposeAction).ToArray());
@@ -179,7 +180,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void A5_NewSecureMessageFromTheNewMenuIsSentFromTheChosenAccount()
+        public void NewSecureMessageFromTheNewMenuIsSentFromTheChosenAccount()
         {
             var outlook = new OutlookApplication();
             var chosen = new SecureAccountBinding { PortalGuid = service.State.PortalGuid, PortalUser = service.NewAccount().PortalUser };

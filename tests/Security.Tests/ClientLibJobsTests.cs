@@ -15,7 +15,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Jobs L1-L6 of the client library, driven as the add-in drives it (SessionManager, Session,
+    /// The client library's jobs, driven as the add-in drives it (SessionManager, Session,
     /// SecureMessagingClient) against the service stand-in.
     /// </summary>
     [Collection("service")]
@@ -43,7 +43,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task L1_LogsInKeepsOneSessionPerAccountAndAuthenticatesWithTheToken()
+        public async Task LogsInKeepsOneSessionPerAccountAndAuthenticatesWithTheToken()
         {
             var account = service.NewAccount();
             var client = await LoggedIn(account);
@@ -62,7 +62,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task L2_ChecksTheServiceVersion()
+        public async Task ChecksTheServiceVersion()
         {
             var client = await service.Sessions.GetSessionFromBinding(() => service.NewAccount()).GetClient();
             Assert.Equal("6.5.0.0", client.Ping().Build);
@@ -84,7 +84,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task L3_RefreshesTheSettingsWhenTheServiceChangesThem()
+        public async Task RefreshesTheSettingsWhenTheServiceChangesThem()
         {
             var account = service.NewAccount();
             var client = await LoggedIn(account);
@@ -108,7 +108,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task L4_KeepsMarkedAnswersAndThrowsServiceErrors()
+        public async Task KeepsMarkedAnswersAndThrowsServiceErrors()
         {
             var client = await LoggedIn(service.NewAccount());
             Assert.False((await client.ExecuteTaskAsync(new GetUserSettings(), bypassCache: true)).FromCache);
@@ -119,7 +119,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task L5_UploadsInChunksResumesFromStartChunkAndDownloadsTheSameBytes()
+        public async Task UploadsInChunksResumesFromStartChunkAndDownloadsTheSameBytes()
         {
             long chunkSize;
             lock (service.State)
@@ -166,7 +166,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task L6_TheDirectoryGivesTheServiceAddressAndBlocksAnUnknownPortal()
+        public async Task TheDirectoryGivesTheServiceAddressAndBlocksAnUnknownPortal()
         {
             var account = service.NewAccount();
             var client = await service.Sessions.GetSessionFromBinding(() => account).GetClient();
