@@ -63,10 +63,10 @@ namespace galvadex.Client.COMAddin.OL
 			try
 			{
 				var oPl = new PerformanceLogging();
-				var od = SecureAccountBinding.Activated.ToList();
+				var activated = SecureAccountBinding.Activated.ToList();
 				var i = 0;
 
-				foreach (var a in od)
+				foreach (var a in activated)
 				{
 					// Each activated account takes the next numbered slot, so the first account
 					// uses the "Act1" buttons. The slot number is i + 1 because the control ids

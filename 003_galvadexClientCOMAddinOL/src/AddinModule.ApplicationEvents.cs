@@ -67,40 +67,40 @@ namespace galvadex.Client.COMAddin.OL
             var browserConsoleLayout = NLogConfiguration.GetTraceLogFileLayout();
             var perfLayout = NLogConfiguration.GetPerfLogFileLayout();
 
-            // The in-memory buffers are capped at 2 * 1024 * 1024 = 2 MiB each and limited by
+            // The in-memory buffers are capped at MemTargetMaxLength (2 MiB) each and limited by
             // MemTargetMaxAge, so a long session cannot grow them without bound.
             var bct = BrowserConsoleLog = new LimitedMemoryTarget()
             {
                 Layout = browserConsoleLayout,
                 Name = "bct",
                 MaxAge = NLogConfiguration.MemTargetMaxAge,
-                MaxLength = 2 * 1024 * 1024
+                MaxLength = NLogConfiguration.MemTargetMaxLength
             };
-            var bra = new AsyncTargetWrapper { Name = "bct", WrappedTarget = bct };
+            var browserConsoleAsync = new AsyncTargetWrapper { Name = "bct", WrappedTarget = bct };
             
             var memt = DetailedLog = new LimitedMemoryTarget()
             {
                 Layout = genLayout,
                 Name = "mt",
                 MaxAge = NLogConfiguration.MemTargetMaxAge,
-                MaxLength = 2 * 1024 * 1024
+                MaxLength = NLogConfiguration.MemTargetMaxLength
             };
 
-            var mema = new AsyncTargetWrapper { Name = "cam", WrappedTarget = memt };
+            var memoryAsync = new AsyncTargetWrapper { Name = "cam", WrappedTarget = memt };
 
             // This wrapper and the next each open their own FileTarget on the same file name.
             // LegacyLogger events go through this one, and all remaining events go through the
             // other.
-            var debuggert = new NLog.Targets.Wrappers.AsyncTargetWrapper
+            var legacyFileTarget = new NLog.Targets.Wrappers.AsyncTargetWrapper
             {
                 Name = "caf",
-                BatchSize = 200,
+                BatchSize = NLogConfiguration.BatchSize,
                 WrappedTarget = new FileTarget { Name = "f", AutoFlush = true, FileName = logFileName, Layout = genLayout },
             };
-            var debuggera = new NLog.Targets.Wrappers.AsyncTargetWrapper
+            var generalFileTarget = new NLog.Targets.Wrappers.AsyncTargetWrapper
             {
                 Name = "af",
-                BatchSize = 200,
+                BatchSize = NLogConfiguration.BatchSize,
                 WrappedTarget = new FileTarget { Name = "f", AutoFlush = true, FileName = logFileName, Layout = genLayout },
             };
 
@@ -108,7 +108,7 @@ namespace galvadex.Client.COMAddin.OL
                 new NLog.Targets.Wrappers.AsyncTargetWrapper
                 {
                     Name = "atft",
-                    BatchSize = 200,
+                    BatchSize = NLogConfiguration.BatchSize,
                     WrappedTarget = new FileTarget
                     {
                         Name = "tft",
@@ -121,7 +121,7 @@ namespace galvadex.Client.COMAddin.OL
             var perft = new AsyncTargetWrapper
             {
                 Name = "apft",
-                BatchSize = 200,
+                BatchSize = NLogConfiguration.BatchSize,
                 WrappedTarget = new FileTarget
                 {
                     Name = "pft",
@@ -131,20 +131,20 @@ namespace galvadex.Client.COMAddin.OL
                 }
             };
             
-            nlogCfg.AddTarget(bra);
-            nlogCfg.AddTarget(mema);
-            nlogCfg.AddTarget(debuggert);
-            nlogCfg.AddTarget(debuggera);
+            nlogCfg.AddTarget(browserConsoleAsync);
+            nlogCfg.AddTarget(memoryAsync);
+            nlogCfg.AddTarget(legacyFileTarget);
+            nlogCfg.AddTarget(generalFileTarget);
             nlogCfg.AddTarget(tracet);
             nlogCfg.AddTarget(perft);
 
             // Catch-all for the general log file. It is added last, so it only gets events that no
             // earlier Final rule has stopped.
-            var debuggerRuleA = new NLog.Config.LoggingRule("*", logLevel, debuggera);
-            var debuggerRuleT = new NLog.Config.LoggingRule("LegacyLogger", logLevel, debuggert);
+            var debuggerRuleA = new NLog.Config.LoggingRule("*", logLevel, generalFileTarget);
+            var debuggerRuleT = new NLog.Config.LoggingRule("LegacyLogger", logLevel, legacyFileTarget);
 
-            var memoryRule = new NLog.Config.LoggingRule("*", NLog.LogLevel.Trace, mema);
-            var browserConsoleRule = new NLog.Config.LoggingRule("EoConsoleLogger", NLog.LogLevel.Trace, bra);
+            var memoryRule = new NLog.Config.LoggingRule("*", NLog.LogLevel.Trace, memoryAsync);
+            var browserConsoleRule = new NLog.Config.LoggingRule("EoConsoleLogger", NLog.LogLevel.Trace, browserConsoleAsync);
 
             // Applies from the configured level up to Trace. Unless logLevel is Trace or lower
             // this range is empty, and this Final rule does not apply.

@@ -160,7 +160,7 @@ namespace galvadex.Client.COMAddin.OL
         /// </summary>
         public static void ReloadPreferences()
         {
-            var strw = new PerformanceLogging();
+            var perfLog = new PerformanceLogging();
             try
             {
                 Preferences = new ViewModels.Preferences();
@@ -172,7 +172,7 @@ namespace galvadex.Client.COMAddin.OL
                 logger.Error(exception);
 
             }
-            strw.WriteLog(new MethodsPerformanceLogModel
+            perfLog.WriteLog(new MethodsPerformanceLogModel
             {
                 MethodName = MethodBase.GetCurrentMethod().Name,
                 MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName,
@@ -205,7 +205,7 @@ namespace galvadex.Client.COMAddin.OL
         public AddinModule()
         {
             
-            DailyCheck woorkflow = new DailyCheck();
+            DailyCheck dailyCheck = new DailyCheck();
 
             PerformanceLogging andrewsLog1 = new PerformanceLogging();
 
@@ -363,11 +363,11 @@ namespace galvadex.Client.COMAddin.OL
                                                     };
             // The daily check starts with its checked-today state cleared. The first run happens
             // after 1 minute and later runs every 120 minutes.
-            woorkflow.checkedToday = default;
+            dailyCheck.checkedToday = default;
             int nbMinsFirstInterval = 1;
             int nbMinsSecondInterval = 120;
 
-            PeriodicAsync(woorkflow.RunAsync, TimeSpan.FromMinutes(nbMinsFirstInterval), TimeSpan.FromMinutes(nbMinsSecondInterval));
+            PeriodicAsync(dailyCheck.RunAsync, TimeSpan.FromMinutes(nbMinsFirstInterval), TimeSpan.FromMinutes(nbMinsSecondInterval));
 
             andrewsLog1.WriteLog(new MethodsPerformanceLogModel
             {

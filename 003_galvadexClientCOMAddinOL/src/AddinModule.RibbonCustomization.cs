@@ -424,9 +424,9 @@ namespace galvadex.Client.COMAddin.OL
 							 MethodClass = System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName
 						 });
 			// This goes through the shared module instance because this overload is static.
-			return CurrentInstance.FindContentPane((mcpf) =>
+			return CurrentInstance.FindContentPane((candidatePane) =>
 			{
-				if (mcpf.TestMessage((other) => other == msg))
+				if (candidatePane.TestMessage((other) => other == msg))
 				{
 					return true;
 				}
@@ -725,17 +725,17 @@ namespace galvadex.Client.COMAddin.OL
 			PerformanceLogging performanceLogging = new PerformanceLogging();
 			for (int i = 0; i < adxolfrmPanes.Items.Count; i++)
 			{
-				olfrmInspectorDS inspectorMarshalledCOMuform;
+				olfrmInspectorDS inspectorForm;
 				for (int j = 0; j < adxolfrmPanes.Items[i].FormInstanceCount; j++)
 				{
 					AddinExpress.OL.ADXOlForm frm = adxolfrmPanes.Items[i].FormInstances(j) as AddinExpress.OL.ADXOlForm;
 					//if the form is active get a reference to the inspector form 
 					if (frm != null && frm.Active)
 					{
-						inspectorMarshalledCOMuform = frm as olfrmInspectorDS;
-						if (inspectorMarshalledCOMuform != null)
+						inspectorForm = frm as olfrmInspectorDS;
+						if (inspectorForm != null)
 						{
-							yield return inspectorMarshalledCOMuform;
+							yield return inspectorForm;
 						}
 					}
 				}

@@ -177,10 +177,10 @@ namespace galvadex.Client.COMAddin.OL
         }
         private void ShareSecureFile()
         {
-            var perfomanceLogModel = new PerformanceLogging();
+            var perfLog = new PerformanceLogging();
             var viewModel = GetActiveViewModel();
             viewModel?.AddSecureFileCommand.Execute(null);
-            perfomanceLogModel.WriteLog(new MethodsPerformanceLogModel()
+            perfLog.WriteLog(new MethodsPerformanceLogModel()
             {
                 MethodName = MethodInfo.GetCurrentMethod().Name,
                 MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName
@@ -405,7 +405,7 @@ namespace galvadex.Client.COMAddin.OL
             {
                 //Create the WPF Application object that is used to interact with the WPF app.
                 log.Info("Creating WPF Application instance.");
-                var appName = new System.Windows.Application();
+                var wpfApp = new System.Windows.Application();
                 //need to set the shutdown mode to onexplicitshutdown because if this is not set, then it gets set when this window is closed. 
                 //which means that if the main window is opened, and closed afterwards, we loose our WPF application object.
                 log.Info("Setting Application ShutdownMode to OnExplicitShutdown.");
@@ -432,7 +432,7 @@ namespace galvadex.Client.COMAddin.OL
         /// </summary>
         private string GetPelleMexBrowserFullPath(bool initialized)
         {
-            PerformanceLogging perfomanceLogModel = new PerformanceLogging();
+            PerformanceLogging perfLog = new PerformanceLogging();
             var executableName = "PelleMexBrowser.exe";
             var company = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyCompanyAttribute>().Company;
             var productName = Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyProductAttribute>().Product;
@@ -449,7 +449,7 @@ namespace galvadex.Client.COMAddin.OL
             }
             // The performance entry is written only on the local-folder fallback path. The two
             // earlier returns skip it.
-            perfomanceLogModel.WriteLog(new MethodsPerformanceLogModel()
+            perfLog.WriteLog(new MethodsPerformanceLogModel()
             {
                 MethodName = MethodInfo.GetCurrentMethod().Name,
                 MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName

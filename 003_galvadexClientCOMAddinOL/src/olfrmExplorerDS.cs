@@ -138,10 +138,10 @@ namespace galvadex.Client.COMAddin.OL
         // ReSharper disable once IdentifierTypo
         private void MessageChanged(object sender, EventArgs e)
         {
-            // React re-runs afx whenever Message.State changes, so pane visibility follows the
+            // React re-runs UpdatePaneVisibility whenever Message.State changes, so pane visibility follows the
             // slip's state.
             Implementation.Message.React<object>(
-            () => Implementation.Message.State, afx);
+            () => Implementation.Message.State, UpdatePaneVisibility);
         }
 
         private object GetFolder()
@@ -977,9 +977,9 @@ namespace galvadex.Client.COMAddin.OL
                 bool? save;
                 try
                 {
-                    using (var binding = new CComContainer())
+                    using (var cc = new CComContainer())
                         // ReSharper disable once UnusedVariable
-                        save = null != vm.GetMailItem(binding).Subject;
+                        save = null != vm.GetMailItem(cc).Subject;
                     // This assignment overwrites the Subject probe above. The probe only matters
                     // because it throws when the inline item is already gone, and that throw
                     // leaves save as null, which means the draft is treated as discarded.
@@ -1205,7 +1205,7 @@ namespace galvadex.Client.COMAddin.OL
         /// Shows or hides the pane from the slip state. Basic messages are hidden only when the
         /// preferences ask for it, with separate preferences for composing and for viewing.
         /// </summary>
-        private void afx()
+        private void UpdatePaneVisibility()
         {
             PerformanceLogging log = new PerformanceLogging();
             var message = Implementation.Message;

@@ -216,11 +216,11 @@ namespace galvadex.Client.COMAddin.OL.Panes
         /// </summary>
         public static MessageContentPaneForm FindBottomContentPane(SecureMessageViewModel msg)
         {
-            MessageContentPaneForm pane = AddinModule.CurrentInstance.FindBottomContentPane((mcpf) =>
+            MessageContentPaneForm pane = AddinModule.CurrentInstance.FindBottomContentPane((candidatePane) =>
             {
-                SecureMessageViewModel sizzle = null;
-                if (mcpf._message?.TryGetTarget(out sizzle) ?? false)
-                    if (sizzle == msg)
+                SecureMessageViewModel paneMessage = null;
+                if (candidatePane._message?.TryGetTarget(out paneMessage) ?? false)
+                    if (paneMessage == msg)
                         return true;
 
                 return false;

@@ -201,10 +201,10 @@ namespace galvadex.Client.COMAddin.OL.Panes
             var secureMessageViewModel = CurrentViewModel;
             if (secureMessageViewModel != null)
             {
-                var ed = CMailItemEventHandlerCollection.Instance.ActiveItem;
+                var activeItemEvents = CMailItemEventHandlerCollection.Instance.ActiveItem;
                 try
                 {
-                    if (ed.HideMessageIfNeeded(secureMessageViewModel))
+                    if (activeItemEvents.HideMessageIfNeeded(secureMessageViewModel))
                     {
                         using (var cc = new CComContainer())
                         {
@@ -1414,7 +1414,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                 var serviceEx = innerExceptions.TakeFirst<SecureMessagingServicesException>();
                 var mEx = innerExceptions.TakeFirst<MessageRetrieverException>();
                 var bex = innerExceptions.TakeFirst<BindingException>();
-                CActivation amex = null;
+                CActivation activation = null;
 
                 if (mEx != null)
                 {
@@ -1424,7 +1424,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         {
                             Error = mEx,
                             Message = CurrentViewModel,
-                            Activation = amex
+                            Activation = activation
                         });
                     }
                 }
@@ -1438,7 +1438,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         {
                             Error = serviceEx,
                             Message = CurrentViewModel,
-                            Activation = amex
+                            Activation = activation
                         });
                     }
                 }
@@ -1461,7 +1461,7 @@ namespace galvadex.Client.COMAddin.OL.Panes
                         {
                             Error = ex,
                             Message = CurrentViewModel,
-                            Activation = amex
+                            Activation = activation
                         });
                     }
                 }

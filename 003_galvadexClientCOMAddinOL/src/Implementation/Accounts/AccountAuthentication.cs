@@ -232,7 +232,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
         }
         #endregion
 
-        #region Reef
+        #region DiscoverAndAuthenticate
         //Determine which user (Binding) that needs to be authenticated and then start the
         //Auth-UI dialog/window.
         public static async Task<SecureAccountBinding> DiscoverAndAuthenticateInDialog()

@@ -82,7 +82,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Async
     public static async Task<IEnumerable<V>> ForEachAsync<T, V>(this IEnumerable<T> source, int dop, Func<T, Task<V>> body)
     {
       // Each partition is drained by its own Task.Run loop, so at most dop bodies run at once.
-      var enuber = Partitioner.Create(source).GetPartitions(dop);
+      var partitions = Partitioner.Create(source).GetPartitions(dop);
       
       Func<IEnumerator<T>, Task<List<V>>> f = partition => 
       {
@@ -103,7 +103,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Async
           });
       };
 
-      var x = Enumerable.Select(enuber, f);
+      var x = Enumerable.Select(partitions, f);
       var raw =  await Task.WhenAll(x);
       // The order of the flattened results follows the partition order, not the source order,
       // because items are handed out to partitions dynamically.

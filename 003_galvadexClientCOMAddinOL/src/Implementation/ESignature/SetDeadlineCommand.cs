@@ -57,10 +57,10 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
 
             var vm = new ExpiryDateViewModel(val);
             
-            CloseCommand cancelCmd = new CloseCommand(true);
-            cancelCmd.CloseRequested += galvadex.client.OL.OutlookToolbar.Wpf.BasicCommand.CreateCloseHandler(dialog);
+            CloseCommand setCmd = new CloseCommand(true);
+            setCmd.CloseRequested += galvadex.client.OL.OutlookToolbar.Wpf.BasicCommand.CreateCloseHandler(dialog);
             
-            vm.CloseCmd = cancelCmd;
+            vm.CloseCmd = setCmd;
             vm.SetCaption = SecMsgResources.Instance[SecMsgResourceKey.Pellemex.SET_DEADLINE];
             vm.RemoveCaption = SecMsgResources.Instance[SecMsgResourceKey.Pellemex.REMOVE_DEADLINE];
             

@@ -27,7 +27,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
         private const string TransportMessageHeadersSchema =
             "http://schemas.microsoft.com/mapi/proptag/0x007D001E";
 
-        private const string SomeOtherThing =
+        private const string InternetHeadersNamespace =
             "http://schemas.microsoft.com/mapi/string/{00020386-0000-0000-C000-000000000046}/";
 
         /// <summary>
@@ -641,13 +641,13 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
         public static void SetXHeader(this MailItem mailItem, string name, string value)
         {
             using (var cc = new CComContainer())
-                cc.Add(mailItem.PropertyAccessor).SetProperty(SomeOtherThing + name, value);
+                cc.Add(mailItem.PropertyAccessor).SetProperty(InternetHeadersNamespace + name, value);
         }
 
         public static void RemoveXHeader(this _MailItem mailItem, string name)
         {
-            // The property is looked up under the same GUID as SomeOtherThing and cleared through
-            // Redemption instead of the Outlook PropertyAccessor.
+            // The property is looked up under the same GUID as InternetHeadersNamespace and cleared
+            // through Redemption instead of the Outlook PropertyAccessor.
             var rdo = ((MailItem)mailItem).AsSafeMail();
             int tag = rdo.GetIDsFromNames(
                 "{00020386-0000-0000-C000-000000000046}",
@@ -706,7 +706,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                     {
                         try
                         {
-                            var value = propertyAccessor.GetProperty(SomeOtherThing + name);
+                            var value = propertyAccessor.GetProperty(InternetHeadersNamespace + name);
                             result[name] = (string)value;
                         }
                         catch (Exception)
@@ -762,7 +762,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
             {
                 try
                 {
-                    result = (string)cc.Add(mailItem.PropertyAccessor).GetProperty(SomeOtherThing + name);
+                    result = (string)cc.Add(mailItem.PropertyAccessor).GetProperty(InternetHeadersNamespace + name);
                     return result;
                 }
                 catch (Exception)
@@ -1482,15 +1482,15 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                     var rdoMail = ((Redemption.RDOMail)(session.GetRDOObjectFromOutlookObject(mailItem)));
 
                     string eid = rdoMail.ReceivedByEntryID;
-                    // Despite its name, this holds the receiver's email address, which is compared
+                    // This holds the receiver's email address, which is compared
                     // with each recipient's address without regard to case.
-                    var entryId = rdoMail[Redemption.MAPITags.PR_RECEIVED_BY_EMAIL_ADDRESS];
+                    var receivedByAddress = rdoMail[Redemption.MAPITags.PR_RECEIVED_BY_EMAIL_ADDRESS];
 
-                    if (entryId != null)
+                    if (receivedByAddress != null)
                     {
                         foreach (var recipient in cc.AddRange(rdoMail.Recipients))
                         {
-                            if (String.Compare(recipient.Address, entryId as string,
+                            if (String.Compare(recipient.Address, receivedByAddress as string,
                                                StringComparison.CurrentCultureIgnoreCase) == 0)
                             {
                                 if (!recipient.Resolved)

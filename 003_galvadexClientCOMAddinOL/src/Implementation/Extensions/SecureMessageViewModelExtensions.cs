@@ -381,16 +381,16 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
 
             var processed = message.GetXHeader(mailItem, "X-Secure-Message-SyncSent") == "Processed";
             // Any value other than "False", including a missing header, counts as true.
-            var isAuxRetrieval = message.GetXHeader(mailItem, "X-Secure-Message-Allow-Content-Changes") != "False";
+            var contentChangesAllowed = message.GetXHeader(mailItem, "X-Secure-Message-Allow-Content-Changes") != "False";
             var allowSaveConfirmation = message.GetXHeader(mailItem, "X-Secure-Message-Allow-Content-Save");
-            if (!isAuxRetrieval)
+            if (!contentChangesAllowed)
             {
                 logger.Info($"Message was auto-retrieved.");                
             }
 
             // Hidden only when content changes and saving are not both disallowed and the message
             // has not been marked Processed by sync.
-            return isAuxRetrieval && allowSaveConfirmation != "False" && !processed;
+            return contentChangesAllowed && allowSaveConfirmation != "False" && !processed;
         }
     }
 

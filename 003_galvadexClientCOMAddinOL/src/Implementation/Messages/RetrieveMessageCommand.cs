@@ -36,8 +36,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 
                 // Only secure messaging service errors are handled here; anything else is rethrown
                 // unchanged.
-                var firstSecMsgGuy = e.GetInnerExceptions().ToList().TakeFirst<SecureMessagingServicesException>();
-                if (firstSecMsgGuy == null)
+                var serviceException = e.GetInnerExceptions().ToList().TakeFirst<SecureMessagingServicesException>();
+                if (serviceException == null)
                 {
                     throw;
                 }
@@ -51,9 +51,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 				}
 
                 // A non-numeric ErrorCode is handled as code 0, like other unknown errors.
-                errorHandler.HandleError(int.TryParse(firstSecMsgGuy.Response.ErrorCode, out var errorCode) ? errorCode : 0, new Panes.WpfPelleMexControlErrorHandler.ErrorData()
+                errorHandler.HandleError(int.TryParse(serviceException.Response.ErrorCode, out var errorCode) ? errorCode : 0, new Panes.WpfPelleMexControlErrorHandler.ErrorData()
 				{
-					Error = firstSecMsgGuy,
+					Error = serviceException,
 					Message = message,
 					Activation = a,
 				});

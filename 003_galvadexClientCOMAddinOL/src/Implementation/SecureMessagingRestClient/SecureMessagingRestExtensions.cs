@@ -80,8 +80,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SecureMessagingRestClient
         /// </summary>
         internal static async void ActivationAdded(object sender, CActivationList.ActivationAddedEventArgs e)
         {
-            var newGuid = string.Format("{0}-{1}", e.Activation.penGuid, e.Activation.email);
-            var newPath = System.IO.Path.Combine(SecureMessagingClient.LocalCacheRootPath, newGuid);
+            var cacheFolderName = string.Format("{0}-{1}", e.Activation.penGuid, e.Activation.email);
+            var newPath = System.IO.Path.Combine(SecureMessagingClient.LocalCacheRootPath, cacheFolderName);
             var oldPath = System.IO.Path.Combine(SecureMessagingClient.LocalCacheRootPath, e.Activation.guid);
 
             // The cache folder moves from the old guid name to the penGuid-email name only once:

@@ -1104,8 +1104,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
 
                                 // The first two lines of the exception text are skipped, and the
                                 // rest is joined into the dialog's extra label.
-                                var foo = innerException.Message.Split(new[] { "\r\n" }, StringSplitOptions.None).Skip(2);
-                                var additionaltext = string.Join(" ", foo).Trim();
+                                var detailLines = innerException.Message.Split(new[] { "\r\n" }, StringSplitOptions.None).Skip(2);
+                                var additionaltext = string.Join(" ", detailLines).Trim();
 
                                 string memberId = "";
 

@@ -329,7 +329,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
                                     }
 
                                     //get the tracking records from the web app
-                                    var toolbarTheMessageGuids = new HashSet<Guid?>(tracking.Where(m => m.ClientName == "WebApp")
+                                    var webAppMessageGuids = new HashSet<Guid?>(tracking.Where(m => m.ClientName == "WebApp")
                                                                   .Select(m => m.MessageGuid));
 
                                     //filter out the toolbar messages.
@@ -341,7 +341,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
                                         // The log texts here read the reverse way round from the
                                         // test. The set holds WebApp-sent messages, and those are
                                         // the ones included.
-                                        if (toolbarTheMessageGuids.Contains(sentMessage.Guid))
+                                        if (webAppMessageGuids.Contains(sentMessage.Guid))
                                         {
                                             logger.Debug($"{sentMessage.Guid} is not a Toolbar message. Including it.");
                                             foundUserSentItems.Add(sentMessage);

@@ -100,13 +100,13 @@ namespace torvelia.Client.ToolbarUi.Dialogs.WPF
                 // is missing, the script fails, so the status text is not updated.
                 string res = (string)chromium.EvalScript("JSON.stringify({'Version' : Version, 'SingleMode' : App.singleMode});");
                 var resultType = new { Version = new { VERSION = "", time = "", commit = "" }, SingleMode = new Capabilities.SingleModeInfo() };
-                var deserdeser = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(res, resultType);
+                var versionInfo = Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(res, resultType);
 
                 Info = new Capabilities()
                 {
-                    Version = deserdeser.Version.VERSION,
-                    Deployed = deserdeser.Version.time,
-                    SingleMode = deserdeser.SingleMode
+                    Version = versionInfo.Version.VERSION,
+                    Deployed = versionInfo.Version.time,
+                    SingleMode = versionInfo.SingleMode
                 };
 
                 logger.Info("Webapp Info: " + Newtonsoft.Json.JsonConvert.SerializeObject(Info));

@@ -22,16 +22,16 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules {
         /// InvalidCastException, and a Grid without a menu throws NullReferenceException.
         /// </summary>
         private void AttachmentLink_OnClick(object sender, RoutedEventArgs e) {
-            var sendor = e.Source;
-            var hyperlinkAccount = (Hyperlink) sendor;
-            var link = hyperlinkAccount.Parent;
+            var source = e.Source;
+            var hyperlink = (Hyperlink) source;
+            var link = hyperlink.Parent;
             var txtBlock = (TextBlock) link;
             var owner = (Grid) txtBlock.Parent;
             var ctxMenu = (ContextMenu) owner.ContextMenu;
 
             // Items are tagged before the menu opens so their handlers act on the clicked
             // attachment.
-            SetMenuItemTagsToId(ctxMenu, hyperlinkAccount);
+            SetMenuItemTagsToId(ctxMenu, hyperlink);
 
             ctxMenu.IsOpen = true;
         }

@@ -22,14 +22,14 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules
         /// carries the ContextMenu. Any other layout throws a cast or null-reference exception.
         /// </summary>
         private void AttachmentLink_OnClick(object sender, RoutedEventArgs e) {
-            var sendor = e.Source;
-            var hyperlinkAccount = (Hyperlink)sendor;
-            var link = hyperlinkAccount.Parent;
+            var source = e.Source;
+            var hyperlink = (Hyperlink)source;
+            var link = hyperlink.Parent;
             var txtBlock = (TextBlock)link;
             var owner = (Grid)txtBlock.Parent;
             var ctxMenu = (ContextMenu)owner.ContextMenu;
 
-            SetMenuItemTagsToId(ctxMenu, hyperlinkAccount);
+            SetMenuItemTagsToId(ctxMenu, hyperlink);
 
             ctxMenu.IsOpen = true;
         }

@@ -18,14 +18,14 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules {
         /// otherwise a cast fails.
         /// </summary>
         private void AttachmentLink_OnClick(object sender, RoutedEventArgs e) {
-            var sendor = e.Source;
-            var hyperlinkAccount = (Hyperlink) sendor;
-            var link = hyperlinkAccount.Parent;
+            var source = e.Source;
+            var hyperlink = (Hyperlink) source;
+            var link = hyperlink.Parent;
             var hyperLinkParent = (TextBlock) link;
             var owner = (Grid) hyperLinkParent.Parent;
             var ctxMenu = (ContextMenu) owner.ContextMenu;
 
-            SetMenuItemTagsToId(ctxMenu, hyperlinkAccount);
+            SetMenuItemTagsToId(ctxMenu, hyperlink);
 
             ctxMenu.IsOpen = true;
         }
