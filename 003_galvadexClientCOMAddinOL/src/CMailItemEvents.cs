@@ -756,13 +756,13 @@ namespace galvadex.Client.COMAddin.OL
                             switch (action)
                             {
                                 case EMail2MsgType.forward:
-                                    item = cc.Add((MailItem)(parent.Forward()));
+                                    item = cc.Add(parent.Forward());
                                     break;
                                 case EMail2MsgType.reply:
-                                    item = cc.Add((MailItem)(parent.Reply()));
+                                    item = cc.Add(parent.Reply());
                                     break;
                                 case EMail2MsgType.replyAll:
-                                    item = cc.Add((MailItem)(parent.ReplyAll()));
+                                    item = cc.Add(parent.ReplyAll());
                                     break;
                                 default:
                                     return;
@@ -1197,7 +1197,7 @@ namespace galvadex.Client.COMAddin.OL
                         logger.Info("MailItemEvents_Reply ::: Reply action occuring.");
 
                         if (_currentItem.Value != null && ShouldHandleEvent())
-                            MailItemReplyForwardHandler(item as _MailItem, 354, ref Cancel);
+                            MailItemReplyForwardHandler(item, 354, ref Cancel);
                     }
                 }
                 catch (Exception ex)

@@ -1352,7 +1352,7 @@ namespace torvelia.Client.ToolbarUi
         /// <summary>
         /// Set in UnlockFyeo method
         /// </summary>
-        public DateTime FyeoUnlockedAt { get => Get(() => FyeoUnlockedAt, (DateTime)default(DateTime)); private set => Set(value, () => FyeoUnlockedAt); }
+        public DateTime FyeoUnlockedAt { get => Get(() => FyeoUnlockedAt, default(DateTime)); private set => Set(value, () => FyeoUnlockedAt); }
 
         public bool IsRetrievable { get => Get(() => IsRetrievable, false); set => Set(value, () => IsRetrievable); }
 

@@ -72,7 +72,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation
 						{
 							// Only the first selected item is compared. A match keeps the existing
 							// handlers and tells the caller to stop.
-							if ((selItem as Microsoft.Office.Interop.Outlook.MailItem).IsSame(
+							if (selItem.IsSame(
 								GetCurrentItem(cc))
 							)
 							{

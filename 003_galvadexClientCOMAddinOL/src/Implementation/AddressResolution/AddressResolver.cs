@@ -195,7 +195,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.AddressResolution
                 // the conversation index.
                 if (receivedByEntryId == null && mailItem.ConversationIndex != null && mailItem.ConversationTopic != null && mailItem.EntryID == null)
                 {
-                    var parentMail = (mailItem as MailItem).FindParentByConversationIndex();
+                    var parentMail = mailItem.FindParentByConversationIndex();
                     if (parentMail != null)
                     {
                         rdoMail = (Redemption.RDOMail)rdoSession.GetRDOObjectFromOutlookObject(parentMail, System.Type.Missing);

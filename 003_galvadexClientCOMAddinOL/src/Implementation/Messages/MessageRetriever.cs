@@ -289,9 +289,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Messages
 
             // The one-second wait happens before tracking is requested.
             await Task.Delay(TimeSpan.FromSeconds(1));
-            var response = await this.RetrieveTracking(message.MessageGuid, session, message, bypassCache);
+            var trkr = await this.RetrieveTracking(message.MessageGuid, session, message, bypassCache);
 
-            var trkr = response;
             if (trkr != null && trkr.Response.Results != null)
             {
                 await AddinModule.CurrentInstance.Runner.RunInUIThread(() =>

@@ -161,8 +161,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Sending
             else
             {
               // grab the STARTTLS status
-              var isTlsValid = await ValidateDomainCCC(rd.Item2);
-              tlsIsValid = isTlsValid;
+              tlsIsValid = await ValidateDomainCCC(rd.Item2);
             }
 
 

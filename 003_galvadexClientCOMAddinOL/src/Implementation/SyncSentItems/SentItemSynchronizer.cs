@@ -75,7 +75,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
                 var msg = this.messageQueue.Dequeue();
                 using (var cc = new CComContainer())
                 {
-                    var olItem = cc.Add(item as Microsoft.Office.Interop.Outlook.MailItem) as Microsoft.Office.Interop.Outlook.MailItem;
+                    var olItem = cc.Add(item as Microsoft.Office.Interop.Outlook.MailItem);
                     var rdoSession = (IRDOSession)cc.Add(Redemption.RedemptionLoader.NewRdoSession());
                     var olSession = cc.Add(olItem.Session);
                     // Sharing Outlook's MAPI session lets Redemption open the same item Outlook

@@ -96,7 +96,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Utilities
 
         public bool PerformanceLoggingEnabled
         {
-            get { return this._performanceLoggingEnabled ?? (bool)false; }
+            get { return this._performanceLoggingEnabled ?? false; }
             set
             {
                 // The first assignment from null never drops the client. Only a real change of an

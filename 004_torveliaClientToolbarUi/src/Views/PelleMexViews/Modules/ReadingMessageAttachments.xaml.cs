@@ -27,7 +27,7 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules {
             var link = hyperlink.Parent;
             var txtBlock = (TextBlock) link;
             var owner = (Grid) txtBlock.Parent;
-            var ctxMenu = (ContextMenu) owner.ContextMenu;
+            var ctxMenu = owner.ContextMenu;
 
             // Items are tagged before the menu opens so their handlers act on the clicked
             // attachment.
@@ -50,7 +50,7 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules {
         /// </summary>
         private void AttachmentLink_OnContextMenuOpening(object sender, ContextMenuEventArgs e) {
             var hyperlink = (Hyperlink) sender;
-            var ctxMenu = (ContextMenu) hyperlink.ContextMenu;
+            var ctxMenu = hyperlink.ContextMenu;
             SetMenuItemTagsToId(ctxMenu, hyperlink);
         }
 

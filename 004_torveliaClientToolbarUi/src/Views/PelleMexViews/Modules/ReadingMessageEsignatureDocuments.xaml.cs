@@ -27,7 +27,7 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules
             var link = hyperlink.Parent;
             var txtBlock = (TextBlock)link;
             var owner = (Grid)txtBlock.Parent;
-            var ctxMenu = (ContextMenu)owner.ContextMenu;
+            var ctxMenu = owner.ContextMenu;
 
             SetMenuItemTagsToId(ctxMenu, hyperlink);
 

@@ -23,7 +23,7 @@ namespace torvelia.Client.ToolbarUi.Views.PelleMexViews.Modules {
             var link = hyperlink.Parent;
             var hyperLinkParent = (TextBlock) link;
             var owner = (Grid) hyperLinkParent.Parent;
-            var ctxMenu = (ContextMenu) owner.ContextMenu;
+            var ctxMenu = owner.ContextMenu;
 
             SetMenuItemTagsToId(ctxMenu, hyperlink);
 
