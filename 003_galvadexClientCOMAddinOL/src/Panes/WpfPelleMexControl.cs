@@ -423,9 +423,9 @@ namespace galvadex.Client.COMAddin.OL.Panes
                             logger.Info("Selected a registration confirmation message for a user that currently doesn't have a binding. Creating one.");
                             b = SecureAccountBinding.FromMailItem(mailItem, confirmationKey.PortalGuid, true);
                             b.PortalUser = confirmationKey.PortalUser;
-                            // The portal lookup blocks without the UI context. The binding is saved only after its
-                            // base URL is filled, and it becomes the default only when no default
-                            // exists yet.
+                            // The portal lookup blocks without the UI context. The binding is
+                            // saved only after its base URL is filled, and it becomes the default
+                            // only when no default exists yet.
                             var (_, portalInfo) = SecMsg.ClientLib.Extensions.TaskExtensions.Sync(() => DirectoryClient.Instance.GetPortalInformation(confirmationKey.PortalGuid, CancellationToken.None, true));
                             b.BaseUrl = portalInfo.Urls[SecureMessaging.API.ServiceModel.Enumerations.ServiceUrlType.SecureMail];
                             SecureAccountBinding.Add(b);
@@ -437,8 +437,8 @@ namespace galvadex.Client.COMAddin.OL.Panes
                             SecureAccountBinding.Save();
                             AddinModule.CurrentInstance.LoadPenIconsAndActivateRibbonButtons();
                         }
-                        // A binding found by the lookup above may have been stored without a base URL.
-                        // It gets one here before confirmation is attempted.
+                        // A binding found by the lookup above may have been stored without a
+                        // base URL. It gets one here before confirmation is attempted.
                         if (b.BaseUrl == null)
                         {
                             logger.Trace("WpfPelleMexControl::ContinueSelectionChange - 14");
