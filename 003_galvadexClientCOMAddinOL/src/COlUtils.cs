@@ -1366,7 +1366,7 @@ namespace galvadex.Client.COMAddin.OL
                         if (oCE2mItem == null)
                             continue;
 
-                        CActivation oActivation = null;
+                        CActivation oActivation = CConfig.GetActivationByPENGuid(oCE2mItem.ownerEmail, oCE2mItem.e2K.penGuid);
 
                         if ((null == oActivation) || (Ee2mActivationStatus.asOpened != oActivation.status && bSkipBlockedActivations))    // skip this activation if its state is blocked
                             continue;

@@ -1034,7 +1034,7 @@ namespace torvelia.Client.ToolbarUi
         /// When composing, the row shows if either the secure or the basic eyes-only control is
         /// visible. When reading, it follows FyeoVisibility alone.
         /// </summary>
-        public Visibility FyeoInfoVisibility { get => Get(() => IsReading == false ? (FyeoVisibility != Visibility.Visible && BasicFyeoVisibility != Visibility.Visible ? Visibility.Collapsed : Visibility.Visible) : FyeoVisibility, () => ConfidentialVisibility, () => BasicConfidentialVisibility); }
+        public Visibility FyeoInfoVisibility { get => Get(() => IsReading == false ? (FyeoVisibility != Visibility.Visible && BasicFyeoVisibility != Visibility.Visible ? Visibility.Collapsed : Visibility.Visible) : FyeoVisibility, () => FyeoVisibility, () => BasicFyeoVisibility); }
 
         public Visibility ConfidentialInfoVisibility { get => Get(() => IsReading == false ? (ConfidentialVisibility != Visibility.Visible && BasicConfidentialVisibility != Visibility.Visible ? Visibility.Collapsed : Visibility.Visible) : ConfidentialVisibility, () => ConfidentialVisibility, () => BasicConfidentialVisibility); }
 
@@ -1431,12 +1431,12 @@ namespace torvelia.Client.ToolbarUi
                 if (Enum.TryParse(binding?.UserSettings?.UserGroup?.Type ?? string.Empty, out UserGroupEnum result) && result == UserGroupEnum.Guest)
                     return false;
 
-                // Only an explicit false hides the control here. A null registry value falls
-                // through to the account setting, which counts as enabled when unknown.
+                // An explicit false shows the control, as nothing unused is hidden. A null registry
+                // value falls through to the account setting, which counts as enabled when unknown.
                 bool? strict = RegistryUtils.HideUnusedFunctionalityMessageDetailsComposingMessage;
 
                 if (strict == false)
-                    return false;
+                    return true;
 
 
                 return binding?.ServiceSettings?.FYEO?.Enabled ?? true;

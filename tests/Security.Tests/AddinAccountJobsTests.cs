@@ -176,6 +176,7 @@ namespace Security.Tests
             preferences.SelectedLoggingLevel = preferences.LoggingLevels.Single(l => l.Item2 == "Trace");
             preferences.SelectedMessageDetailsWidth = preferences.MessageDetailsWidths.Single(w => w.Item1 == "250%");
             preferences.UseSpecifiedWebBrowser = true;
+            preferences.FirstTimeActions = 3;
             preferences.RuntimeOps.CccUrl = "https://ccc.example/";
             preferences.CommitChanges();
 
@@ -185,6 +186,7 @@ namespace Security.Tests
             Assert.Equal(2.5, loaded.MessageDetailsWidth);
             Assert.False(loaded.UseDefaultWebBrowser);
             Assert.True(loaded.UseSpecifiedWebBrowser);
+            Assert.Equal(3, loaded.FirstTimeActions);
             Assert.Equal("https://ccc.example/", loaded.RuntimeOps.CccUrl);
         }
 

@@ -109,11 +109,17 @@ namespace Security.Tests
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
             var progress = new List<AttachmentDownloadProgressEventArgs>();
             var retriever = new AttachmentRetriever();
-            retriever.Progress += (s, e) => progress.Add(e);
+            string seenOnCompletion = null;
+            retriever.Progress += (s, e) =>
+            {
+                progress.Add(e);
+                if (e.IsComplete)
+                    seenOnCompletion = File.ReadAllText(e.OutputPath);
+            };
 
             await retriever.DownloadAttachment(attachment.Guid, client, path, AttachmentDownloadType.Main, false);
 
-            Assert.Equal("contents of report.txt", File.ReadAllText(path));
+            Assert.Equal("contents of report.txt", seenOnCompletion);
             Assert.Equal(path, progress.Last(e => e.IsComplete).OutputPath);
             Assert.Equal(attachment.TotalBytes, progress.Where(e => !e.IsComplete).Max(e => e.BytesDownloaded));
         }

@@ -109,6 +109,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SynchronousCall_ThrowsAnApiErrorWithoutSendingTheRequestAgain()
+        {
+            using (var service = new LoopbackService(c => LoopbackService.Error("12")))
+            {
+                var client = NewClient(service);
+                var error = Assert.Throws<AggregateException>(() => client.ExecuteTask(new Logout(), RestSharp.Method.POST, bypassCache: true));
+                Assert.Equal("12", error.GetInner<SecureMessagingServicesException>().Response.ErrorCode);
+                Assert.Single(service.Calls);
+            }
+        }
+
+        [Fact]
         public async Task ExpiredSession_IsRenewedWithTheAuthTokenAndTheRequestSentAgainWithIt()
         {
             using (var service = new LoopbackService(c =>

@@ -271,7 +271,9 @@ namespace galvadex.Client.COMAddin.OL.ViewModels
                         }
                         else if (propertyType.IsAssignableFrom(typeof(int)))
                         {
-                            if (int.TryParse((value as string), out var valueInt))
+                            // The registry keeps an int it was given as a DWORD and hands it back
+                            // as an int, not as text.
+                            if (int.TryParse(value?.ToString(), out var valueInt))
                             {
                                 property.SetValue(self, valueInt);
                             }

@@ -685,8 +685,8 @@ namespace SecMsg.ClientLib
 
                 data = resp.GetData<T>();
                 // HandleResponse is awaited synchronously through Result, and any exception it
-                // raises is logged and the loop continues. The 60-second token bounds its inner
-                // requests.
+                // raises is logged and thrown to the caller, wrapped in AggregateException. The
+                // 60-second token bounds its inner requests.
                 var cancelSource = new CancellationTokenSource(TimeSpan.FromSeconds(60));
                 try
                 {
@@ -700,6 +700,7 @@ namespace SecMsg.ClientLib
                 catch (Exception e)
                 {
                     logger.Error(e);
+                    throw;
                 }
 
                 respStatus = data?.GetResponseStatus();

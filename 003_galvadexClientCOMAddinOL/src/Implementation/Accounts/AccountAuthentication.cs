@@ -1005,7 +1005,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
                             await AddinModule.CurrentInstance.ReloadAccountRibbonButtons(binding);
                         }
 
-                        if(sendAfterLogin)
+                        if(sendAfterLogin && logInEvt.Task.Result)
                         {
                             // The send is not awaited. The delay lets the pane close before Send
                             // is called on the mail item.
@@ -1044,7 +1044,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
                     {
                         logger.Error($"Attempt {attempt} of 5 found the content pane.");
                         // This calls the method again with the pane that was found, so it takes
-                        // the branch for a pane that exists.
+                        // the branch for a pane that exists. The message's state is put back first,
+                        // so the call captures it and not AuthRequired.
+                        await AddinModule.CurrentInstance.Runner.Run(() => { if (message != null) message.State = initialState; });
                         return await AuthenticateUser(message, binding, token, contentPane); //<-----returning, exiting the whole thing
                     }
 
@@ -1079,8 +1081,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
                 // Any dialog page and login page that are still shown are popped, whatever the
                 // result of the login.
                 await AddinModule.CurrentInstance.Runner.Run(() => {
-                    contentPane.Pop(ref dpage);
-                    contentPane.Pop(ref page);
+                    contentPane?.Pop(ref dpage);
+                    contentPane?.Pop(ref page);
                 });
             }
 
@@ -1196,12 +1198,12 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
             if (unblockEvent.Task.IsCompleted)
             {
                 //User chose to unblock...
-                return await Task.Run(async () => {
+                return await await AddinModule.CurrentInstance.Runner.RunInUIThread(async () => {
                     logger.Debug("User chose to unblock account. Loading auth-ui.");
 
-                    // message is dereferenced here without a null check. The login window runs
-                    // away from the UI thread through Task.Run.
-                    var result = await AuthenticateInDialog(message.Binding?.PortalUser, message.Binding?.PortalGuid.ToString()) != null;
+                    // The login window is a WPF window, so it is created on the UI thread. The
+                    // account is the given binding, else the message's.
+                    var result = await AuthenticateInDialog((binding ?? message?.Binding)?.PortalUser, (binding ?? message?.Binding)?.PortalGuid.ToString()) != null;
 
                     performanceLogging.WriteLog(new MethodsPerformanceLogModel()
                     {

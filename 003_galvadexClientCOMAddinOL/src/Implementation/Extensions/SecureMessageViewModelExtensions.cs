@@ -346,7 +346,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
             var mailItem = message.GetMailItem(cc);
             var cmd = (AddSecureFileCommand)message.AddSecureFileCommand;
             // Attachments are removed from the Outlook item before the upload starts. If the
-            // upload fails, they are not restored.
+            // upload fails for any reason but their size, they are put back on the item.
             var uploadPaths = mailItem.RemoveAttachments().ToList();
             // Run off-thread, would normally be extracted via UI thread.
             Task.Run(async () => 
@@ -368,6 +368,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                 catch(Exception ex)
                 {
                     logger.Error(ex, "Can't attach attachment from OL.");
+                    await AddinModule.CurrentInstance.Runner.Run(() => { using (var restore = new CComContainer()) message.GetMailItem(restore).AddAttachments(uploadPaths); });
                 }
             });
         }

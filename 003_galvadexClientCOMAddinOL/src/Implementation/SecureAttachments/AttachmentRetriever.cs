@@ -142,12 +142,11 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SecureAttachments
                                 // value is clamped to it.
                                 Progress.RaiseEvent(this, new AttachmentDownloadProgressEventArgs(Math.Min(downloaded, getAttResp.FileSize)));
                             }
-                            // Sent before the writer and file are disposed, so a handler may see
-                            // the file before the last bytes are flushed.
-                            Progress.RaiseEvent(this, new AttachmentDownloadProgressEventArgs(outpath));
                         }
                     }
                 }
+                // Sent once the writer and file are disposed, so a handler sees the whole file.
+                Progress.RaiseEvent(this, new AttachmentDownloadProgressEventArgs(outpath));
             }
             catch (SecureMessagingServicesException x)
             {

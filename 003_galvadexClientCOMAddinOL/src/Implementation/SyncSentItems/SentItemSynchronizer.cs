@@ -199,9 +199,6 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
             // still runs.
             if (Interlocked.CompareExchange(ref inProgrss, 1, 0) == 0)
             {
-                // Shared across all sessions in this pass and never cleared between them. Later
-                // sessions also see earlier sessions' results.
-                var foundSentItems = new List<MessageSummary>();
                 var transaction = OutlookTransaction.GetCurrentTransaction();
                 Task.Run(async () =>
                 {
@@ -215,13 +212,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
                             sessions = Sessions.Select(kvp => kvp.Value).ToList();
                         }
 
-                        // Set only once per pass, from the first message synced across all
-                        // sessions.
-                        var nextLastSync = default(Guid);
                         foreach (var s in sessions)
                         {
                             var binding = GetBinding(s);
                             var currentGuid = default(Guid);
+                            // Each session collects its own messages, and its bookmark is set
+                            // once, from the first of them that is synced.
+                            var foundSentItems = new List<MessageSummary>();
+                            var nextLastSync = default(Guid);
                             if (this.Modes[binding.GetKey()] != SyncSentMode.Disabled)
                             {
                                 try
@@ -567,6 +565,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
             {
                 await AddinModule.CurrentInstance.Runner.Run(() =>
                 {
+                    // A disabled account creates no item and queues nothing for ItemAddHandler.
+                    if (mode == SyncSentMode.Disabled)
+                        return;
                     using (var cc = new CComContainer())
                     {
                         RDOSession rdoSession = null;
@@ -732,14 +733,14 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
             {
                 logger.Error(e, "Sync-Sent item failed due to an error.");
                 // An error in Full mode disables the account, and the retry below then finishes
-                // without sending. An error in any other mode retries with no limit.
+                // without sending. An error in any other mode is not retried.
                 if (mode == SyncSentMode.Full)
                 {
                     this.Modes[binding.GetKey()] = SyncSentMode.Disabled;
                 }
 
                 pl.WriteLog(new MethodsPerformanceLogModel() { MethodName = MethodBase.GetCurrentMethod().Name, MethodClass = MethodBase.GetCurrentMethod().DeclaringType.FullName });
-                return await this.SendItemEx(session, summary);
+                return mode == SyncSentMode.Full && await this.SendItemEx(session, summary);
             }
         }
 

@@ -120,6 +120,9 @@ namespace SecMsg.QueueMonitor.Queue {
 
             UploadingFileViewModel file = null;
             try {
+                // Files is locked on the UI thread, as the progress handler locks it, so this
+                // thread never holds the lock while it waits for the UI thread.
+                App.CurrentApp.NotifyIcon.Dispatcher.Invoke(() => {
                 lock(App.CurrentApp.ViewModel.Files) {
                     // Files that belong to a folder share the folder's entry, so the lookup uses
                     // FolderGuid when present. An entry found from an earlier run is reused rather
@@ -140,6 +143,7 @@ namespace SecMsg.QueueMonitor.Queue {
                         });
                     }
                 }
+                });
             }
             catch(Exception ex) {
                 logger.Error(ex, "Error during setup of status and adding attachment to view model files.");
