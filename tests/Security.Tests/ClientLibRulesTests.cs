@@ -114,8 +114,8 @@ namespace Security.Tests
             using (var service = new LoopbackService(c => LoopbackService.Error("12")))
             {
                 var client = NewClient(service);
-                var error = Assert.Throws<AggregateException>(() => client.ExecuteTask(new Logout(), RestSharp.Method.POST, bypassCache: true));
-                Assert.Equal("12", error.GetInner<SecureMessagingServicesException>().Response.ErrorCode);
+                var error = Assert.Throws<SecureMessagingServicesException>(() => client.ExecuteTask(new Logout(), RestSharp.Method.POST, bypassCache: true));
+                Assert.Equal("12", error.Response.ErrorCode);
                 Assert.Single(service.Calls);
             }
         }

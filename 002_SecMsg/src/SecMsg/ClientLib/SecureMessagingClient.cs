@@ -684,15 +684,15 @@ namespace SecMsg.ClientLib
                 }
 
                 data = resp.GetData<T>();
-                // HandleResponse is awaited synchronously through Result, and any exception it
-                // raises is logged and thrown to the caller, wrapped in AggregateException. The
-                // 60-second token bounds its inner requests.
+                // HandleResponse is awaited synchronously, and any exception it raises is logged
+                // and thrown to the caller as it was raised. The 60-second token bounds its inner
+                // requests.
                 var cancelSource = new CancellationTokenSource(TimeSpan.FromSeconds(60));
                 try
                 {
                     var task = HandleResponse<T>(resp, retries > 1, cancelSource.Token, ignoreApiErrors);
 
-                    if (task.Result)
+                    if (task.GetAwaiter().GetResult())
                     {
                         break;
                     }

@@ -602,8 +602,8 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
         /// <summary>
         /// Shows the login page inside the message's content pane and returns true once the user
         /// has signed in. If no pane can be found, it falls back to a dialog. If the login
-        /// interrupted a send, the mail is sent again afterwards. Cancelling the token throws
-        /// OperationCanceledException.
+        /// interrupted a send, the mail is sent again once the login succeeds. Cancelling the
+        /// token throws OperationCanceledException.
         /// </summary>
         public static async Task<bool> AuthenticateUser(SecureMessageViewModel message, Binding binding, CancellationToken token, IContentViewPage contentPane = null)
         {

@@ -368,7 +368,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Extensions
                 catch(Exception ex)
                 {
                     logger.Error(ex, "Can't attach attachment from OL.");
-                    await AddinModule.CurrentInstance.Runner.Run(() => { using (var restore = new CComContainer()) message.GetMailItem(restore).AddAttachments(uploadPaths); });
+                    await AddinModule.CurrentInstance.Runner.Run(() => { using (var restore = new CComContainer()) message.GetMailItem(restore)?.AddAttachments(uploadPaths); });
                 }
             });
         }
