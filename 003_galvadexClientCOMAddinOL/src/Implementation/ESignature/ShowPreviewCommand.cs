@@ -105,9 +105,10 @@ namespace galvadex.Client.COMAddin.OL.Implementation.ESignature
                         {
                             // Here the view model is cast to ESignatureAttachmentViewModel, and
                             // signatures are written on the UI thread because they are bound to
-                            // it. Without a message, the binding's user is the one who signs.
-                            sigUpdater.PopulateDocumentSignatures(this.msg ?? new SecureMessageViewModel { PenInfo = new PenInformation { AccountEmailAddress = binding.PortalUser } },
-                                (ESignatureAttachmentViewModel)this.vm, response.Response);
+                            // it. A preview opened without a message has no signer to compare
+                            // with, so its document is not refreshed.
+                            if (this.msg != null)
+                                sigUpdater.PopulateDocumentSignatures(this.msg, (ESignatureAttachmentViewModel)this.vm, response.Response);
                         });
                     });
                 }

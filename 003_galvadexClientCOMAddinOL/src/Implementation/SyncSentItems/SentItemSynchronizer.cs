@@ -554,6 +554,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
 
             var binding = GetBinding(session);
             var mode = this.Modes[binding.GetKey()];
+            // A disabled account creates no item and queues nothing for ItemAddHandler.
+            if (mode == SyncSentMode.Disabled)
+                return false;
             var storeAttachmentsMaxSize = 0L;
 
             var mailbox = COlState.GetOlAccountFromEmailAddress(binding.PortalUser);
@@ -565,9 +568,6 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
             {
                 await AddinModule.CurrentInstance.Runner.Run(() =>
                 {
-                    // A disabled account creates no item and queues nothing for ItemAddHandler.
-                    if (mode == SyncSentMode.Disabled)
-                        return;
                     using (var cc = new CComContainer())
                     {
                         RDOSession rdoSession = null;
