@@ -191,6 +191,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void LoginPageUsesTheIdProxyWhenNoDirectoryIdIsSet()
+        {
+            using var kept = new NoPreferencesYet();
+            AddinModule.ReloadPreferences();
+            Assert.Null(DirectoryClient.DirectoryId);
+
+            var authUiUrl = typeof(AccountAuthentication).GetMethod("GetAuthUiUrl", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Equal(Configuration.IdProxyUrl, authUiUrl.Invoke(null, new object[] { null }));
+        }
+
+        [Fact]
         public void LoadMigratesTheLegacyRuntimeOptionsOnce()
         {
             using var kept = new NoPreferencesYet();

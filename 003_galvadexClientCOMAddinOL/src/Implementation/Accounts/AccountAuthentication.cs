@@ -447,9 +447,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
             }
 
             var authUiUrl = Configuration.IdProxyUrl;
-            // With no id passed, the id comes from DirectoryClient, and Guid.Parse throws if that
-            // is null or not a GUID.
-            directoryId = directoryId ?? Guid.Parse(DirectoryClient.DirectoryId);
+            // With no id passed, the id comes from DirectoryClient; with none set there either, the
+            // id stays null and the IdProxy URL is kept.
+            directoryId = directoryId ?? (DirectoryClient.DirectoryId == null ? null : (Guid?)Guid.Parse(DirectoryClient.DirectoryId));
             // Format "D" gives the hyphenated 36-character form, for example
             // 00000000-0000-0000-0000-000000000000.
             var directoryUri = DirectoryClient.Instance.GetDirectoryUriFromId(directoryId?.ToString("D"));
@@ -673,7 +673,7 @@ namespace galvadex.Client.COMAddin.OL.Implementation.Accounts
                     else
                     {
                         //Just use the Client DirectoryClientId if we don't have one. Home for example
-                        directoryId = Guid.Parse(DirectoryClient.DirectoryId);
+                        directoryId = DirectoryClient.DirectoryId == null ? Guid.Empty : Guid.Parse(DirectoryClient.DirectoryId);
                     }
 
                     //We'll try and retrieve the specific auth-ui url

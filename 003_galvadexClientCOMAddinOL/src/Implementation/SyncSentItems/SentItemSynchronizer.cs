@@ -582,9 +582,9 @@ namespace galvadex.Client.COMAddin.OL.Implementation.SyncSentItems
 
                             var profile = rdoSession.ProfileName;
                             folder = session.GetFolder(rdoSession, rdoDefaultFolders.olFolderSentMail);
-                            omf = olSession.GetFolderFromPath(folder.FolderPath);
-                            // When the Sent folder is not reachable through the Outlook object
-                            // model, the account falls back to VoidMode and retries.
+                            omf = folder == null ? null : olSession.GetFolderFromPath(folder.FolderPath);
+                            // When the Sent folder is not found, or not reachable through the
+                            // Outlook object model, the account falls back to VoidMode and retries.
                             if (omf == null)
                             {
                                 logger.Info("Switching to void mode.");
